@@ -1,0 +1,87 @@
+using System;
+
+namespace App.Core
+{
+	internal static class ValueConverterExtensions
+	{
+		public static T ConvertTo<T>(this object value)
+		{
+			return ValueConverterExtensions.ConvertTo<T>(value, default(T));
+		}
+
+		/// <summary>
+		/// Order: null gives the default, a value already of type T is returned as is, string
+		/// targets use ToString, and nullable targets are parsed as their underlying type.
+		/// </summary>
+		public static T ConvertTo<T>(this object value, T defaultValue)
+		{
+			if (value == null)
+			{
+				return defaultValue;
+			}
+			if (value is T)
+			{
+				return (T)value;
+			}
+			Type typeFromHandle = typeof(T);
+			if (typeFromHandle == typeof(string))
+			{
+				return (T)((object)value.ToString());
+			}
+			Type type = Nullable.GetUnderlyingType(typeFromHandle);
+			if (type != null)
+			{
+				return ValueConverterExtensions.ParseValue<T>(value, defaultValue, type);
+			}
+			return ValueConverterExtensions.ParseValue<T>(value, defaultValue, typeFromHandle);
+		}
+
+		/// <summary>
+		/// Supports only int, long, bool and enums; any other target type throws
+		/// NotSupportedException instead of returning the default.
+		/// </summary>
+		private static T ParseValue<T>(object value, T defaultValue, Type targetType)
+		{
+			if (targetType == typeof(int))
+			{
+				int result;
+				// Parsing uses the current culture, and text that fails to parse falls back to the
+				// default instead of throwing.
+				if (int.TryParse(value.ToString(), out result))
+				{
+					return (T)((object)result);
+				}
+				return defaultValue;
+			}
+			if (targetType == typeof(long))
+			{
+				long result2;
+				if (long.TryParse(value.ToString(), out result2))
+				{
+					return (T)((object)result2);
+				}
+				return defaultValue;
+			}
+			if (targetType == typeof(bool))
+			{
+				bool result3;
+				if (bool.TryParse(value.ToString(), out result3))
+				{
+					return (T)((object)result3);
+				}
+				return defaultValue;
+			}
+			if (targetType.IsEnum)
+			{
+				// IsDefined takes a name string or a value of the enum's underlying type; a value
+				// of another numeric type throws ArgumentException.
+				if (Enum.IsDefined(targetType, value))
+				{
+					return (T)Enum.Parse(targetType, value.ToString());
+				}
+				return defaultValue;
+			}
+			throw new NotSupportedException(string.Format("Couldn't parse to Type {0}", typeof(T)));
+		}
+	}
+}

@@ -1,0 +1,127 @@
+using System;
+using System.ComponentModel;
+using System.Configuration;
+using System.Xml.Serialization;
+using App.Core;
+
+namespace App.Settings2
+{
+	[TypeConverter(typeof(PropertyOrderConverter))]
+	internal sealed class CredentialsConfigurationElement : ConfigElementBase
+	{
+		public CredentialsConfigurationElement()
+		{
+		}
+
+		[ConfigurationProperty("UserName", DefaultValue = "", Options = ConfigurationPropertyOptions.None)]
+		[PropertyOrder(10)]
+		[DisplayName("Имя пользователя")]
+		[Browsable(true)]
+		[Description("Имя пользователя.")]
+		public string UserName
+		{
+			get
+			{
+				string result = (string)this["UserName"];
+				return result;
+			}
+			set
+			{
+				this["UserName"] = value;
+			}
+		}
+
+		[PropertyOrder(20)]
+		[ConfigurationProperty("Password", DefaultValue = "", Options = ConfigurationPropertyOptions.None)]
+		[DisplayName("Пароль пользователя")]
+		[Description("Пароль пользователя.")]
+		[Browsable(true)]
+		public string Password
+		{
+			get
+			{
+				string result = (string)this["Password"];
+				return result;
+			}
+			set
+			{
+				this["Password"] = value;
+			}
+		}
+
+		public override void CopyFrom(ConfigElementBase settings)
+		{
+			try
+			{
+				if (settings == null)
+				{
+					settings = new CredentialsConfigurationElement();
+				}
+
+				CredentialsConfigurationElement target;
+				if (settings is CredentialsConfigurationElement)
+				{
+					target = settings as CredentialsConfigurationElement;
+					target.UserName = this.UserName;
+					target.Password = this.Password;
+				}
+				else
+				{
+					throw new ArgumentException("Параметр должен иметь тип 'CredentialsConfigurationElement'.", "settings");
+				}
+			}
+			catch (Exception ex)
+			{
+				throw new Exception("Ошибка при копировании настроек.", ex);
+			}
+		}
+
+		public override ConfigElementBase CreateCopy()
+		{
+			CredentialsConfigurationElement copy = new CredentialsConfigurationElement();
+			this.CopyFrom(copy);
+			ConfigElementBase result = copy;
+			return result;
+		}
+
+		public override bool Equals(object obj)
+		{
+			CredentialsConfigurationElement other;
+			bool result;
+
+			if (obj == null)
+			{
+				result = false;
+			}
+			else if (!(obj is CredentialsConfigurationElement))
+			{
+				result = false;
+			}
+			else if (base.Equals(obj))
+			{
+				result = true;
+			}
+			else
+			{
+				other = obj as CredentialsConfigurationElement;
+
+				if (!other.UserName.Equals(UserName, StringComparison.CurrentCultureIgnoreCase) ||
+					other.Password != Password)
+				{
+					result = false;
+				}
+				else
+				{
+					result = true;
+				}
+			}
+			return result;
+		}
+
+		public override string ToString()
+		{
+			string result = string.Format("UserName:{0} Password:{1}", UserName, Password);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System.Web.Script.Serialization;
+
+namespace App.Settings2
+{
+    /// <summary>
+    /// Shares one serializer across threads. It is created lazily with double-checked locking.
+    /// </summary>
+    internal class JsonHelper
+    {
+        #region JSON serialization
+        static JavaScriptSerializer _serializer;
+        static object _locker = new object();
+        public static string Serialize(object obj)
+        {
+            CreateSerializer();
+            string ret = _serializer.Serialize(obj);
+            return ret;
+        }
+        public static T Deserialize<T>(string json)
+        {
+            CreateSerializer();
+            T ret = _serializer.Deserialize<T>(json);
+            return ret;
+        }
+
+        static void CreateSerializer()
+        {
+            if (_serializer == null)
+                lock (_locker)
+                    if (_serializer == null)
+                    {
+                        _serializer = new JavaScriptSerializer();
+                        // This lifts the default limit on JSON length, so large file lists
+                        // deserialize without an error.
+                        _serializer.MaxJsonLength = int.MaxValue;
+                    }
+        }
+        #endregion
+    }
+}

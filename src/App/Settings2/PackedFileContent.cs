@@ -1,0 +1,61 @@
+namespace App.Settings2
+{
+  using System;
+
+  [global::System.Serializable]
+  [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
+  internal class PackedFileContent
+  {
+    private Byte[] _Content;
+
+    /// <summary>
+    /// Sent as base64 text inside the XML element; Zipped tells whether these bytes still need
+    /// decompression.
+    /// </summary>
+    [global::System.Xml.Serialization.XmlElement("<Content>k__BackingField", Order = 0, DataType = "base64Binary")]
+    public Byte[] Content
+    {
+      get
+      {
+        Byte[] result = _Content;
+        return result;
+      }
+      set
+      {
+        _Content = value;
+      }
+    }
+
+    private App.Core.FileDescriptor _Info;
+
+    [global::System.Xml.Serialization.XmlElement("<Info>k__BackingField", Order = 1, IsNullable = true)]
+    public App.Core.FileDescriptor Info
+    {
+      get
+      {
+        App.Core.FileDescriptor result = _Info;
+        return result;
+      }
+      set
+      {
+        _Info = value;
+      }
+    }
+
+    private Boolean _Zipped;
+
+    [global::System.Xml.Serialization.XmlElement("<Zipped>k__BackingField", Order = 2)]
+    public Boolean Zipped
+    {
+      get
+      {
+        Boolean result = _Zipped;
+        return result;
+      }
+      set
+      {
+        _Zipped = value;
+      }
+    }
+  }
+}

@@ -1,0 +1,44 @@
+namespace App.Settings2
+{
+  using System;
+
+  [global::System.Serializable]
+  [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
+  internal class ServiceInfo
+  {
+    /// <summary>
+    /// Both members are nullable strings; ServiceVersion is kept as text and never parsed here.
+    /// </summary>
+    private String _ServiceName;
+
+    [global::System.Xml.Serialization.XmlElement("<ServiceName>k__BackingField", Order = 0, IsNullable = true)]
+    public String ServiceName
+    {
+      get
+      {
+        String result = _ServiceName;
+        return result;
+      }
+      set
+      {
+        _ServiceName = value;
+      }
+    }
+
+    private String _ServiceVersion;
+
+    [global::System.Xml.Serialization.XmlElement("<ServiceVersion>k__BackingField", Order = 1, IsNullable = true)]
+    public String ServiceVersion
+    {
+      get
+      {
+        String result = _ServiceVersion;
+        return result;
+      }
+      set
+      {
+        _ServiceVersion = value;
+      }
+    }
+  }
+}

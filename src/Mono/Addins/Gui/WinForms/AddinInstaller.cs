@@ -1,0 +1,39 @@
+using App.Hierarchy;
+
+namespace Mono.Addins.Gui.WinForms
+{
+	public class AddinInstaller: Setup.BaseAddinInstaller
+	{
+		System.Drawing.Image defaultIcon;
+		
+		public System.Drawing.Image DefaultIcon {
+			get {
+				return defaultIcon;
+			}
+			set {
+				defaultIcon = value;
+			}
+		}
+		
+		public override void InstallAddins (AddinRegistry reg, string message, string[] addins)
+		{
+			Mono.Addins.Setup.SetupService s = new Mono.Addins.Setup.SetupService (reg);
+			s.ApplicationNamespace = ApplicationNamespace;
+
+			string title = Mono.Addins.Setup.Properties.GuiResources.Install;
+
+			using (GlobalProgressMonitor monitor = new GlobalProgressMonitor (null, title, s)) {
+				monitor.ShowInTaskbar = false;
+				// Without a default icon, the dialog keeps its standard window icon.
+				if (DefaultIcon != null)
+					monitor.Icon = Mono.Addins.Gui.WinForms.Services.CreateIcon (DefaultIcon);
+				monitor.SetMessage (message);
+
+				// Installation is started before the dialog is shown; ShowDialog then blocks until
+				// the dialog closes, and the using block disposes the monitor afterwards.
+				monitor.InstallAddins (addins);
+				monitor.ShowDialog ();
+			}
+		}
+	}
+}
