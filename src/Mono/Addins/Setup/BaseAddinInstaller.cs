@@ -63,7 +63,7 @@ namespace Mono.Addins.Setup
 				// With namespace "App", "Foo" becomes "App.Foo". "::Foo" is kept as is, and so is
 				// every id when no namespace is set.
 				string id = (addin.StartsWith ("::") || ApplicationNamespace == null) ? addin : ApplicationNamespace + "." + addin;
-				if (!Addin.IsValidId(id))
+				if (!AddinExtensions.IsValidId (id))
 					return null;
 				return id;
 			}

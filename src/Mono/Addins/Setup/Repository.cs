@@ -9,8 +9,17 @@ namespace Mono.Addins.Setup
     /// Serializable list of add-in entries and linked repositories, where every item records the
     /// repository that owns it.
     /// </summary>
-    class Repository
+    public class Repository
     {
+		/// <summary>
+		/// The name given to rep-build, kept in the index.
+		/// </summary>
+		[XmlAttribute ("name")]
+		public string Name {
+			get { return GetName (); }
+			set { SetName (value); }
+		}
+
 	    /// <summary>
 	    /// XmlSerializer fills this getter-only list by calling Add, so it is created lazily and
 	    /// never returns null.
@@ -125,7 +134,7 @@ namespace App.Core
 {
 	using Mono.Addins.Setup;
 
-	class RepositoryItemList: System.Collections.CollectionBase
+	public class RepositoryItemList: System.Collections.CollectionBase
 	{
 		readonly Repository parent;
 		

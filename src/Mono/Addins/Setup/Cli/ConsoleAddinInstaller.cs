@@ -32,7 +32,7 @@ namespace Mono.Addins.Setup.Cli
 		{
 			// An empty message prints nothing. Null prints the default text.
 			if (logLevel > 0 && message != string.Empty)
-				Console.WriteLine (message ?? Mono.Addins.Setup.Properties.Resources.ConsoleAdditionalExtensionsAreRequiredToPerformThisOperation ());
+				Console.WriteLine (message ?? Mono.Addins.Setup.Properties.Resources.ConsoleAdditionalExtensionsAreRequiredToPerformThisOperation);
 				
 			ConsoleProgressStatusListener monitor = new ConsoleProgressStatusListener (logLevel);
 
@@ -43,6 +43,7 @@ namespace Mono.Addins.Setup.Cli
 			string nfound;
 			do {
 				nfound = null;
+				packagesToInstall.Clear ();
 				foreach (string addin in addins) {
 					Package p = Package.From (addin, service);
 					if (p == null) {
@@ -56,13 +57,13 @@ namespace Mono.Addins.Setup.Cli
 				// At most one refresh happens. A second miss after it throws.
 				if (nfound != null) {
 					if (repoUpdated)
-						throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinNotFoundInTheRegisteredRepositories (), nfound));
+						throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinNotFoundInTheRegisteredRepositories, nfound));
 						
 					// Without prompting, the repositories are refreshed without asking.
 					if (userPrompt) {
-						Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleRepositoryIndicesMayBeOutdated (), nfound);
-						if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleDoYouWontToUpdateThemNow ()))
-							throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinNotFoundInTheRegisteredRepositories (), nfound));
+						Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleRepositoryIndicesMayBeOutdated, nfound);
+						if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleDoYouWontToUpdateThemNow))
+							throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinNotFoundInTheRegisteredRepositories, nfound));
 					}
 					service.Repositories.UpdateAllRepositories (monitor);
 					repoUpdated = true;
@@ -77,7 +78,7 @@ namespace Mono.Addins.Setup.Cli
 			int initialCount = packagesToInstall.Count;
 			
 			if (!service.ResolveDependencies (monitor, packagesToInstall, out pinst, out unresolved))
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallNotAllDependenciesCouldBeResolved ());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallNotAllDependenciesCouldBeResolved);
 			
 			if (logLevel > 0) {
 				bool separate = false;
@@ -85,7 +86,7 @@ namespace Mono.Addins.Setup.Cli
 					// The list is shown only when dependencies were added or add-ins must be
 					// removed. Installing exactly what was asked goes ahead without confirmation.
 					if (packagesToInstall.Count != initialCount || pinst.Count != 0) {
-						Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingPackagesWillBeInstalled ());
+						Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingPackagesWillBeInstalled);
 						foreach (Package p in packagesToInstall) {
 							Console.WriteLine (" - " + p.Name);
 						}
@@ -94,7 +95,7 @@ namespace Mono.Addins.Setup.Cli
 				}
 				
 				if (userPrompt && pinst.Count > 0) {
-					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsNeedToBeUninstalled ());
+					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsNeedToBeUninstalled);
 					foreach (Package p in pinst) {
 						Console.WriteLine (" - " + p.Name);
 					}
@@ -103,14 +104,14 @@ namespace Mono.Addins.Setup.Cli
 				
 				if (separate) {
 					Console.WriteLine ();
-					if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleDoYouWantToContinueWithTheInstallation ()))
+					if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleDoYouWantToContinueWithTheInstallation))
 						throw new CancelInstallException ();
 				}
 			}
 			
 			// A failed install is reported but not thrown, unlike the earlier failures.
 			if (!service.Install (monitor, packagesToInstall)) {
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstallOperationFailed ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstallOperationFailed);
 			}
 		}
 		
@@ -122,11 +123,11 @@ namespace Mono.Addins.Setup.Cli
 		{
 			string op;
 			do {
-				Console.Write (message + Mono.Addins.Setup.Properties.Resources.ConsoleDefaultYes ());
+				Console.Write (message + Mono.Addins.Setup.Properties.Resources.ConsoleDefaultYes);
 				op = Console.ReadLine ();
-				if (op.Length > 0 && op.ToLower () == Mono.Addins.Setup.Properties.Resources.ConsoleLowerNo ())
+				if (op.Length > 0 && op.ToLower () == Mono.Addins.Setup.Properties.Resources.ConsoleLowerNo)
 					return false;
-			} while (op.Length > 0 && op.ToLower () != Mono.Addins.Setup.Properties.Resources.ConsoleLowerYes ());
+			} while (op.Length > 0 && op.ToLower () != Mono.Addins.Setup.Properties.Resources.ConsoleLowerYes);
 			return true;
 		}
 	}

@@ -114,7 +114,7 @@ namespace Mono.Addins.Setup.Cli
 			var entries = service.Repositories.GetAvailableAddin (id, version).ToList ();
 			
 			if (!entries.Any ())
-				throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotAvailableForInstall (), file));
+				throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotAvailableForInstall, file));
 			
 			// The last entry returned is taken as the one whose Id the kept entries must equal.
 			AddinRepositoryEntry last = entries.Last ();
@@ -157,14 +157,14 @@ namespace Mono.Addins.Setup.Cli
 			DependencyCollection unresolved;
 			
 			if (!service.ResolveDependencies (ProgressStatusListener, packages, out toUninstall, out unresolved))
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallNotAllDependenciesCouldBeResolved ());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallNotAllDependenciesCouldBeResolved);
 				
 			bool printedSomething = false;
 			if (autoUpgrade) {
 				// A changed package count means dependency resolution added packages. The list is
 				// shown only then, or when add-ins must be removed first.
 				if (packages.Count != packagesBeforeResolution || toUninstall.Count != 0) {
-					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingPackagesWillBeInstalled ());
+					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingPackagesWillBeInstalled);
 					foreach (Package p in packages)
 						Console.WriteLine (" - " + p.Name);
 					printedSomething = true;
@@ -172,7 +172,7 @@ namespace Mono.Addins.Setup.Cli
 			}
 			
 			if (autoUpgrade && toUninstall.Count != 0) {
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsNeedToBeUninstalled ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsNeedToBeUninstalled);
 				foreach (Package p in toUninstall)
 					Console.WriteLine (" - " + p.Name);
 				printedSomething = true;
@@ -180,11 +180,11 @@ namespace Mono.Addins.Setup.Cli
 
 			// The prompt appears only if something was printed. With "-y", or when nothing
 			// changes, installation proceeds without asking.
-			if (printedSomething && !Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue ()))
+			if (printedSomething && !Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue))
 				return;
 
 			if (!service.Install (ProgressStatusListener, packages)) {
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstallOperationFailed ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstallOperationFailed);
 			}
 		}
 
@@ -202,7 +202,7 @@ namespace Mono.Addins.Setup.Cli
 			var properAddins = addins.Where(f => f != "-y").ToArray ();
 			
 			if (!properAddins.Any ())
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallTheAddinOrListOfAddinsAreRequired ());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallTheAddinOrListOfAddinsAreRequired);
 
 			HashSet<Addin> selectedAddins = new HashSet<Addin> ();
 			
@@ -211,9 +211,9 @@ namespace Mono.Addins.Setup.Cli
 			foreach (string c in properAddins) {
 				Addin addin = service.Registry.GetAddin (GetFullAddinId (c));
 				if (addin == null)
-					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotInstalled (), c));
+					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotInstalled, c));
 				else if (!addin.Description.CanUninstall)
-					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsProtectedAndCantBeUninstalled (), c));
+					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsProtectedAndCantBeUninstalled, c));
 				selectedAddins.Add (addin);
 			}
 			
@@ -226,19 +226,19 @@ namespace Mono.Addins.Setup.Cli
 				// confirmation is asked.
 				deps.ExceptWith (selectedAddins);
 				if (deps.Any ()) {
-					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeUninstalled ());
+					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeUninstalled);
 					foreach (Addin ad in selectedAddins)
 						Console.WriteLine (" - " + ad.Id);
-					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingRelatedAddinsWillBeUninstalled ());
+					Console.WriteLine (Mono.Addins.Setup.Properties.Resources.Console_ThereAreOtherAddinsThatDependOnThePreviousOnesWhichWillAlsoBeUninstalled);
 					foreach (Addin ad in deps)
 						Console.WriteLine (" - " + ad.Id);
 				
-					if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue ()))
+					if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue))
 						return;
 				}
 			}
 
-			service.Uninstall (ProgressStatusListener, properAddins);
+			service.Uninstall (ProgressStatusListener, selectedAddins.Select (a => a.Id));
 		}
 		
 		void Enable (string[] addins)
@@ -263,7 +263,7 @@ namespace Mono.Addins.Setup.Cli
 			foreach (string c in properAddins) {
 				Addin addin = service.Registry.GetAddin (GetFullAddinId (c));
 				if (addin == null)
-					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotInstalled (), c));
+					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallTheAddinIsNotInstalled, c));
 				
 				// addinsToChange holds the add-ins currently enabled and changedAddins those
 				// currently disabled. For enable the second set is switched, and for disable the
@@ -276,7 +276,7 @@ namespace Mono.Addins.Setup.Cli
 
 			if (autoYes) {
 				if ((enable && addinsToChange.Any()) || (!enable && changedAddins.Any())) {
-					Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsAreAlreadyEnabledAndWillBeSkipped() : Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsAreAlreadyDisabledAndWillBeSkipped());
+					Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsAreAlreadyEnabledAndWillBeSkipped : Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsAreAlreadyDisabledAndWillBeSkipped);
 					foreach (Addin addin in (enable ? addinsToChange : changedAddins))
 						Console.WriteLine (" - " + addin.Id);
 					// If every named add-in is already in the requested state, the command stops
@@ -292,14 +292,14 @@ namespace Mono.Addins.Setup.Cli
 					var extraChangedAddins = chd.Where(a => !ids.Contains (a.Id)).ToArray ();
 
 					if (extraChangedAddins.Any ()) {
-						Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeEnabled() : Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeDisabled());
+						Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeEnabled : Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingAddinsWillBeDisabled);
 						foreach (string id in ids)
 							Console.WriteLine (" - " + id);
-						Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingRelatedAddinsWillBeEnabled() : Mono.Addins.Setup.Properties.Resources.ConsoleTheFollowingRelatedAddinsWillBeDisabled());
+						Console.WriteLine (enable ? Mono.Addins.Setup.Properties.Resources.Console_ThereAreOtherAddinsThatDependOnThePreviousOnesWhichWillAlsoBeEnabled : Mono.Addins.Setup.Properties.Resources.Console_ThereAreOtherAddinsThatDependOnThePreviousOnesWhichWillAlsoBeDisabled);
 						foreach (Addin addin in extraChangedAddins)
 							Console.WriteLine (" - " + addin.Id);
 						
-						if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue ()))
+						if (!Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleAreYouSureYouWantToContinue))
 							return;
 					}
 				}
@@ -352,14 +352,14 @@ namespace Mono.Addins.Setup.Cli
 		void ListInstalled (string[] args)
 		{
 			bool showAll = HasOption("a");
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstalledAddins ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleInstalledAddins);
 			ArrayList list = new ArrayList ();
 			list.AddRange (service.Registry.GetAddins ());
 			if (HasOption("r"))
 				list.AddRange (service.Registry.GetAddinRoots ());
 			foreach (Addin ainfo in list) {
 				if (showAll || !IsInNamespace (ainfo)) {
-					Console.Write (" - {0}{1},{2}", !ainfo.Enabled? Mono.Addins.Setup.Properties.Resources.ConsoleDisabled(): string.Empty, ainfo.Name, ainfo.Version);
+					Console.Write (" - {0}{1},{2}", !ainfo.Enabled? Mono.Addins.Setup.Properties.Resources.ConsoleDisabled: string.Empty, ainfo.Name, ainfo.Version);
 					if (showAll)
 						Console.Write (" (" + ainfo.AddinFile + ")");
 					Console.WriteLine ();
@@ -371,7 +371,7 @@ namespace Mono.Addins.Setup.Cli
 		{
 			bool showAll = HasOption("a");
 			
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleAvailableAddins ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleAvailableAddins);
 			var addins = service.Repositories.GetAvailableAddins();
 			foreach (AddinEntry ia in addins) {
 				if (showAll || !IsInNamespace (ia.Addin))
@@ -383,15 +383,15 @@ namespace Mono.Addins.Setup.Cli
 		{
 			bool showAll = HasOption("a");
 			
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleLookingForUpdates ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleLookingForUpdates);
 			service.Repositories.UpdateAllRepositories (ProgressStatusListener);
 
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleAvailableAddinUpdates ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleAvailableAddinUpdates);
 			AddinRepositoryEntry[] updates = service.Repositories.GetAvailableUpdates(RepositorySearchFlags.LatestVersionsOnly);
 			
 			bool foundUpdates = false;
 			foreach (AddinEntry ia in updates) {
-				Addin laddin = service.Registry.GetAddin (ia.Addin.Id);
+				Addin laddin = service.Registry.GetAddin (Addin.GetIdName (ia.Addin.Id));
 				if (laddin == null)
 					continue;
 				if (showAll || !IsInNamespace (laddin)) {
@@ -401,14 +401,14 @@ namespace Mono.Addins.Setup.Cli
 			}
 			
 			if (!foundUpdates)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoUpdatesFound ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoUpdatesFound);
 		}
 		
 		void Update (string[] args)
 		{
 			bool showAll = HasOption("a");
 			
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleLookingForUpdates ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleLookingForUpdates);
 			service.Repositories.UpdateAllRepositories (ProgressStatusListener);
 			
 			PackageCollection updates = new PackageCollection ();
@@ -416,7 +416,7 @@ namespace Mono.Addins.Setup.Cli
 			AddinRepositoryEntry[] ups = service.Repositories.GetAvailableUpdates(RepositorySearchFlags.LatestVersionsOnly);
 			PackageCollection packs = PackageCollection.FromRepositories (ups, service);
 			foreach (Package p in packs) {
-				Addin laddin = service.Registry.GetAddin (p.Id);
+				Addin laddin = service.Registry.GetAddin (Addin.GetIdName (p.Id));
 				// Updates for add-ins that are not installed locally are ignored.
 				if (laddin == null)
 					continue;
@@ -431,7 +431,7 @@ namespace Mono.Addins.Setup.Cli
 				Install (updates, true);
 			}
 			else
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoUpdatesFound ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoUpdatesFound);
 		}
 		
 		void UpdateRepositories (string[] args)
@@ -492,7 +492,7 @@ namespace Mono.Addins.Setup.Cli
 			// made only of digits is therefore never matched against names or addresses.
 			if (int.TryParse (repo, out i)) {
 				if (i < 0 || i >= repos.Length)
-					throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallInvalidRepositoryNumber());
+					throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallInvalidRepositoryNumber);
 				return repos [i].ConnectionSettings.Address;
 			}
 
@@ -510,9 +510,9 @@ namespace Mono.Addins.Setup.Cli
 					return repository.ConnectionSettings.Address;
 			}
 			catch (InvalidOperationException) {
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallMoreThanOneRepositoryWasFound());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallMoreThanOneRepositoryWasFound);
 			}
-			throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallRepositoryNotRegistered());
+			throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallRepositoryNotRegistered);
 		}
 
 		void RemoveRepository (string[] args)
@@ -521,7 +521,7 @@ namespace Mono.Addins.Setup.Cli
 			{
 				// With no arguments, all repositories are removed, but only after the user
 				// confirms.
-				if (Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleWantToDeleteAllTheRepositories ()))
+				if (Confirm (Mono.Addins.Setup.Properties.Resources.ConsoleWantToDeleteAllTheRepositories))
 				{
 					AddinRepository[] repos = service.Repositories.GetRepositories ();
 					args = repos.Select (AsRepoUrl).ToArray ();
@@ -558,11 +558,11 @@ namespace Mono.Addins.Setup.Cli
 		{
 			AddinRepository[] repos = ReloadRepositories();
 			if (repos.Length == 0) {
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoRepositoriesHaveBeenRegistered ());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleNoRepositoriesHaveBeenRegistered);
 				return;
 			}
 			int i = 0;
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleRegisteredRepositories ());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.ConsoleRegisteredRepositories);
 			foreach (AddinRepository repo in repos) {
 				// The cast requires every registered repository to be a RepositoryRecord, or it
 				// throws InvalidCastException.
@@ -570,7 +570,7 @@ namespace Mono.Addins.Setup.Cli
 				string si = i.ToString ();
 				Console.Write (si + ") ");
 				if (!rrepo.Enabled)
-					Console.Write (Mono.Addins.Setup.Properties.Resources.ConsoleDisabled ());
+					Console.Write (Mono.Addins.Setup.Properties.Resources.ConsoleDisabled);
 				Console.WriteLine (rrepo.Title);
 				if (rrepo.Title != rrepo.ConnectionSettings.Address)
 					Console.WriteLine (new string (' ', si.Length + 2) + rrepo.ConnectionSettings.Address);
@@ -589,7 +589,7 @@ namespace Mono.Addins.Setup.Cli
 			string repo = GetRepositoryUrl (argumments[0]);
 			int index;
 			if (!int.TryParse (argumments[1], out index))
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallInvalidReorderCommand());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallInvalidReorderCommand);
 
 			AddinRepository[] rs = service.Repositories.GetRepositories ();
 			int orig = -1;
@@ -617,7 +617,7 @@ namespace Mono.Addins.Setup.Cli
 		void BuildRepository (string[] args)
 		{
 			if (args.Length < 1) {
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallDirectoryNameIsRequired());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallDirectoryNameIsRequired);
 			}
 			
 			service.BuildRepository (ProgressStatusListener, args[0], GetOption ("n", null));
@@ -626,7 +626,7 @@ namespace Mono.Addins.Setup.Cli
 		void BuildPackage (string[] args)
 		{
 			if (args.Length < 1) {
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameIsRequired());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameIsRequired);
 			}
 			
 			// The output directory defaults to the current directory when "d" is not given.
@@ -636,7 +636,7 @@ namespace Mono.Addins.Setup.Cli
 		void PrintLibraries (string[] args)
 		{
 			if (GetArguments().Length < 1) {
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallAddinIdIsRequired());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallAddinIdIsRequired);
 			}
 			bool withRef = HasOption ("r");
 			
@@ -685,7 +685,7 @@ namespace Mono.Addins.Setup.Cli
 		void DumpRegistry (string [] args)
 		{
 			if (args.Length < 1) {
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameIsRequired());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameIsRequired);
 			}
 			
 			service.Registry.DumpFile (args[0]);
@@ -711,13 +711,13 @@ namespace Mono.Addins.Setup.Cli
 						ainfo = ai.Description;
 				}
 				if (ainfo == null)
-					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallAddinNotFound (), args [0]));
+					throw new InstallException (string.Format (Mono.Addins.Setup.Properties.Resources.InstallAddinNotFound, args [0]));
 				addins.Add (ainfo);
 			}
 			for (int n=1; n<args.Length; n++) {
 				string arg = args [n];
 				if (arg == "--all")
-					throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallAllNeedsToBeTheFirstParameter());
+					throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallAllNeedsToBeTheFirstParameter);
 				
 				if (gettingNs) {
 					namespaces.Add (arg);
@@ -752,7 +752,7 @@ namespace Mono.Addins.Setup.Cli
 			}
 
 			if (addins.Count == 0)
-				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameOrAddinIdIsRequired ());
+				throw new InstallException (Mono.Addins.Setup.Properties.Resources.InstallFileNameOrAddinIdIsRequired);
 
 			if (xmlFormat) {
 				XmlTextWriter w = new XmlTextWriter (Console.Out);
@@ -775,41 +775,41 @@ namespace Mono.Addins.Setup.Cli
 		void PrintAddinInfoXml (XmlWriter w, AddinDescription info)
 		{
 			XmlDocument doc = info.SaveToXml ();
-			doc.Save (w);
+			doc.DocumentElement.WriteTo (w);
 		}
 		
 		void PrintAddinInfo (AddinDescription info)
 		{
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinAddinHeader());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinAddinHeader);
 			Console.WriteLine ();
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinName(), info.Name);
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinId(), info.LocalId);
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinName, info.Name);
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinId, info.LocalId);
 			if (info.Namespace.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinNamespace(), info.Namespace);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinNamespace, info.Namespace);
 			// Write keeps the compatible version, if any, on the same line as the version.
-			Console.Write (Mono.Addins.Setup.Properties.Resources.PrintAddinVersion(), info.Version);
+			Console.Write (Mono.Addins.Setup.Properties.Resources.PrintAddinVersion, info.Version);
 			if (info.CompatVersion.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCompatibleWith(), info.CompatVersion);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCompatibleWith, info.CompatVersion);
 			else
 				Console.WriteLine ();
 			if (info.AddinFile.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinFile(), info.AddinFile);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinFile, info.AddinFile);
 			if (info.Author.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinAuthor(), info.Author);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinAuthor, info.Author);
 			if (info.Category.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCategory(), info.Category);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCategory, info.Category);
 			if (info.Copyright.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCopyright(), info.Copyright);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinCopyright, info.Copyright);
 			if (info.Url.Length > 0)
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinUrl(), info.Url);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinUrl, info.Url);
 			if (info.Description.Length > 0) {
 				Console.WriteLine ();
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinDescription(), info.Description);
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinDescription, info.Description);
 			}
 			
 			if (info.ExtensionPoints.Count > 0) {
 				Console.WriteLine ();
-				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinExtenstionPoints());
+				Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintAddinExtenstionPoints);
 				
 				foreach (ExtensionPoint ep in info.ExtensionPoints)
 					PrintExtensionPoint (info, ep);
@@ -819,7 +819,7 @@ namespace Mono.Addins.Setup.Cli
 		void PrintExtensionPoint (AddinDescription info, ExtensionPoint ep)
 		{
 			Console.WriteLine ();
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintExtensionPointExtensionPoint(), ep.Path);
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintExtensionPointExtensionPoint, ep.Path);
 			if (ep.Description.Length > 0)
 				Console.WriteLine (ep.Description);
 			
@@ -827,7 +827,7 @@ namespace Mono.Addins.Setup.Cli
 			Hashtable typeIds = new Hashtable ();
 			
 			Console.WriteLine ();
-			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintExtensionPointExtensionNodes());
+			Console.WriteLine (Mono.Addins.Setup.Properties.Resources.PrintExtensionPointExtensionNodes);
 			
 			AddExtensionNodes (info, ep.NodeSet, allTypes, new Hashtable ());
 			string tab = "  ";
@@ -847,16 +847,16 @@ namespace Mono.Addins.Setup.Cli
 				
 				string ntab = tab + "    ";
 				if (nt.Attributes.Count > 0) {
-					Console.WriteLine (ntab + Mono.Addins.Setup.Properties.Resources.PrintExtensionPointAttributes());
+					Console.WriteLine (ntab + Mono.Addins.Setup.Properties.Resources.PrintExtensionPointAttributes);
 					foreach (NodeTypeAttribute at in nt.Attributes) {
-						string req = at.Required ? Mono.Addins.Setup.Properties.Resources.PrintExtensionPointRequired() : string.Empty;
+						string req = at.Required ? Mono.Addins.Setup.Properties.Resources.PrintExtensionPointRequired : string.Empty;
 						Console.WriteLine ("{0}  {1} ({2}): {3}{4}", ntab, at.Name, at.Type, at.Description, req);
 					}
 				}
 				
 				if (nt.NodeTypes.Count > 0 || nt.NodeSets.Count > 0)
 				{
-					Console.WriteLine (ntab + Mono.Addins.Setup.Properties.Resources.PrintExtensionPointChildNodes());
+					Console.WriteLine (ntab + Mono.Addins.Setup.Properties.Resources.PrintExtensionPointChildNodes);
 					ArrayList types = new ArrayList ();
 					AddExtensionNodes (info, nt, types, new Hashtable ());
 					allTypes.AddRange (types);
@@ -895,10 +895,10 @@ namespace Mono.Addins.Setup.Cli
 		bool Confirm (string desc)
 		{
 			Console.WriteLine ();
-			Console.Write (desc + Mono.Addins.Setup.Properties.Resources.ConsoleDefaultNo());
+			Console.Write (desc + Mono.Addins.Setup.Properties.Resources.ConsoleDefaultNo);
 			string ret = Console.ReadLine ();
 			// Only the exact yes strings count. An empty line, or null at end of input, means no.
-			return ret == Mono.Addins.Setup.Properties.Resources.ConsoleLowerYes() || ret == Mono.Addins.Setup.Properties.Resources.ConsoleUpperYes();
+			return ret == Mono.Addins.Setup.Properties.Resources.ConsoleLowerYes || ret == Mono.Addins.Setup.Properties.Resources.ConsoleUpperYes;
 		}
 		
 		static string AsRepoUrl (AddinRepository r)

@@ -1,0 +1,9 @@
+namespace Mono.Addins
+{
+	/// <summary>
+	/// Progress of a download, handed to the repository downloaders.
+	/// </summary>
+	public interface IProgressMonitor: IProgressStatus
+	{
+	}
+}
