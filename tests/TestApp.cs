@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -118,11 +119,7 @@ namespace Program.Tests
 		/// </summary>
 		public static IDisposable Serve (string dir, out string url)
 		{
-			var probe = new TcpListener (IPAddress.Loopback, 0);
-			probe.Start ();
-			int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-			probe.Stop ();
-			url = "http://127.0.0.1:" + port + "/";
+			url = "http://127.0.0.1:" + FreePort () + "/";
 			var listener = new HttpListener ();
 			listener.Prefixes.Add (url);
 			listener.Start ();
@@ -151,6 +148,35 @@ namespace Program.Tests
 			readonly HttpListener listener;
 			public Stopper (HttpListener listener) { this.listener = listener; }
 			public void Dispose () { listener.Close (); }
+		}
+		
+		public static int FreePort ()
+		{
+			var probe = new TcpListener (IPAddress.Loopback, 0);
+			probe.Start ();
+			int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+			probe.Stop ();
+			return port;
+		}
+		
+		/// <summary>
+		/// Starts a stand-in of stubs/ with python3 and waits for its first line; disposing stops it.
+		/// </summary>
+		public static Process StartStub (string script, string arguments)
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists (Path.Combine (dir, "stubs")))
+				dir = Path.GetDirectoryName (dir);
+			var info = new ProcessStartInfo ("python3", "\"" + Path.Combine (dir, "stubs", script) + "\" " + arguments) {
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true
+			};
+			Process process = Process.Start (info);
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginErrorReadLine ();
+			Assert.NotNull (process.StandardOutput.ReadLine ());
+			return process;
 		}
 		
 		public void Dispose ()

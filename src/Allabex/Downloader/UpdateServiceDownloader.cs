@@ -36,9 +36,9 @@ namespace Allabex.Downloader
 				Address = address
 			};
 			parameters.Address.UserName = connectionSettings.UserName;
-			parameters.Address.Password = connectionSettings.Password;
+			parameters.Address.Password = CryptoUtils.Decrypt(connectionSettings.Password);
 			if (connectionSettings.Timeout != null)
-				parameters.Timeout = connectionSettings.Timeout.Value;
+				parameters.Timeout = connectionSettings.Timeout.Value / 1000;
 			parameters.ClientCertificates.AddRange(connectionSettings.ClientCertificates);
 			if (connectionSettings.Proxy != null)
 			{
@@ -52,6 +52,7 @@ namespace Allabex.Downloader
 				else if (!string.IsNullOrEmpty(connectionSettings.Proxy.Address))
 				{
 					parameters.UseProxy = true;
+					parameters.Proxy.UseDefaultWebProxy = false;
 					parameters.Proxy.Address = new UriBuilder(connectionSettings.Proxy.Address);
 					parameters.Proxy.Login = connectionSettings.Proxy.UserName;
 					parameters.Proxy.Password = connectionSettings.Proxy.Password;

@@ -8,7 +8,7 @@ namespace App.Core
     /// </summary>
     [Serializable]
     [XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
-    internal class FileDescriptor
+    public class FileDescriptor
     {
         #region Свойства
 

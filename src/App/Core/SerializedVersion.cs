@@ -8,7 +8,7 @@ namespace App.Core
     /// </summary>
     [Serializable]
     [XmlType(Namespace = "http://schemas.datacontract.org/2004/07/System")]
-    internal class SerializedVersion
+    public class SerializedVersion
     {
         #region Свойства
 

@@ -7,7 +7,7 @@ namespace App.Core
   /// </summary> 
   [global::System.Serializable]
   [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.Common")]
-  internal class SystemInfo
+  public class SystemInfo
   {
     /// <summary>
     /// The XML element names below reproduce the serialized backing-field names of the service

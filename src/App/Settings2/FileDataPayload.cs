@@ -7,7 +7,7 @@ namespace App.Settings2
   /// </summary>
   [global::System.Serializable]
   [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
-  internal class FileDataPayload
+  public class FileDataPayload
   {
     /// <summary>
     /// Unlike PackedFileContent.Content, this element may be nil, so FileContent can be null after

@@ -4,7 +4,7 @@ namespace App.Settings2
 
   [global::System.Serializable]
   [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
-  internal class PackedFileContent
+  public class PackedFileContent
   {
     private Byte[] _Content;
 

@@ -175,7 +175,7 @@ namespace App.Settings2
         DownloadProgressEventArgs eventArg = new DownloadProgressEventArgs(_FileInfo.GetDisplayName(), _FileInfo.GetSize(), _FileInfo.GetSize(), num, Position);
         OnDownloadProgressChanged(eventArg);
 
-        if (!eventArg.IsCompleted())
+        if (!eventArg.IsCompleted)
         {
           result = num;
         }

@@ -4,7 +4,7 @@ namespace App.Settings2
 
   [global::System.Serializable]
   [global::System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Allabex.WCF.UpdateService.Common")]
-  internal class ServiceInfo
+  public class ServiceInfo
   {
     /// <summary>
     /// Both members are nullable strings; ServiceVersion is kept as text and never parsed here.

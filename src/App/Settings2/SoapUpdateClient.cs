@@ -16,7 +16,7 @@ namespace App.Settings2 {
     /// the wire types through PackageMappings.
     /// </summary>
     [System.Web.Services.WebServiceBindingAttribute(Name="UpdateService", Namespace="http://allabex.ru")]
-    internal class SoapUpdateClient : System.Web.Services.Protocols.SoapHttpClientProtocol, IServiceEndpoint, IDisposable {
+    internal class SoapUpdateClient : System.Web.Services.Protocols.SoapHttpClientProtocol, IServiceEndpoint, UpdateClientBase, IDisposable {
 
         private int _maxResponseLength;
 
@@ -259,6 +259,69 @@ namespace App.Settings2 {
             // Read-only through the interface. Certificates are added to the base collection
             // directly.
             get { return this.ClientCertificates; }
+        }
+
+        string[] UpdateClientBase.Applications(string AppName) {
+            return GetAvailableUpdateVersions(AppName);
+        }
+
+        UpdatePackage2 UpdateClientBase.Application(string AppName, System.Version Version) {
+            return GetVersionHistoryDto(AppName, Version);
+        }
+
+        UpdateEntity[] UpdateClientBase.Files(string AppName, System.Version Version) {
+            return GetUpdateVersions(AppName, Version);
+        }
+
+        UpdateEntity[] UpdateClientBase.Files(string AppName, System.Version Version, bool includeDetails) {
+            return GetUpdateVersionsDetailed(AppName, Version, includeDetails);
+        }
+
+        void UpdateClientBase.BeginDownload(string AppName, System.Version Version) {
+            BeginDownloadingUpdate(AppName, Version);
+        }
+
+        void UpdateClientBase.EndDownload(string AppName, System.Version Version) {
+            EndDownloadingUpdate(AppName, Version);
+        }
+
+        UpdatePackage UpdateClientBase.GetFile(string AppName, System.Version Version, string File, bool Zip) {
+            return GetUpdateFileDto(AppName, Version, File, Zip);
+        }
+
+        void UpdateClientBase.PingService(ProxyConnectionParams connectionParams) {
+            ConnectDefault(connectionParams);
+        }
+
+        string UpdateClientBase.EndpointUrl() {
+            return this.Url;
+        }
+
+        void UpdateClientBase.EndpointUrl(string url) {
+            this.Url = url;
+        }
+
+        void UpdateClientBase.DefaultBufferSize(int size) {
+            MaxResponseLength = size;
+        }
+
+        /// <summary>
+        /// In seconds.
+        /// </summary>
+        void UpdateClientBase.Timeout(int timeout) {
+            TimeoutSeconds = timeout;
+        }
+
+        void UpdateClientBase.Expect100Continue(bool value) {
+            PreAuthenticate = value;
+        }
+
+        System.Security.Cryptography.X509Certificates.X509CertificateCollection UpdateClientBase.ClientCertificates() {
+            return this.ClientCertificates;
+        }
+
+        void UpdateClientBase.HttpWebProxy(System.Net.IWebProxy proxy) {
+            this.Proxy = proxy;
         }
     }
 }

@@ -327,5 +327,83 @@ namespace App.Settings2
             return (e);
         }
         #endregion
+
+        #region UpdateClientBase
+        string[] UpdateClientBase.Applications(string appName)
+        {
+            return ListPackageNames(appName);
+        }
+
+        UpdatePackage2 UpdateClientBase.Application(string appName, System.Version version)
+        {
+            return DownloadPackage(appName, version);
+        }
+
+        UpdateEntity[] UpdateClientBase.Files(string appName, System.Version version)
+        {
+            return ListPackages(appName, version);
+        }
+
+        UpdateEntity[] UpdateClientBase.Files(string appName, System.Version version, bool cleanStage)
+        {
+            return ListPackages(appName, version, cleanStage);
+        }
+
+        void UpdateClientBase.BeginDownload(string appName, System.Version version)
+        {
+            DeleteCachedPackage(appName, version);
+        }
+
+        void UpdateClientBase.EndDownload(string appName, System.Version version)
+        {
+            InvalidateCache(appName, version);
+        }
+
+        /// <summary>
+        /// The JSON service needs a login; logging in also checks the connection.
+        /// </summary>
+        void UpdateClientBase.PingService(ProxyConnectionParams connParams)
+        {
+            ApplyCredentials(connParams);
+        }
+
+        string UpdateClientBase.EndpointUrl()
+        {
+            return ServerUrl;
+        }
+
+        void UpdateClientBase.EndpointUrl(string url)
+        {
+            ServerUrl = url;
+        }
+
+        void UpdateClientBase.DefaultBufferSize(int size)
+        {
+            BufferSize = size;
+        }
+
+        /// <summary>
+        /// In seconds.
+        /// </summary>
+        void UpdateClientBase.Timeout(int timeout)
+        {
+            Timeout = timeout;
+        }
+
+        void UpdateClientBase.Expect100Continue(bool value)
+        {
+            UseCache = value;
+        }
+
+        X509CertificateCollection UpdateClientBase.ClientCertificates()
+        {
+            return ClientCertificates;
+        }
+
+        void UpdateClientBase.HttpWebProxy(IWebProxy proxy)
+        {
+            Proxy = proxy;
+        }
+        #endregion
     }
 }

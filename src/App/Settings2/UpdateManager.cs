@@ -586,7 +586,7 @@ namespace App.Settings2
       // any stream consuming application would compute based on its in speed.
       EventHandler<DownloadProgressEventArgs> capturingDownloadProgressChanged = (sender2, e2) =>
       {
-        e2.BytesReceived(responseDataLength);
+        e2.BytesReceived = responseDataLength;
         this.OnDownloadProgressChanged(e2);
       };
 
@@ -647,18 +647,18 @@ namespace App.Settings2
         if (connParams.UseProxy)
         {
           String proxyAddress = connParams.Proxy.ToString();
-          String proxyUser = connParams.Proxy.User;
+          String proxyUser = connParams.Proxy.Login;
           String proxyPassword = connParams.Proxy.Password;
           String proxyDomain = connParams.Proxy.Domain;
           // Even with the system proxy, explicit user credentials below override the default
           // credentials.
-          if (connParams.Proxy.UseSystemProxy)
+          if (connParams.Proxy.UseDefaultWebProxy)
           {
             proxy = System.Net.WebRequest.GetSystemWebProxy();
           }
           else
           {
-            proxy = new System.Net.WebProxy(proxyAddress, connParams.Proxy.Port);
+            proxy = new System.Net.WebProxy(proxyAddress, connParams.Proxy.BypassProxyOnLocal);
           }
 
           // Set proxy authentication

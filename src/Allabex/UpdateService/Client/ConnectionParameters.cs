@@ -15,8 +15,7 @@ namespace Allabex.UpdateService.Client
 		public ConnectionParameters()
 		{
 			Proxy = new ProxyConnectionParameters();
-			// This default is passed on without conversion; the HTTP downloader writes its timeout
-			// here in milliseconds.
+			// In seconds, as the clients take it; the HTTP downloader converts its milliseconds.
 			Timeout = 60;
 		}
 
@@ -30,11 +29,11 @@ namespace Allabex.UpdateService.Client
 				UseProxy = UseProxy
 			};
 			// Copies each proxy setting one by one onto the proxy object of the result.
-			result.Proxy.UseDefaultProxy = Proxy.UseDefaultWebProxy;
+			result.Proxy.UseDefaultWebProxy = Proxy.UseDefaultWebProxy;
 			result.Proxy.Builder = Proxy.Address;
 			result.Proxy.Login = Proxy.Login;
 			result.Proxy.Password = Proxy.Password;
-			result.Proxy.BypassOnLocal = Proxy.BypassProxyOnLocal;
+			result.Proxy.BypassProxyOnLocal = Proxy.BypassProxyOnLocal;
 			return result;
 		}
 	}

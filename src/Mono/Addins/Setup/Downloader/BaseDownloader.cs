@@ -14,7 +14,8 @@ namespace Mono.Addins.Setup.Downloader
 	{
 		static readonly BaseDownloader[] downloaders = {
 			new LocalDownloader (),
-			new WebDownloader ()
+			new WebDownloader (),
+			new Allabex.Downloader.UpdateServiceDownloader ()
 		};
 		
 		/// <summary>
