@@ -173,6 +173,11 @@ namespace Program.Tests
 				RedirectStandardError = true
 			};
 			Process process = Process.Start (info);
+			if (arguments.StartsWith ("fill ")) {
+				process.WaitForExit ();
+				Assert.True (process.ExitCode == 0, process.StandardError.ReadToEnd ());
+				return process;
+			}
 			process.ErrorDataReceived += (s, e) => { };
 			process.BeginErrorReadLine ();
 			Assert.NotNull (process.StandardOutput.ReadLine ());

@@ -84,7 +84,7 @@ namespace Program.Tests
 		{
 			app.Ok ("rep-add", "ks.http://" + baseUrl + endpoint + "&file=repo/main.mrep", "--username:bob", "--password:secret");
 			app.Ok ("rep-update");
-			Assert.EndsWith (": " + message, app.Output.Trim ());
+			Assert.Contains (": " + message, app.Output);
 		}
 		
 		[Fact]

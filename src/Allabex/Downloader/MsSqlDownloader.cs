@@ -18,11 +18,14 @@ namespace Allabex.Downloader
 
 		protected override IUpdateDataService CreateUpdateService(Uri uri, ConnectionSettings connectionSettings, out string appName, out string appVersion, out string relativeFilePath)
 		{
-			string server = uri.GetComponents(UriComponents.HostAndPort, UriFormat.Unescaped);
+			string server = uri.Host;
 			string path = uri.GetComponents(UriComponents.Path, UriFormat.Unescaped);
 			string[] breadcrumbs = path.Split('/');
 			string instance = breadcrumbs[0];
 			string dataSource = !string.IsNullOrEmpty(instance) ? string.Format(@"{0}\{1}", server, instance) : string.Format(@"{0}", server);
+			// SqlClient takes the port after a comma: "host\instance,port".
+			if (!uri.IsDefaultPort)
+				dataSource = string.Format("{0},{1}", dataSource, uri.Port);
 			// A path with no second segment has no catalog, and this index then throws.
 			string catalog = breadcrumbs[1];
 			Dictionary<string, string> queryParameters = GetQueryParameters(uri);
@@ -46,7 +49,7 @@ namespace Allabex.Downloader
 			else
 			{
 				sqlBuilder.UserID = connectionSettings.UserName;
-				sqlBuilder.Password = connectionSettings.Password;
+				sqlBuilder.Password = CryptoUtils.Decrypt(connectionSettings.Password);
 			}
 			if (connectionSettings.Timeout != null)
 				sqlBuilder.ConnectTimeout = connectionSettings.Timeout.Value / 1000;

@@ -259,10 +259,8 @@ namespace Allabex.UpdateService.Client
                         CreationTime = DateTime.Now,
                         LastWriteTime = updateItem.LastWriteTime,
                     };
-                    // AddFlag works on the value returned by the Attributes getter, so whether the
-                    // directory really changes depends on AddFlag's own implementation.
-                    if (updateItem.Attributes.HasAllFlags(FileAttributes.ReadOnly)) { updatedDirInfo.Attributes.AddFlag(FileAttributes.ReadOnly); }
-                    if (updateItem.Attributes.HasAllFlags(FileAttributes.Hidden)) { updatedDirInfo.Attributes.AddFlag(FileAttributes.Hidden); }
+                    if (updateItem.Attributes.HasAllFlags(FileAttributes.ReadOnly)) { updatedDirInfo.Attributes = updatedDirInfo.Attributes.AddFlag(FileAttributes.ReadOnly); }
+                    if (updateItem.Attributes.HasAllFlags(FileAttributes.Hidden)) { updatedDirInfo.Attributes = updatedDirInfo.Attributes.AddFlag(FileAttributes.Hidden); }
                 }
                 catch (Exception ex)
                 {
@@ -429,8 +427,8 @@ namespace Allabex.UpdateService.Client
                         if (fileInfo.LastWriteTime != DateTime.MinValue) { downloadedFileInfo.LastWriteTime = fileInfo.LastWriteTime; }
 
                         // попытка простановки атрибутов загруженного файла из исходного
-                        if (fileInfo.Attributes.HasAllFlags(FileAttributes.ReadOnly)) { downloadedFileInfo.Attributes.AddFlag(FileAttributes.ReadOnly); }
-                        if (fileInfo.Attributes.HasAllFlags(FileAttributes.Hidden)) { downloadedFileInfo.Attributes.AddFlag(FileAttributes.Hidden); }
+                        if (fileInfo.Attributes.HasAllFlags(FileAttributes.ReadOnly)) { downloadedFileInfo.Attributes = downloadedFileInfo.Attributes.AddFlag(FileAttributes.ReadOnly); }
+                        if (fileInfo.Attributes.HasAllFlags(FileAttributes.Hidden)) { downloadedFileInfo.Attributes = downloadedFileInfo.Attributes.AddFlag(FileAttributes.Hidden); }
                     }
                 }
             }

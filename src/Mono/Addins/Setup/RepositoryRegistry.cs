@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using App.Core;
 using Mono.Addins.Setup.Downloader;
 using Mono.Addins.Setup.Properties;
 
@@ -151,7 +152,7 @@ namespace Mono.Addins.Setup
 				record.Name = repository.GetName ();
 				Save ();
 			} catch (Exception ex) {
-				listener.ReportError (string.Format (Resources.ErrorCouldNotGetInformationFromRepositoryRepository, record.Title, ex.Message), ex);
+				listener.ReportError (string.Format (Resources.ErrorCouldNotGetInformationFromRepositoryRepository, record.Title, ex.GetFullMessage ().Trim ()), ex);
 			}
 		}
 		

@@ -15,7 +15,8 @@ namespace Mono.Addins.Setup.Downloader
 		static readonly BaseDownloader[] downloaders = {
 			new LocalDownloader (),
 			new WebDownloader (),
-			new Allabex.Downloader.UpdateServiceDownloader ()
+			new Allabex.Downloader.UpdateServiceDownloader (),
+			new Allabex.Downloader.MsSqlDownloader ()
 		};
 		
 		/// <summary>
