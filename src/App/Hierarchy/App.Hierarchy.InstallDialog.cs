@@ -12,6 +12,7 @@ namespace App.Hierarchy
 
 	using App.Core;
 	using App.Settings2;
+	using Mono.Addins;
 	using Mono.Addins.Setup;
 	using API = Mono.Addins;
 	using Mono.Addins.Setup.Properties;
@@ -39,7 +40,7 @@ namespace App.Hierarchy
 		Operation operation = Operation.None;
 		DialogResult closeResult;
 		SetupService service;
-		anb progressStatus;
+		ProgressReporter progressStatus;
 		PackageCollection packages;
 		IEnumerable<string> uninstallIds;
 		IEnumerable<API.Addin> toggledAddins;
@@ -195,10 +196,10 @@ namespace App.Hierarchy
 			var sb = new StringBuilder ();
 
 			bool resolved;
-			using (var l = new anb ())
+			using (var l = new ProgressReporter ())
 			{
-				// The temporary anb only collects resolution messages. Its C() and b() lists are
-				// the ones OperationRunner reads as errors and warnings.
+				// The temporary ProgressReporter only collects resolution messages. Its GetErrors()
+				// and GetWarnings() lists are the ones OperationRunner reads as errors and warnings.
 				resolved = service.ResolveDependencies (l, packages, out toUninstall, out criticalBrokenDeps);
 
 				if (!resolved)
@@ -206,16 +207,16 @@ namespace App.Hierarchy
 					sb.Append ("<b><span style=\"color: red\">");
 					sb.Append (GuiResources.CantBeInstalledBecauseDependencyConflicts);
 					sb.Append ("</span></b>\n");
-					foreach (var m in l.C ())
+					foreach (var m in l.GetErrors ())
 					{
 						sb.Append ("<b><span style=\"color: red\">" + m + "</span></b>\n");
 					}
 					sb.Append ("\n");
 				}
 
-				if (l.b ().Count != 0)
+				if (l.GetWarnings ().Count != 0)
 				{
-					foreach (var m in l.b ())
+					foreach (var m in l.GetWarnings ())
 					{
 						sb.Append ("<b><span style=\"color: red\">" + m + "</span></b>\n");
 					}
@@ -304,7 +305,7 @@ namespace App.Hierarchy
 			sb.Append ("\n");
 			foreach (var a in addins)
 			{
-				sb.Append (a.FullName + "\n");
+				sb.Append (a.GetFullName () + "\n");
 				toUninstall.UnionWith (service.GetDependentAddins (a.Id, true));
 			}
 
@@ -320,7 +321,7 @@ namespace App.Hierarchy
 				sb.Append ("\n");
 				foreach (API.Addin a in toUninstall)
 				{
-					sb.Append (a.FullName + "\n");
+					sb.Append (a.GetFullName () + "\n");
 				}
 			}
 
@@ -346,9 +347,9 @@ namespace App.Hierarchy
 			sb.Append ("</b>\n");
 			sb.Append ("\n");
 
-			foreach (string s in service.Registry.GetPendingUninstalls)
+			foreach (string s in service.Registry.GetPendingUninstalls ())
 			{
-				sb.Append (service.Registry.GetAddin (s, true, true).FullName + "\n");
+				sb.Append (service.Registry.GetAddin (s, true, true).GetFullName () + "\n");
 				toUninstall.UnionWith (service.GetDependentAddins (s, true));
 			}
 
@@ -360,7 +361,7 @@ namespace App.Hierarchy
 				sb.Append ("\n");
 				foreach (API.Addin a in toUninstall)
 				{
-					sb.Append (a.FullName + "\n");
+					sb.Append (a.GetFullName () + "\n");
 				}
 			}
 
@@ -402,7 +403,7 @@ namespace App.Hierarchy
 				sb.Append ("\n");
 				foreach (API.Addin a in depAddins)
 				{
-					sb.Append (a.FullName + "\n");
+					sb.Append (a.GetFullName () + "\n");
 				}
 			}
 
@@ -445,7 +446,7 @@ namespace App.Hierarchy
 			// agrees.
 			if (running)
 			{
-				progressStatus.A ();
+				progressStatus.SuspendReporting ();
 				try
 				{
 					var job =
@@ -460,7 +461,7 @@ namespace App.Hierarchy
 				}
 				finally
 				{
-					progressStatus.a ();
+					progressStatus.ResumeReporting ();
 				}
 			}
 			else
@@ -532,7 +533,7 @@ namespace App.Hierarchy
 				successMessage = GuiResources.UninstallationHasCompletedWithWarnings;
 			}
 
-			progressStatus = new anb (globalProgressLabel, mainProgressBar, jobDesc);
+			progressStatus = new ProgressReporter (globalProgressLabel, mainProgressBar, jobDesc);
 			var runner = new OperationRunner ();
 			runner.owner = this;
 			runner.action = task;
@@ -623,7 +624,7 @@ namespace App.Hierarchy
 
 		static string GetAddinFullName (API.Addin addin)
 		{
-			return addin.FullName;
+			return addin.GetFullName ();
 		}
 
 		sealed class OperationRunner
@@ -641,17 +642,17 @@ namespace App.Hierarchy
 				}
 				catch (Exception e)
 				{
-					// An exception is added to the C() list, so it is reported like any other
-					// error.
-					owner.progressStatus.C ().Add (e.Message);
+					// An exception is added to the GetErrors() list, so it is reported like any
+					// other error.
+					owner.progressStatus.GetErrors ().Add (e.Message);
 				}
 				finally
 				{
 					owner.running = false;
 					// Both lists are read before Dispose. progressStatus is then nulled, so a late
 					// Cancel cannot reach a disposed object.
-					warnings = owner.progressStatus.b ();
-					errors = owner.progressStatus.C ();
+					warnings = owner.progressStatus.GetWarnings ();
+					errors = owner.progressStatus.GetErrors ();
 					owner.progressStatus.Dispose ();
 					owner.progressStatus = null;
 				}

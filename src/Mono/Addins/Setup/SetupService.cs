@@ -204,6 +204,17 @@ namespace Mono.Addins.Setup
 			repository.SetName (name);
 			foreach (string file in Directory.GetFiles (path, "*.mpack").OrderBy (f => f)) {
 				AddinEntry entry = new AddinEntry { Url = Path.GetFileName (file), Addin = Package.FromFile (file).Addin };
+				// The image is put beside the package, so that the window can show it.
+				if (!string.IsNullOrEmpty (entry.Addin.Image)) {
+					using (ZipArchive zip = ZipFile.OpenRead (file)) {
+						ZipArchiveEntry image = zip.GetEntry (entry.Addin.Image.Replace ('\\', '/'));
+						entry.Addin.Image = Path.GetFileNameWithoutExtension (file) + "/" + Path.GetFileName (entry.Addin.Image);
+						if (image != null) {
+							Directory.CreateDirectory (Path.Combine (path, Path.GetFileNameWithoutExtension (file)));
+							image.ExtractToFile (Path.Combine (path, entry.Addin.Image), true);
+						}
+					}
+				}
 				repository.AddItem (entry);
 				listener.ReportInfo (string.Format (Resources.InfoAddedAddin, entry.Addin.Id));
 			}
@@ -231,7 +242,8 @@ namespace Mono.Addins.Setup
 		/// <summary>
 		/// Makes a package "ID_VERSION.mpack" in outDir of each add-in file (a manifest or an
 		/// assembly), with the add-in file, the files its description names and the
-		/// description. Manifests are read as they are; assemblies are scanned by the registry.
+		/// description, and the image its "Image" property names. Manifests are read as they are;
+		/// assemblies are scanned by the registry.
 		/// </summary>
 		public void BuildPackage (IProgressStatusListener listener, string outDir, string[] files)
 		{
@@ -247,7 +259,8 @@ namespace Mono.Addins.Setup
 				using (ZipArchive zip = ZipFile.Open (target, ZipArchiveMode.Create)) {
 					using (Stream stream = zip.CreateEntry (Package.InfoFile).Open ())
 						description.SaveToXml ().Save (stream);
-					var contents = new [] { Path.GetFileName (file) }.Concat (description.AllFiles.Cast<string> ()).Distinct ();
+					string image = description.Properties.GetPropertyValue ("Image");
+					var contents = new [] { Path.GetFileName (file), image }.Concat (description.AllFiles.Cast<string> ()).Where (f => !string.IsNullOrEmpty (f)).Distinct ();
 					foreach (string content in contents) {
 						string path = Path.Combine (Path.GetDirectoryName (file), content);
 						if (!File.Exists (path))

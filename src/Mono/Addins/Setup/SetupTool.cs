@@ -92,12 +92,18 @@ namespace Mono.Addins.Setup
 			return commands.FirstOrDefault (c => c.Name == name || c.ShortName == name);
 		}
 		
+		public int Run (string[] args)
+		{
+			return Run (args, null);
+		}
+		
 		/// <summary>
 		/// Global options: --registry PATH, --path PATH (the startup folder of the application),
 		/// --addinspath PATH, --cachepath PATH, --package NAME (takes the four from an application's
-		/// pkg-config file) and -v. With no command the help is printed. Returns the exit code.
+		/// pkg-config file) and -v. With no command withoutCommand runs on the registry they select,
+		/// or the help is printed when it is null. Returns the exit code.
 		/// </summary>
-		public int Run (string[] args)
+		public int Run (string[] args, Func<SetupService, int> withoutCommand)
 		{
 			if (commands == null)
 				CreateCommands ();
@@ -115,7 +121,7 @@ namespace Mono.Addins.Setup
 					default: throw new InstallException (string.Format (R.ParseUnknownCommand, args [n]));
 					}
 				}
-				if (n == args.Length) {
+				if (n == args.Length && withoutCommand == null) {
 					PrintHelp (null);
 					return (int) CommandResult.Success;
 				}
@@ -139,6 +145,8 @@ namespace Mono.Addins.Setup
 				Write (ex.Message, CommandResult.Error);
 				return (int) CommandResult.Error;
 			}
+			if (n == args.Length)
+				return withoutCommand (service);
 			return RunCommand (args [n], args.Skip (n + 1).ToArray ());
 		}
 		

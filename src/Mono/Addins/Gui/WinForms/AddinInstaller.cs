@@ -22,16 +22,16 @@ namespace Mono.Addins.Gui.WinForms
 
 			string title = Mono.Addins.Setup.Properties.GuiResources.Install;
 
-			using (GlobalProgressMonitor monitor = new GlobalProgressMonitor (null, title, s)) {
+			using (InstallDialog monitor = new InstallDialog (null, title, s)) {
 				monitor.ShowInTaskbar = false;
 				// Without a default icon, the dialog keeps its standard window icon.
 				if (DefaultIcon != null)
 					monitor.Icon = Mono.Addins.Gui.WinForms.Services.CreateIcon (DefaultIcon);
-				monitor.SetMessage (message);
+				monitor.MessageText = message;
 
 				// Installation is started before the dialog is shown; ShowDialog then blocks until
 				// the dialog closes, and the using block disposes the monitor afterwards.
-				monitor.InstallAddins (addins);
+				monitor.LoadPackages (addins);
 				monitor.ShowDialog ();
 			}
 		}

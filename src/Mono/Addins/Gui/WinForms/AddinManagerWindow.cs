@@ -49,7 +49,7 @@ namespace Mono.Addins.Gui.WinForms
 		{
 			AddinManagerDialog d = new AddinManagerDialog (service, true);
 			Init (d, null);
-			Application.Run (d);
+			System.Windows.Forms.Application.Run (d);
 		}
 	}
 }

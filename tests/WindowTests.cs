@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using App.Hierarchy;
+using Mono.Addins;
+using Mono.Addins.Gui.WinForms;
+using Mono.Addins.Setup;
+using Mono.Addins.Setup.Gui;
+using Xunit;
+using Application = System.Windows.Forms.Application;
+
+namespace Program.Tests
+{
+	/// <summary>
+	/// The add-in manager window and the install dialogs, driven as a user would: the tests
+	/// select items, click buttons and answer the InstallDialog that opens. They need a display
+	/// (.ci/run starts Xvfb).
+	/// </summary>
+	public class WindowTests: IDisposable
+	{
+		readonly TestApp app = new TestApp ();
+		
+		public WindowTests ()
+		{
+			app.MakeRepository ();
+		}
+		
+		public void Dispose ()
+		{
+			app.Dispose ();
+		}
+		
+		SetupService Service ()
+		{
+			AddinRegistry registry = app.OpenRegistry ();
+			if (registry.GetAddinRoots ().Length == 0)
+				registry.Update ();
+			return new SetupService (registry);
+		}
+		
+		static T Find<T> (Control parent, Func<T, bool> match) where T: Control
+		{
+			foreach (Control c in parent.Controls) {
+				if (c is T && match ((T) c))
+					return (T) c;
+				T found = Find (c, match);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+		
+		/// <summary>
+		/// The button with the text, on the page that is brought to the front; null when it is
+		/// not shown.
+		/// </summary>
+		static Button ButtonOf (Control parent, string text)
+		{
+			Button button = Find<Button> (parent, b => b.Text == text);
+			for (Control c = button; c != null; c = c.Parent) {
+				if (c is TabPage)
+					((TabControl) c.Parent).SelectedTab = (TabPage) c;
+			}
+			return button != null && button.Visible ? button : null;
+		}
+		
+		/// <summary>
+		/// Selects the items of a page whose text names the add-in.
+		/// </summary>
+		static void Select (Form window, string page, string name)
+		{
+			TabControl tabs = Find<TabControl> (window, t => true);
+			tabs.SelectedTab = tabs.TabPages [page];
+			ListView list = Find<ListView> (tabs.TabPages [page], l => true);
+			foreach (ListViewItem item in list.Items)
+				item.Selected = item.Text.Contains ("<b>" + name + "</b>");
+		}
+		
+		/// <summary>
+		/// Clicks the button and answers the InstallDialog that it opens: answer gets its text and
+		/// returns the button to press (null to wait for the dialog to close itself).
+		/// </summary>
+		static void ClickAndAnswer (Button button, Func<string, string> answer)
+		{
+			var timer = new Timer { Interval = 50 };
+			bool answered = false;
+			timer.Tick += (s, e) => {
+				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault ();
+				if (dialog == null || !dialog.Visible || answered)
+					return;
+				string text = Find<Control> (dialog, c => c.Name == "labelInfo").Text;
+				string press = answer (text);
+				answered = press != null;
+				if (press != null)
+					ButtonOf (dialog, press).PerformClick ();
+			};
+			timer.Start ();
+			try {
+				button.PerformClick ();
+			} finally {
+				timer.Dispose ();
+			}
+		}
+		
+		Form Open (AddinTabPages pages = AddinTabPages.All, AllowPermissions permissions = AllowPermissions.All)
+		{
+			var window = new AddinManagerWindow { AddinTabPages = pages, AllowPermissions = permissions };
+			return window.Show (Service (), null);
+		}
+		
+		[Fact]
+		public void TabPagesAndPermissionsAreHonoured ()
+		{
+			using (Form window = Open (AddinTabPages.Installed | AddinTabPages.Gallery, AllowPermissions.Install)) {
+				TabControl tabs = Find<TabControl> (window, t => true);
+				Assert.Equal (new [] { "installed", "gallery" }, tabs.TabPages.Cast<TabPage> ().Select (p => p.Name));
+				Assert.NotNull (ButtonOf (window, "Install"));
+				Assert.Null (ButtonOf (window, "Uninstall"));
+				Assert.Null (ButtonOf (window, "Install from file..."));
+			}
+		}
+		
+		[Fact]
+		public void GalleryInstallsWithTheDependency ()
+		{
+			using (Form window = Open ()) {
+				Select (window, "gallery", "Ext tools");
+				ClickAndAnswer (ButtonOf (window, "Install"), text => {
+					Assert.Contains ("Base tools 1.0", text);
+					return "Install";
+				});
+			}
+			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Ext"));
+			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Base"));
+		}
+		
+		[Fact]
+		public void UninstallListsTheDependents ()
+		{
+			app.Ok ("install", "-y", "Demo.Ext");
+			using (Form window = Open ()) {
+				Select (window, "installed", "Base tools");
+				ClickAndAnswer (ButtonOf (window, "Uninstall"), text => {
+					Assert.Contains ("which will also be uninstalled:</b><br><br>Ext tools 1.0", text);
+					return "Uninstall";
+				});
+				Assert.DoesNotContain (Find<ListView> (window, l => l.Parent.Parent.Parent.Name == "installed").Items.Cast<ListViewItem> (), i => i.Tag != null);
+			}
+			Assert.Empty (app.OpenRegistry ().GetAddins ());
+		}
+		
+		[Fact]
+		public void DisableListsTheRelatedAddins ()
+		{
+			app.Ok ("install", "-y", "Demo.Ext");
+			using (Form window = Open ()) {
+				Select (window, "installed", "Base tools");
+				ClickAndAnswer (ButtonOf (window, "Disable"), text => {
+					Assert.Contains ("which will also be disabled:</b><br><br>Ext tools 1.0", text);
+					return "Disable";
+				});
+			}
+			Assert.False (app.OpenRegistry ().GetAddin ("Demo.Ext").Enabled);
+		}
+		
+		[Fact]
+		public void PendingUninstallsRun ()
+		{
+			app.Ok ("install", "-y", "Demo.Base");
+			AddinRegistry registry = app.OpenRegistry ();
+			Addin addin = registry.GetAddin ("Demo.Base");
+			registry.RegisterForUninstall (addin.Id, Directory.GetFiles (addin.Description.BasePath));
+			using (Form window = Open ()) {
+				ClickAndAnswer (ButtonOf (window, "Run pending uninstalls"), text => {
+					Assert.Contains ("scheduled for uninstall:</b><br><br>Base tools 1.0", text);
+					return "Uninstall";
+				});
+				Assert.Null (ButtonOf (window, "Run pending uninstalls"));
+			}
+			Assert.False (File.Exists (Path.Combine (app.AddinsDir, "Demo.Base_1.0", "Base.addin.xml")));
+		}
+		
+		[Fact]
+		public void UpdateAllInstallsTheNewVersion ()
+		{
+			app.Ok ("install", "-y", "Demo.Base");
+			app.Ok ("pack", app.WriteAddin ("Base", "2.0"), "-d:" + app.RepoDir);
+			app.Ok ("rep-build", app.RepoDir);
+			app.Ok ("rep-update");
+			using (Form window = Open ()) {
+				Assert.Equal ("Updates (1)", Find<TabControl> (window, t => true).TabPages ["updates"].Text);
+				ClickAndAnswer (ButtonOf (window, "Update all"), text => {
+					Assert.Contains ("Base tools 2.0", text);
+					Assert.Contains ("need to be uninstalled:</b><br><br>Base tools 1.0", text);
+					return "Install";
+				});
+			}
+			Assert.Equal ("2.0", app.OpenRegistry ().GetAddin ("Demo.Base").Version);
+		}
+		
+		[Fact]
+		public void InstallFromFileGoesThroughTheDialog ()
+		{
+			using (Form window = Open ()) {
+				var timer = new Timer { Interval = 50 };
+				string shown = null;
+				timer.Tick += (s, e) => {
+					InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
+					if (dialog != null && shown == null) {
+						shown = Find<Control> (dialog, c => c.Name == "labelInfo").Text;
+						Find<Button> (dialog, b => b.Name == "buttonOk").PerformClick ();
+					}
+				};
+				timer.Start ();
+				((AddinManagerDialog) window).InstallFromFiles (new [] { Path.Combine (app.RepoDir, "Demo.Base_1.0.mpack") });
+				timer.Dispose ();
+				Assert.Contains ("Base tools 1.0", shown);
+			}
+			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Base"));
+		}
+		
+		[Fact]
+		public void MissingDependencyShowsTheConflictAndKeepsOkDisabled ()
+		{
+			app.Ok ("pack", app.WriteAddin ("Orphan", "1.0", "Missing"), "-d:" + app.RepoDir);
+			app.Ok ("rep-build", app.RepoDir);
+			app.Ok ("rep-update");
+			using (Form window = Open ()) {
+				Select (window, "gallery", "Orphan tools");
+				ClickAndAnswer (ButtonOf (window, "Install"), text => {
+					Assert.Contains ("dependency conflicts", text);
+					Assert.Contains ("Demo.Missing,1.0", text);
+					InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().Single ();
+					Assert.False (Find<Button> (dialog, b => b.Name == "buttonOk").Enabled);
+					return "Cancel";
+				});
+			}
+			Assert.Null (app.OpenRegistry ().GetAddin ("Demo.Orphan"));
+		}
+		
+		[Fact]
+		public void AddinInstallerFindsAndInstallsAMissingAddin ()
+		{
+			var engine = new AddinEngine ();
+			engine.Initialize (Service ().Registry);
+			engine.DefaultInstaller = new AddinInstaller ();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
+				Button ok = dialog == null ? null : Find<Button> (dialog, b => b.Name == "buttonOk" && b.Enabled);
+				if (ok != null)
+					ok.PerformClick ();
+			};
+			timer.Start ();
+			try {
+				engine.CheckInstalled ("Needed by the test", "Demo.Ext");
+			} finally {
+				timer.Dispose ();
+				engine.Shutdown ();
+			}
+			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Ext"));
+		}
+	}
+}
