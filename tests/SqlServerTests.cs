@@ -75,6 +75,27 @@ namespace Program.Tests
 		}
 		
 		[Fact]
+		public void RepositoryDialogRegistersTheDatabase ()
+		{
+			using (var dialog = new Mono.Addins.Gui.WinForms.RepositoriesDialog (null, new Mono.Addins.Setup.SetupService (app.OpenRegistry ()))) {
+				dialog.Show ();
+				RepositoryWindowTests.Add (dialog, 2, view => {
+					RepositoryWindowTests.Set (view, "server", "127.0.0.1," + port);
+					RepositoryWindowTests.Set (view, "login", "sa");
+					RepositoryWindowTests.Set (view, "password", "Secret1");
+					RepositoryWindowTests.Set (view, "database", "updates");
+					RepositoryWindowTests.Set (view, "application", "demo");
+					RepositoryWindowTests.Set (view, "path", "repo/main.mrep");
+					return true;
+				});
+			}
+			app.Ok ("rep-list");
+			Assert.Contains ("ks.mssql://127.0.0.1:" + port + "//updates?app=demo&file=repo/main.mrep", app.Output);
+			app.Ok ("list-av");
+			Assert.Contains (" - Demo.Ext,1.0 (Database)", app.Output);
+		}
+		
+		[Fact]
 		public void DatabasesAreListedUnlessTheLoginFails ()
 		{
 			Assert.Equal (new [] { "master", "updates" }, SQLInfoEnumerator.EnumerateDatabases ("127.0.0.1," + port, "sa", "Secret1"));

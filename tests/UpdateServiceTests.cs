@@ -98,6 +98,24 @@ namespace Program.Tests
 		}
 		
 		[Fact]
+		public void RepositoryDialogRegistersTheService ()
+		{
+			using (var dialog = new Mono.Addins.Gui.WinForms.RepositoriesDialog (null, new Mono.Addins.Setup.SetupService (app.OpenRegistry ()))) {
+				dialog.Show ();
+				RepositoryWindowTests.Add (dialog, 3, view => {
+					RepositoryWindowTests.Set (view, "address", "http://" + baseUrl + "updateservice.ashx");
+					RepositoryWindowTests.Set (view, "application", "demo");
+					RepositoryWindowTests.Set (view, "path", "repo/main.mrep");
+					RepositoryWindowTests.Set (view, "login", "bob");
+					RepositoryWindowTests.Set (view, "password", "secret");
+					return true;
+				});
+			}
+			app.Ok ("list-av");
+			Assert.Contains (" - Demo.Ext,1.0 (Current)", app.Output);
+		}
+		
+		[Fact]
 		public void PublicClientListsAndDownloadsTheFiles ()
 		{
 			var parameters = new ConnectionParameters { Address = new UriBuilder ("http://" + baseUrl + "updateservice.svc") };

@@ -39,70 +39,6 @@ namespace Program.Tests
 			return new SetupService (registry);
 		}
 		
-		static T Find<T> (Control parent, Func<T, bool> match) where T: Control
-		{
-			foreach (Control c in parent.Controls) {
-				if (c is T && match ((T) c))
-					return (T) c;
-				T found = Find (c, match);
-				if (found != null)
-					return found;
-			}
-			return null;
-		}
-		
-		/// <summary>
-		/// The button with the text, on the page that is brought to the front; null when it is
-		/// not shown.
-		/// </summary>
-		static Button ButtonOf (Control parent, string text)
-		{
-			Button button = Find<Button> (parent, b => b.Text == text);
-			for (Control c = button; c != null; c = c.Parent) {
-				if (c is TabPage)
-					((TabControl) c.Parent).SelectedTab = (TabPage) c;
-			}
-			return button != null && button.Visible ? button : null;
-		}
-		
-		/// <summary>
-		/// Selects the items of a page whose text names the add-in.
-		/// </summary>
-		static void Select (Form window, string page, string name)
-		{
-			TabControl tabs = Find<TabControl> (window, t => true);
-			tabs.SelectedTab = tabs.TabPages [page];
-			ListView list = Find<ListView> (tabs.TabPages [page], l => true);
-			foreach (ListViewItem item in list.Items)
-				item.Selected = item.Text.Contains ("<b>" + name + "</b>");
-		}
-		
-		/// <summary>
-		/// Clicks the button and answers the InstallDialog that it opens: answer gets its text and
-		/// returns the button to press (null to wait for the dialog to close itself).
-		/// </summary>
-		static void ClickAndAnswer (Button button, Func<string, string> answer)
-		{
-			var timer = new Timer { Interval = 50 };
-			bool answered = false;
-			timer.Tick += (s, e) => {
-				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault ();
-				if (dialog == null || !dialog.Visible || answered)
-					return;
-				string text = Find<Control> (dialog, c => c.Name == "labelInfo").Text;
-				string press = answer (text);
-				answered = press != null;
-				if (press != null)
-					ButtonOf (dialog, press).PerformClick ();
-			};
-			timer.Start ();
-			try {
-				button.PerformClick ();
-			} finally {
-				timer.Dispose ();
-			}
-		}
-		
 		Form Open (AddinTabPages pages = AddinTabPages.All, AllowPermissions permissions = AllowPermissions.All)
 		{
 			var window = new AddinManagerWindow { AddinTabPages = pages, AllowPermissions = permissions };
@@ -113,11 +49,11 @@ namespace Program.Tests
 		public void TabPagesAndPermissionsAreHonoured ()
 		{
 			using (Form window = Open (AddinTabPages.Installed | AddinTabPages.Gallery, AllowPermissions.Install)) {
-				TabControl tabs = Find<TabControl> (window, t => true);
+				TabControl tabs = Gui.Find<TabControl> (window, t => true);
 				Assert.Equal (new [] { "installed", "gallery" }, tabs.TabPages.Cast<TabPage> ().Select (p => p.Name));
-				Assert.NotNull (ButtonOf (window, "Install"));
-				Assert.Null (ButtonOf (window, "Uninstall"));
-				Assert.Null (ButtonOf (window, "Install from file..."));
+				Assert.NotNull (Gui.ButtonOf (window, "Install"));
+				Assert.Null (Gui.ButtonOf (window, "Uninstall"));
+				Assert.Null (Gui.ButtonOf (window, "Install from file..."));
 			}
 		}
 		
@@ -125,8 +61,8 @@ namespace Program.Tests
 		public void GalleryInstallsWithTheDependency ()
 		{
 			using (Form window = Open ()) {
-				Select (window, "gallery", "Ext tools");
-				ClickAndAnswer (ButtonOf (window, "Install"), text => {
+				Gui.Select (window, "gallery", "Ext tools");
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Install"), text => {
 					Assert.Contains ("Base tools 1.0", text);
 					return "Install";
 				});
@@ -140,12 +76,12 @@ namespace Program.Tests
 		{
 			app.Ok ("install", "-y", "Demo.Ext");
 			using (Form window = Open ()) {
-				Select (window, "installed", "Base tools");
-				ClickAndAnswer (ButtonOf (window, "Uninstall"), text => {
+				Gui.Select (window, "installed", "Base tools");
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Uninstall"), text => {
 					Assert.Contains ("which will also be uninstalled:</b><br><br>Ext tools 1.0", text);
 					return "Uninstall";
 				});
-				Assert.DoesNotContain (Find<ListView> (window, l => l.Parent.Parent.Parent.Name == "installed").Items.Cast<ListViewItem> (), i => i.Tag != null);
+				Assert.DoesNotContain (Gui.Find<ListView> (window, l => l.Parent.Parent.Parent.Name == "installed").Items.Cast<ListViewItem> (), i => i.Tag != null);
 			}
 			Assert.Empty (app.OpenRegistry ().GetAddins ());
 		}
@@ -155,8 +91,8 @@ namespace Program.Tests
 		{
 			app.Ok ("install", "-y", "Demo.Ext");
 			using (Form window = Open ()) {
-				Select (window, "installed", "Base tools");
-				ClickAndAnswer (ButtonOf (window, "Disable"), text => {
+				Gui.Select (window, "installed", "Base tools");
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Disable"), text => {
 					Assert.Contains ("which will also be disabled:</b><br><br>Ext tools 1.0", text);
 					return "Disable";
 				});
@@ -172,11 +108,11 @@ namespace Program.Tests
 			Addin addin = registry.GetAddin ("Demo.Base");
 			registry.RegisterForUninstall (addin.Id, Directory.GetFiles (addin.Description.BasePath));
 			using (Form window = Open ()) {
-				ClickAndAnswer (ButtonOf (window, "Run pending uninstalls"), text => {
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Run pending uninstalls"), text => {
 					Assert.Contains ("scheduled for uninstall:</b><br><br>Base tools 1.0", text);
 					return "Uninstall";
 				});
-				Assert.Null (ButtonOf (window, "Run pending uninstalls"));
+				Assert.Null (Gui.ButtonOf (window, "Run pending uninstalls"));
 			}
 			Assert.False (File.Exists (Path.Combine (app.AddinsDir, "Demo.Base_1.0", "Base.addin.xml")));
 		}
@@ -189,8 +125,8 @@ namespace Program.Tests
 			app.Ok ("rep-build", app.RepoDir);
 			app.Ok ("rep-update");
 			using (Form window = Open ()) {
-				Assert.Equal ("Updates (1)", Find<TabControl> (window, t => true).TabPages ["updates"].Text);
-				ClickAndAnswer (ButtonOf (window, "Update all"), text => {
+				Assert.Equal ("Updates (1)", Gui.Find<TabControl> (window, t => true).TabPages ["updates"].Text);
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Update all"), text => {
 					Assert.Contains ("Base tools 2.0", text);
 					Assert.Contains ("need to be uninstalled:</b><br><br>Base tools 1.0", text);
 					return "Install";
@@ -208,8 +144,8 @@ namespace Program.Tests
 				timer.Tick += (s, e) => {
 					InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
 					if (dialog != null && shown == null) {
-						shown = Find<Control> (dialog, c => c.Name == "labelInfo").Text;
-						Find<Button> (dialog, b => b.Name == "buttonOk").PerformClick ();
+						shown = Gui.Find<Control> (dialog, c => c.Name == "labelInfo").Text;
+						Gui.Find<Button> (dialog, b => b.Name == "buttonOk").PerformClick ();
 					}
 				};
 				timer.Start ();
@@ -227,12 +163,12 @@ namespace Program.Tests
 			app.Ok ("rep-build", app.RepoDir);
 			app.Ok ("rep-update");
 			using (Form window = Open ()) {
-				Select (window, "gallery", "Orphan tools");
-				ClickAndAnswer (ButtonOf (window, "Install"), text => {
+				Gui.Select (window, "gallery", "Orphan tools");
+				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Install"), text => {
 					Assert.Contains ("dependency conflicts", text);
 					Assert.Contains ("Demo.Missing,1.0", text);
 					InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().Single ();
-					Assert.False (Find<Button> (dialog, b => b.Name == "buttonOk").Enabled);
+					Assert.False (Gui.Find<Button> (dialog, b => b.Name == "buttonOk").Enabled);
 					return "Cancel";
 				});
 			}
@@ -248,7 +184,7 @@ namespace Program.Tests
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += (s, e) => {
 				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
-				Button ok = dialog == null ? null : Find<Button> (dialog, b => b.Name == "buttonOk" && b.Enabled);
+				Button ok = dialog == null ? null : Gui.Find<Button> (dialog, b => b.Name == "buttonOk" && b.Enabled);
 				if (ok != null)
 					ok.PerformClick ();
 			};

@@ -28,7 +28,7 @@ namespace Mono.Addins.Gui.WinForms
 		readonly StatusLabel statusLabel = new StatusLabel { Dock = DockStyle.Bottom, Zn = true, Name = "statusLabel" };
 		readonly ProgressBar progressBar = new ProgressBar { Dock = DockStyle.Bottom, Height = 16, Visible = false };
 		readonly Button uninstallButton, enableButton, disableButton, installFileButton, pendingButton;
-		readonly Button updateButton, updateAllButton, installButton;
+		readonly Button updateButton, updateAllButton, installButton, repositoriesButton;
 		AllowPermissions allowPermissions = AllowPermissions.All;
 		
 		/// <summary>
@@ -58,6 +58,7 @@ namespace Mono.Addins.Gui.WinForms
 			
 			galleryPage = new AddinPage (this, GuiResources.Gallery, "gallery");
 			installButton = galleryPage.AddButton (GuiResources.Install, (s, e) => Install (galleryPage.SelectedEntries, GuiResources.Install));
+			repositoriesButton = galleryPage.AddButton (GuiResources.ManageRepositories, OnManageRepositories);
 			galleryPage.AddButton (GuiResources.Refresh, (s, e) => RefreshRepositories ());
 			
 			var closeButton = new Button { Text = GuiResources.Close, DialogResult = DialogResult.Cancel, AutoSize = true, Name = "closeButton" };
@@ -123,6 +124,7 @@ namespace Mono.Addins.Gui.WinForms
 			updateAllButton.Enabled = updatesPage.AllEntries.Length > 0;
 			installButton.Visible = Allows (AllowPermissions.Install);
 			installButton.Enabled = galleryPage.SelectedEntries.Length > 0;
+			repositoriesButton.Visible = Allows (AllowPermissions.ManageRepositories);
 		}
 		
 		void FillInstalled ()
@@ -224,6 +226,13 @@ namespace Mono.Addins.Gui.WinForms
 			InstallDialog dialog = CreateInstallDialog (GuiResources.InstallAddinPackage);
 			dialog.LoadPackages (files);
 			Run (dialog);
+		}
+		
+		void OnManageRepositories (object sender, EventArgs e)
+		{
+			using (var dialog = new RepositoriesDialog (this, service))
+				dialog.ShowDialog (this);
+			FillAll ();
 		}
 		
 		/// <summary>
