@@ -1,0 +1,9 @@
+namespace App.Core
+{
+    /// <summary>
+    /// Раздел настроек (см. SettingsSectionBase).
+    /// </summary>
+    internal interface B
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace App.Settings2
+{
+    /// <summary>
+    /// Дескриптор значения NamedValue.
+    /// </summary>
+    [Serializable]
+    internal class H
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace App.Settings2
+{
+    /// <summary>
+    /// Держатель настроек (см. SettingsHolderBase).
+    /// </summary>
+    internal interface ISettingsHolder
+    {
+    }
+}
