@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using App.Data;
 
 namespace AddinDialogs
 {
@@ -13,9 +14,9 @@ namespace AddinDialogs
 	[ComImport]
 	internal interface IComNotifier
 	{
-		void GetBinding(int iItem, out bQ.p binding);
+		void GetBinding(int iItem, out RowTypes.Binding binding);
 
-		void SetBinding(int iItem, bQ.p binding);
+		void SetBinding(int iItem, RowTypes.Binding binding);
 
 		void QueryRange(int iItem, int count, out int pil);
 
@@ -23,7 +24,7 @@ namespace AddinDialogs
 
 		void GetCount(int iItem, out int pil);
 
-		void CopyBinding(bQ.P source, bQ.P target);
+		void CopyBinding(RowTypes.Position source, RowTypes.Position target);
 	}
 
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using B;
+using bM = App.Data.BindingNode;
+using BJ = App.Data.GroupOptions;
 
 namespace AddinDialogs
 {
