@@ -77,11 +77,14 @@ namespace Program.Tests
 			app.Ok ("install", "-y", "Demo.Ext");
 			using (Form window = Open ()) {
 				Gui.Select (window, "installed", "Base tools");
+				ListView list = Gui.Find<ListView> (window, l => l.Parent.Parent.Parent.Name == "installed");
+				Assert.Contains ("Tools", list.Items [0].Text);
+				Assert.Contains ("Version: 1.0<br><br>Requires: Demo.App,1.0", Gui.Find<Control> (window, c => c.Name == "details" && c.Visible).Text);
 				Gui.ClickAndAnswer (Gui.ButtonOf (window, "Uninstall"), text => {
 					Assert.Contains ("which will also be uninstalled:</b><br><br>Ext tools 1.0", text);
 					return "Uninstall";
 				});
-				Assert.DoesNotContain (Gui.Find<ListView> (window, l => l.Parent.Parent.Parent.Name == "installed").Items.Cast<ListViewItem> (), i => i.Tag != null);
+				Assert.DoesNotContain (list.Items.Cast<ListViewItem> (), i => i.Tag != null);
 			}
 			Assert.Empty (app.OpenRegistry ().GetAddins ());
 		}
