@@ -47,7 +47,8 @@ namespace Mono.Addins.Setup
 		{
 			Uri location;
 			BaseDownloader downloader = BaseDownloader.Find (Repository.GetLocation (), out location);
-			return BaseDownloader.Find (downloader.ReplaceFileComponent (location, file), out uri);
+			uri = new Uri (downloader.ReplaceFileComponent (location, file));
+			return downloader;
 		}
 	}
 }

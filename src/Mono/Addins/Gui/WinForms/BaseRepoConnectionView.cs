@@ -65,7 +65,7 @@ namespace Mono.Addins.Gui.WinForms
 		/// <summary>
 		/// Null for an empty field.
 		/// </summary>
-		protected static string Value (Control field)
+		protected internal static string Value (Control field)
 		{
 			return field.Text.Trim ().Length == 0 ? null : field.Text.Trim ();
 		}

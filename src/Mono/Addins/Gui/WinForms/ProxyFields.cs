@@ -24,9 +24,9 @@ namespace Mono.Addins.Gui.WinForms
 			get {
 				return new ProxyConnectionSettings.Builder ()
 					.UseDefaultProxy (useDefaultProxy.Checked ? true : (bool?) null)
-					.Address (Text (address))
-					.UserName (Text (userName))
-					.Password (Text (password))
+					.Address (BaseRepoConnectionView.Value (address))
+					.UserName (BaseRepoConnectionView.Value (userName))
+					.Password (BaseRepoConnectionView.Value (password))
 					.BypassOnLocal (bypassOnLocal.Checked ? true : (bool?) null)
 					.Build ();
 			}
@@ -37,11 +37,6 @@ namespace Mono.Addins.Gui.WinForms
 				password.Text = value == null ? null : value.Password;
 				bypassOnLocal.Checked = value != null && (value.BypassOnLocal ?? false);
 			}
-		}
-		
-		static string Text (Control field)
-		{
-			return field.Text.Trim ().Length == 0 ? null : field.Text.Trim ();
 		}
 	}
 }
