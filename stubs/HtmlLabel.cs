@@ -22,8 +22,24 @@ namespace App.Settings2
 			get { return base.Text; }
 			set {
 				base.Text = value;
-				AutoScrollMinSize = AutoScroll ? Size.Ceiling (A ()) : Size.Empty;
+				if (AutoScroll)
+					AutoScrollMinSize = Size.Ceiling (A ());
 				Invalidate ();
+			}
+		}
+
+		/// <summary>
+		/// Scrolling over the laid out text; set after the text too, so the size is taken then.
+		/// </summary>
+		public override bool AutoScroll {
+			get { return base.AutoScroll; }
+			set {
+				// Setting AutoScrollMinSize turns scrolling on, so it is cleared before turning off.
+				if (!value)
+					AutoScrollMinSize = Size.Empty;
+				base.AutoScroll = value;
+				if (value)
+					AutoScrollMinSize = Size.Ceiling (A ());
 			}
 		}
 
