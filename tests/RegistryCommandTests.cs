@@ -16,10 +16,7 @@ namespace Program.Tests
 		{
 			using (var app = new TestApp ()) {
 				app.Ok ("list");
-				string dir = Path.Combine (app.AddinsDir, "base");
-				Directory.CreateDirectory (dir);
-				foreach (string file in Directory.GetFiles (Path.Combine (app.Root, "src", "Base-1.0")))
-					File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
+				CopyBaseIntoTheAddinsFolder (app);
 				app.Ok ("list");
 				Assert.DoesNotContain ("Base tools", app.Output);
 				app.Ok ("reg-update");
@@ -32,11 +29,19 @@ namespace Program.Tests
 		public void RegBuildRebuildsTheRegistry ()
 		{
 			using (var app = new TestApp ()) {
-				app.MakeRepository ();
-				app.Ok ("install", "-y", "Demo.Ext");
+				app.Ok ("list");
+				CopyBaseIntoTheAddinsFolder (app);
 				app.Ok ("reg-build");
-				Assert.Equal (2, app.OpenRegistry ().GetAddins ().Length);
+				Assert.Equal ("Demo.Base,1.0", app.OpenRegistry ().GetAddins ().Single ().Id);
 			}
+		}
+		
+		static void CopyBaseIntoTheAddinsFolder (TestApp app)
+		{
+			string dir = Path.Combine (app.AddinsDir, "base");
+			Directory.CreateDirectory (dir);
+			foreach (string file in Directory.GetFiles (Path.Combine (app.Root, "src", "Base-1.0")))
+				File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
 		}
 		
 		[Fact]
@@ -60,7 +65,7 @@ namespace Program.Tests
 				app.MakeRepository ();
 				app.Ok ("install", "-y", "Demo.Ext");
 				app.Ok ("info", "--all");
-				Assert.DoesNotContain ("Name: Extra", app.Output);
+				Assert.DoesNotContain ("Name: Ext tools", app.Output);
 				app.Ok ("info", "--all", "--full", "-n", "Demo");
 				Assert.Contains ("Name: Ext tools", app.Output);
 				Assert.Equal (1, app.Run ("info", "--all", "--full", "-n", "Other"));

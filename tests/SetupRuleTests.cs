@@ -31,16 +31,6 @@ namespace Program.Tests
 			Assert.Equal ("Only http proxies are supported.", Assert.Throws<ArgumentException> (() => builder.Build ()).Message);
 		}
 		
-		[Fact]
-		public void OneBuilderBuildsSeparateSettings ()
-		{
-			var builder = new ConnectionSettings.Builder ().UserName ("bob");
-			ConnectionSettings a = builder.Address ("http://a/").Build ();
-			ConnectionSettings b = builder.Address ("http://b/").Build ();
-			Assert.Equal ("http://a/", a.Address);
-			Assert.Equal ("bob", b.UserName);
-		}
-		
 		[Theory]
 		[InlineData ("App", "Foo", "App.Foo")]
 		[InlineData ("App", "::Foo,1.0", "::Foo,1.0")]

@@ -7,21 +7,18 @@ using Allabex.RepoConnection.Properties;
 using Mono.Addins.Gui.WinForms;
 using Mono.Addins.Setup;
 
-namespace Allabex.RepoConnection
-{
+namespace Allabex.RepoConnection {
 	/// <summary>
 	/// A repository in an MS SQL database: the server ("host", "host\instance", either with
 	/// ",port"), Windows authentication or a login, the database, and the application, version
 	/// and index file in it.
 	/// </summary>
-	public class MsSqlRepoConnectionView : BaseRepoConnectionView
-	{
+	public class MsSqlRepoConnectionView : BaseRepoConnectionView {
 		readonly ComboBox server, database;
 		readonly CheckBox windowsAuthentication;
 		readonly TextBox userName, password, application, version, path;
 
-		public MsSqlRepoConnectionView()
-		{
+		public MsSqlRepoConnectionView() {
 			server = Fields.AddCombo(GuiResources.Server, Servers);
 			server.Name = "server";
 			windowsAuthentication = Fields.AddCheck(GuiResources.UseWindowsAuthentication);
@@ -42,28 +39,22 @@ namespace Allabex.RepoConnection
 		/// <summary>
 		/// The servers that answer the network's broadcast; none where it cannot be sent.
 		/// </summary>
-		static string[] Servers()
-		{
-			try
-			{
+		static string[] Servers() {
+			try {
 				return SQLInfoEnumerator.EnumerateServers().ToArray();
-			}
-			catch (Exception ex) when (ex is NotImplementedException || ex is NotSupportedException || ex is InvalidOperationException)
-			{
+			} catch (Exception ex) when (ex is NotImplementedException || ex is NotSupportedException || ex is InvalidOperationException) {
 				return new string[0];
 			}
 		}
 
-		string[] Databases()
-		{
+		string[] Databases() {
 			IEnumerable<string> names = windowsAuthentication.Checked
 				? SQLInfoEnumerator.EnumerateDatabases(server.Text)
 				: SQLInfoEnumerator.EnumerateDatabases(server.Text, userName.Text, password.Text);
 			return names == null ? new string[0] : names.ToArray();
 		}
 
-		protected override ConnectionSettings BuildSettings()
-		{
+		protected override ConnectionSettings BuildSettings() {
 			Match m = Regex.Match(server.Text.Trim(), @"^([^\\,]+)(?:\\([^,]+))?(?:,(\d+))?$");
 			if (!m.Success || Value(database) == null || Value(application) == null || Value(path) == null)
 				throw new ArgumentException(Mono.Addins.Setup.Properties.GuiResources.InvalidUrl);
@@ -78,8 +69,7 @@ namespace Allabex.RepoConnection
 				.Build();
 		}
 
-		protected override void FillFields(ConnectionSettings settings)
-		{
+		protected override void FillFields(ConnectionSettings settings) {
 			Uri uri = new Uri(settings.Address);
 			string[] breadcrumbs = uri.GetComponents(UriComponents.Path, UriFormat.Unescaped).Split('/');
 			Dictionary<string, string> query = UriParser.GetQueryParameters(uri);
@@ -95,7 +85,6 @@ namespace Allabex.RepoConnection
 		}
 	}
 
-	public class MsSqlRepoConnectionViewProvider : BaseMsSqlRepoConnectionViewProvider<MsSqlRepoConnectionView>, IWinFormsRepoConnectionViewProvider
-	{
+	public class MsSqlRepoConnectionViewProvider : BaseMsSqlRepoConnectionViewProvider<MsSqlRepoConnectionView>, IWinFormsRepoConnectionViewProvider {
 	}
 }

@@ -5,19 +5,16 @@ using Allabex.RepoConnection.Properties;
 using Mono.Addins.Gui.WinForms;
 using Mono.Addins.Setup;
 
-namespace Allabex.RepoConnection
-{
+namespace Allabex.RepoConnection {
 	/// <summary>
 	/// A repository behind the update web service: the service's address, the application,
 	/// version and index file, a login, the timeout and the proxy.
 	/// </summary>
-	public class UpdateServiceRepoConnectionView : BaseRepoConnectionView
-	{
+	public class UpdateServiceRepoConnectionView : BaseRepoConnectionView {
 		readonly TextBox address, application, version, path, userName, password, timeout;
 		readonly ProxyFields proxy;
 
-		public UpdateServiceRepoConnectionView()
-		{
+		public UpdateServiceRepoConnectionView() {
 			address = Fields.AddText(Mono.Addins.Setup.Properties.GuiResources.Url);
 			address.Name = "address";
 			application = Fields.AddText(GuiResources.Application);
@@ -34,8 +31,7 @@ namespace Allabex.RepoConnection
 			proxy = new ProxyFields(Fields, GuiResources.Proxy, GuiResources.ProxyLogin, GuiResources.ProxyPassword, GuiResources.UseDefaultProxy, GuiResources.BypassOnLocal);
 		}
 
-		protected override ConnectionSettings BuildSettings()
-		{
+		protected override ConnectionSettings BuildSettings() {
 			Uri uri;
 			if (!Uri.TryCreate(address.Text.Trim(), UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) || Value(application) == null || Value(path) == null)
 				throw new ArgumentException(Mono.Addins.Setup.Properties.GuiResources.InvalidUrl);
@@ -50,8 +46,7 @@ namespace Allabex.RepoConnection
 				.Build();
 		}
 
-		protected override void FillFields(ConnectionSettings settings)
-		{
+		protected override void FillFields(ConnectionSettings settings) {
 			Uri uri = new Uri(settings.Address);
 			Dictionary<string, string> query = UriParser.GetQueryParameters(uri);
 			string value;
@@ -66,7 +61,6 @@ namespace Allabex.RepoConnection
 		}
 	}
 
-	public class UpdateServiceRepoConnectionViewProvider : BaseUpdateServiceRepoConnectionViewProvider<UpdateServiceRepoConnectionView>, IWinFormsRepoConnectionViewProvider
-	{
+	public class UpdateServiceRepoConnectionViewProvider : BaseUpdateServiceRepoConnectionViewProvider<UpdateServiceRepoConnectionView>, IWinFormsRepoConnectionViewProvider {
 	}
 }

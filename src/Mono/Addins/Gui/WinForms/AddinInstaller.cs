@@ -29,8 +29,8 @@ namespace Mono.Addins.Gui.WinForms
 					monitor.Icon = Mono.Addins.Gui.WinForms.Services.CreateIcon (DefaultIcon);
 				monitor.MessageText = message;
 
-				// Installation is started before the dialog is shown; ShowDialog then blocks until
-				// the dialog closes, and the using block disposes the monitor afterwards.
+				// LoadPackages shows what will be installed; installation starts when the user presses
+				// OK. ShowDialog blocks until the dialog closes, and the using block disposes the monitor.
 				monitor.LoadPackages (addins);
 				monitor.ShowDialog ();
 			}

@@ -42,8 +42,8 @@ namespace Mono.Addins.Gui.WinForms
 			add (GuiResources.Add, OnAdd);
 			editButton = add (GuiResources.Edit, OnEdit);
 			deleteButton = add (GuiResources.Delete, (s, e) => Change (r => service.Repositories.RemoveRepository (r.ConnectionSettings.Address), -1));
-			upButton = add (GuiResources.Up, (s, e) => Move (-1));
-			downButton = add (GuiResources.Down, (s, e) => Move (1));
+			upButton = add (GuiResources.Up, (s, e) => MoveRepository (-1));
+			downButton = add (GuiResources.Down, (s, e) => MoveRepository (1));
 			clearButton = add (GuiResources.ClearCache, (s, e) => Change (r => service.Repositories.ClearCachedRepository (r.ConnectionSettings.Address), list.SelectedIndices [0]));
 			updateButton = add (GuiResources.UpdateRepository, (s, e) => Change (r => WithProgress (l => service.Repositories.UpdateRepository (l, r.ConnectionSettings.Address)), list.SelectedIndices [0]));
 			var closeButton = add (GuiResources.Close, (s, e) => Close ());
@@ -99,7 +99,7 @@ namespace Mono.Addins.Gui.WinForms
 			Fill (select);
 		}
 		
-		void Move (int offset)
+		void MoveRepository (int offset)
 		{
 			int index = list.SelectedIndices [0];
 			Change (r => service.Repositories.ReorderRepository (index, index + offset), index + offset);
