@@ -78,11 +78,13 @@ namespace App.Core
 		{
 			using (s) {
 				Image img = Image.FromStream (s);
+				Image decoded = img;
 				// Keeps the aspect ratio; for example, 500x300 becomes 250x150.
 				if (img.Width > MaxWidth)
 					img = Services.ScaleImage (img, MaxWidth, MaxWidth * img.Height / img.Width);
 				else
 					img = Services.Clone2 (img);
+				decoded.Dispose ();
 				Image = img;
 			}
 		}

@@ -167,12 +167,14 @@ namespace App.Core
 			context.SetUserName(Environment.UserName);
 			context.SetOsVersion(Environment.OSVersion.VersionString);
 			context.SetUserDomain(Environment.UserDomainName);
-			// Each GetCurrentProcess call returns a new Process object for the same process.
-			context.SetProcessId(Process.GetCurrentProcess().Id);
+			using (Process process = Process.GetCurrentProcess())
+			{
+				context.SetProcessId(process.Id);
 
-			// MainModule can throw if the module information cannot be read. In that case, no
-			// ClientInfo is returned.
-			context.SetModuleName(Process.GetCurrentProcess().MainModule.ModuleName);
+				// MainModule can throw if the module information cannot be read. In that case, no
+				// ClientInfo is returned.
+				context.SetModuleName(process.MainModule.ModuleName);
+			}
 			return context;
 		}
 

@@ -42,8 +42,8 @@ namespace App.Core
 			}
 			set
 			{
-				// The setter inserts at the index and shifts later elements. It does not replace
-				// the element already there.
+				// The element at the index is replaced.
+				this.BaseRemoveAt(index);
 				this.BaseAdd(index, (System.Configuration.ConfigurationElement)value);
 			}
 		}

@@ -54,7 +54,7 @@ namespace App.Core
 			{
 				Credential credential = new Credential();
 				credential.SetUserName(element.UserName);
-				credential.SetPassword(credential.GetPassword());
+				credential.SetPassword(element.Password);
 				return credential;
 			}
 			catch (Exception innerException)

@@ -42,8 +42,9 @@ namespace App.Core
 
                         // A substring test: the property shows when the related property's text
                         // value occurs anywhere in the label. For example a label "True" shows it
-                        // when the related flag is true, and a null related value throws.
-                        if (relatedPropertyAttribute.GetLabel().IndexOf(relatedProperty.GetValue(this).ToString()) > -1)
+                        // when the related flag is true; a null related value matches no label.
+                        object relatedValue = relatedProperty.GetValue(this);
+                        if (relatedValue != null && relatedPropertyAttribute.GetLabel().IndexOf(relatedValue.ToString()) > -1)
                         {
                             showProperty = true;
                         }

@@ -28,9 +28,12 @@ namespace App.Core
                 var sBuilder = new StringBuilder();
 
                 // Вычислить хэш.
-                var md5 = MD5.Create();
                 // A null array makes ComputeHash throw, and the error is rethrown wrapped.
-                byte[] bytes = md5.ComputeHash(source);
+                byte[] bytes;
+                using (var md5 = MD5.Create())
+                {
+                    bytes = md5.ComputeHash(source);
+                }
 
                 // Преобразовать в строку.
                 for (int i = 0; i < bytes.Length; i++)

@@ -50,12 +50,19 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Not guarded, so a second Dispose calls Exit again and can throw
-		/// SynchronizationLockException.
+		/// Disposes the wrapped enumerator and releases the lock. Not guarded, so a second Dispose
+		/// calls Exit again and can throw SynchronizationLockException.
 		/// </summary>
 		public void Dispose()
 		{
-			Monitor.Exit(this.syncRoot);
+			try
+			{
+				this.enumerator.Dispose();
+			}
+			finally
+			{
+				Monitor.Exit(this.syncRoot);
+			}
 		}
 	}
 }

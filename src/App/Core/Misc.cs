@@ -38,16 +38,26 @@ namespace App.Core
                 }
                 else
                 {
-                    // Method.Invoke calls only the delegate's own method and target, so on a
-                    // multicast delegate only the last subscriber runs, and exceptions come back
-                    // wrapped in TargetInvocationException.
-                    func.Method.Invoke(func.Target, new object[] { sender, args });
+                    // Every subscriber runs, and an exception comes back as it was thrown.
+                    InvokeAll(func, sender, args);
                 }
             }
             else
             {
                 // без синхронизирующего контрола вызываем делегат напрямую
-                func.Method.Invoke(func.Target, new object[] { sender, args });
+                InvokeAll(func, sender, args);
+            }
+        }
+
+        static void InvokeAll(Delegate func, object sender, EventArgs args)
+        {
+            try
+            {
+                func.DynamicInvoke(sender, args);
+            }
+            catch (System.Reflection.TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
             }
         }
     }

@@ -31,11 +31,11 @@ namespace App.Core
 			helper = new Mono.Addins.Setup.ProgressStatusListenerHelper ();
 		}
 		/// <summary>
-		/// Only the three-argument constructor creates the helper, so an instance built here cannot
-		/// suspend, resume, cancel or report cancellation.
+		/// A reporter without a label or bar: it only keeps the messages and the cancel state.
 		/// </summary>
 		public ProgressReporter ()
 		{
+			helper = new Mono.Addins.Setup.ProgressStatusListenerHelper ();
 		}
 		public void SetDescription (string description)
 		{

@@ -101,11 +101,14 @@ namespace App.Core
             var sBuilder = new StringBuilder();
 
             // Вычислить хэш.
-            var md5 = MD5.Create();
-            // ASCII encoding turns every non-ASCII character into "?", so strings that differ only
-            // in such characters give the same hash; a null text throws.
-            Encoding enc = new ASCIIEncoding();
-            byte[] bytes = md5.ComputeHash(enc.GetBytes(text));
+            // The text is hashed as UTF-8, which gives ASCII text the same bytes as ASCII does;
+            // a null text throws.
+            Encoding enc = new UTF8Encoding();
+            byte[] bytes;
+            using (var md5 = MD5.Create())
+            {
+                bytes = md5.ComputeHash(enc.GetBytes(text));
+            }
 
             // Преобразовать в строку.
             for (int i = 0; i < bytes.Length; i++)

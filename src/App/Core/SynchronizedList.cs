@@ -282,13 +282,15 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Adds without the lock and then looks up the index, so the result is the first equal
-		/// item, which may not be the one just added.
+		/// Adds under the lock and returns the index of the item just added.
 		/// </summary>
 		public int Add(object value)
 		{
-			this.items.Add((T)value);
-			return this.IndexOf(value);
+			lock (this.SyncRoot)
+			{
+				this.items.Add((T)value);
+				return this.items.Count - 1;
+			}
 		}
 
 		public bool Contains(object value)

@@ -160,7 +160,7 @@ namespace App.Core
 			}
 			set 
 			{
-				if (!baseDir.Equals(value, StringComparison.CurrentCultureIgnoreCase))
+				if (!string.Equals(baseDir, value, StringComparison.CurrentCultureIgnoreCase))
 				{
 					if (this.GetIsExternal() && !string.IsNullOrEmpty(value))
 					{
@@ -436,7 +436,7 @@ namespace App.Core
 				}
 				else
 				{
-					hash = (this.GetDisplayName() ?? "").GetHashCode();
+					hash = (this.GetDisplayName() ?? "").ToLower().GetHashCode();
 				}
 			}
 			catch (Exception ex)

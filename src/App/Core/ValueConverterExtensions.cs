@@ -73,11 +73,14 @@ namespace App.Core
 			}
 			if (targetType.IsEnum)
 			{
-				// IsDefined takes a name string or a value of the enum's underlying type; a value
-				// of another numeric type throws ArgumentException.
-				if (Enum.IsDefined(targetType, value))
+				// A number, of any integer type or as text, is checked as a value of the enum, and
+				// other text as a name.
+				string text = value.ToString();
+				long number;
+				object enumValue = long.TryParse(text, out number) ? Enum.ToObject(targetType, number) : text;
+				if (Enum.IsDefined(targetType, enumValue))
 				{
-					return (T)Enum.Parse(targetType, value.ToString());
+					return (T)Enum.Parse(targetType, text);
 				}
 				return defaultValue;
 			}

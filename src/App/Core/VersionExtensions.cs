@@ -409,9 +409,8 @@ namespace App.Core
                 UpdateEntity entry = new UpdateEntity(path, recursive);
                 entry.BaseDir = baseDir;
                 entries.Add(entry);
-                // This descends into every folder whatever the value of recursive. The flag is
-                // only handed to the UpdateEntity constructor.
-                if (entry.GetIsDirectory())
+                // Only a recursive listing descends into the folders.
+                if (recursive && entry.GetIsDirectory())
                 {
                     entries.AddRange(ListUpdateFilesCore(entry.FullPath, baseDir, recursive, ignoreList));
                 }

@@ -285,11 +285,12 @@ namespace App.Core
 			this.SetDirectoryInfo(new DirectoryInfo(this.GetPath()));
 
 			// Определим, существует ли файл или каталог.
-			if (this.GetFileInfo().Exists == true || this.GetDirectoryInfo().Exists == true)
-			{
-				// A path counts as existing if either a file or a directory is found there.
-				this.SetExists(true);
-			}
+			// A path counts as existing if either a file or a directory is found there; the
+			// values of an earlier refresh are cleared first.
+			this.SetExists(this.GetFileInfo().Exists == true || this.GetDirectoryInfo().Exists == true);
+			this.SetIsFile(false);
+			this.SetIsDirectory(false);
+			this.SetSize(0);
 
 			// Определим, существует ли файл?
 			if (this.GetFileInfo().Exists == true)
@@ -362,11 +363,11 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// The hash comes from the stored path string.
+		/// The hash comes from the stored path string, ignoring case as Equals does.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return this.GetPath().GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.GetPath());
 		}
 
 		public override bool Equals(object obj)
@@ -434,6 +435,7 @@ namespace App.Core
 					{
 						value = dlg.SelectedPath;
 					}
+					dlg.Dispose();
 				}
 			}
 			// The base editor returns the value it receives, so this returns either the chosen
