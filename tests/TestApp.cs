@@ -115,9 +115,10 @@ namespace Program.Tests
 		}
 		
 		/// <summary>
-		/// Serves a folder over http on 127.0.0.1 until disposed; returns the base URL.
+		/// Serves a folder over http on 127.0.0.1 until disposed; returns the base URL. With a
+		/// gate, files are sent only once the gate is open.
 		/// </summary>
-		public static IDisposable Serve (string dir, out string url)
+		public static IDisposable Serve (string dir, out string url, WaitHandle gate = null)
 		{
 			url = "http://127.0.0.1:" + FreePort () + "/";
 			var listener = new HttpListener ();
@@ -132,6 +133,8 @@ namespace Program.Tests
 						return;
 					}
 					string file = Path.Combine (dir, context.Request.Url.AbsolutePath.TrimStart ('/'));
+					if (gate != null)
+						gate.WaitOne ();
 					if (File.Exists (file)) {
 						byte[] data = File.ReadAllBytes (file);
 						context.Response.OutputStream.Write (data, 0, data.Length);

@@ -45,6 +45,37 @@ namespace Program.Tests
 			return window.Show (Service (), null);
 		}
 		
+		/// <summary>
+		/// An engine with the window installer checks that Demo.Ext is installed, while handle
+		/// works the InstallDialog that this opens.
+		/// </summary>
+		void CheckInstalled (Action<InstallDialog> handle)
+		{
+			var engine = new AddinEngine ();
+			engine.Initialize (Service ().Registry);
+			engine.DefaultInstaller = new AddinInstaller ();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
+				if (dialog != null)
+					handle (dialog);
+			};
+			timer.Start ();
+			try {
+				engine.CheckInstalled ("Needed by the test", "Demo.Ext");
+			} finally {
+				timer.Dispose ();
+				engine.Shutdown ();
+			}
+		}
+		
+		static void ClickOk (InstallDialog dialog)
+		{
+			Button ok = Gui.Find<Button> (dialog, b => b.Name == "buttonOk" && b.Enabled);
+			if (ok != null)
+				ok.PerformClick ();
+		}
+		
 		[Fact]
 		public void TabPagesAndPermissionsAreHonoured ()
 		{
@@ -139,6 +170,41 @@ namespace Program.Tests
 		}
 		
 		[Fact]
+		public void CancelConfirmedAfterTheJobEndedIsHarmless ()
+		{
+			// The update of the repositories that the installer starts waits for the gate, so the
+			// job ends while the question whether to cancel it is open.
+			var gate = new System.Threading.ManualResetEvent (false);
+			string url;
+			app.Ok ("rep-remove", "0");
+			using (TestApp.Serve (app.RepoDir, out url, gate)) {
+				app.Ok ("rep-add", url);
+				Exception error = null;
+				bool asked = false;
+				CheckInstalled (dialog => {
+					Button cancel = Gui.Find<Button> (dialog, b => b.Name == "buttonCancel");
+					Form question = Application.OpenForms.Cast<Form> ().FirstOrDefault (f => f.Visible && f.GetType ().Name == "MessageBoxForm");
+					if (!asked && cancel.Visible && cancel.Enabled) {
+						asked = true;
+						dialog.BeginInvoke ((Action) (() => {
+							try {
+								cancel.PerformClick ();
+							} catch (Exception ex) {
+								error = ex;
+							}
+						}));
+					} else if (question != null) {
+						gate.Set ();
+						if (!(bool) typeof (InstallDialog).GetField ("running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (dialog))
+							Gui.Find<Button> (question, b => b.Text == "Yes").PerformClick ();
+					} else if (asked)
+						ClickOk (dialog);
+				});
+				Assert.Null (error);
+			}
+		}
+		
+		[Fact]
 		public void InstallFromFileGoesThroughTheDialog ()
 		{
 			using (Form window = Open ()) {
@@ -181,23 +247,7 @@ namespace Program.Tests
 		[Fact]
 		public void AddinInstallerFindsAndInstallsAMissingAddin ()
 		{
-			var engine = new AddinEngine ();
-			engine.Initialize (Service ().Registry);
-			engine.DefaultInstaller = new AddinInstaller ();
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += (s, e) => {
-				InstallDialog dialog = Application.OpenForms.OfType<InstallDialog> ().FirstOrDefault (d => d.Visible);
-				Button ok = dialog == null ? null : Gui.Find<Button> (dialog, b => b.Name == "buttonOk" && b.Enabled);
-				if (ok != null)
-					ok.PerformClick ();
-			};
-			timer.Start ();
-			try {
-				engine.CheckInstalled ("Needed by the test", "Demo.Ext");
-			} finally {
-				timer.Dispose ();
-				engine.Shutdown ();
-			}
+			CheckInstalled (ClickOk);
 			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Ext"));
 		}
 	}

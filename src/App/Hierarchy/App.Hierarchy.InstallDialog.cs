@@ -545,6 +545,11 @@ namespace App.Hierarchy
 
 			Services.RunAndWait (runner.Run);
 
+			// Released only here, after a Cancel question that was open when the job ended has
+			// been answered.
+			progressStatus.Dispose ();
+			progressStatus = null;
+
 			buttonCancel.Visible = false;
 			buttonOk.Text = GuiResources.Close;
 
@@ -557,7 +562,9 @@ namespace App.Hierarchy
 				if (LoadPackages (requestedPackages))
 					RunOperation ();
 
-				return;
+				// When packages are still missing, the errors of the update say why.
+				if (operation != Operation.Update || runner.errors.Count == 0)
+					return;
 			}
 
 			// With no errors and no warnings the dialog closes at once. Otherwise the messages
@@ -649,12 +656,8 @@ namespace App.Hierarchy
 				finally
 				{
 					owner.running = false;
-					// Both lists are read before Dispose. progressStatus is then nulled, so a late
-					// Cancel cannot reach a disposed object.
 					warnings = owner.progressStatus.GetWarnings ();
 					errors = owner.progressStatus.GetErrors ();
-					owner.progressStatus.Dispose ();
-					owner.progressStatus = null;
 				}
 			}
 		}

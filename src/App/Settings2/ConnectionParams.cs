@@ -75,6 +75,14 @@ namespace App.Settings2
 
 			try 
 			{
+				Login = info.GetString("Login");
+			}
+			catch 
+			{
+			}
+
+			try 
+			{
 				UseDefaultWebProxy = info.GetBoolean("UseDefaultWebProxy");
 			}
 			catch 
@@ -211,6 +219,7 @@ namespace App.Settings2
 			base.GetObjectData(info, context);
 
 			info.AddValue("Domain", Domain);
+			info.AddValue("Login", Login);
 			info.AddValue("UseDefaultWebProxy", UseDefaultWebProxy);
 			info.AddValue("BypassProxyOnLocal", BypassProxyOnLocal);
 		}

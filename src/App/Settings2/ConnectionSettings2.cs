@@ -231,16 +231,15 @@ namespace App.Settings2
             {
                 result = false;
             }
-            else if (base.Equals(obj))
+            else if (ReferenceEquals(this, obj))
             {
-                // When the base comparison already matches, the specific fields are not compared.
                 result = true;
             }
             else
             {
                 settings = obj as ConnectionSettings2;
-                // The base comparison is repeated, so this branch gives true only if the base also
-                // matches; Proxy must not be null, or Equals throws.
+                // The base comparison and then the specific fields; Proxy must not be null, or
+                // Equals throws.
                 if (((base.Equals(settings) && (settings.Timeout == Timeout)) && (settings.UseProxy == UseProxy) && (Proxy.Equals(settings.Proxy))))
                 {
                     result = true;

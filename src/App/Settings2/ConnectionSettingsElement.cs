@@ -174,7 +174,7 @@ namespace App.Settings2
 
 		/// <summary>
 		/// Type and null checks run first. Two elements are equal when all three strings match,
-		/// ignoring case.
+		/// the address and login ignoring case.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -195,9 +195,9 @@ namespace App.Settings2
 			{
 				return true;
 			}
-			return value.Address.Equals(this.Address, StringComparison.CurrentCultureIgnoreCase)
-					&& value.Login.Equals(this.Login, StringComparison.CurrentCultureIgnoreCase)
-					&& value.Password.Equals(this.Password, StringComparison.CurrentCultureIgnoreCase);
+			return string.Equals(value.Address, this.Address, StringComparison.CurrentCultureIgnoreCase)
+					&& string.Equals(value.Login, this.Login, StringComparison.CurrentCultureIgnoreCase)
+					&& string.Equals(value.Password, this.Password, StringComparison.Ordinal);
 		}
 
 		public override string ToString()

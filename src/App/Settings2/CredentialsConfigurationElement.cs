@@ -120,7 +120,8 @@ namespace App.Settings2
 
 		public override string ToString()
 		{
-			string result = string.Format("UserName:{0} Password:{1}", UserName, Password);
+			// The password is masked so it does not appear in logs or messages.
+			string result = string.Format("UserName:{0} Password:******", UserName);
 			return result;
 		}
 	}

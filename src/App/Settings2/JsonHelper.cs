@@ -29,10 +29,11 @@ namespace App.Settings2
                 lock (_locker)
                     if (_serializer == null)
                     {
-                        _serializer = new JavaScriptSerializer();
+                        var serializer = new JavaScriptSerializer();
                         // This lifts the default limit on JSON length, so large file lists
-                        // deserialize without an error.
-                        _serializer.MaxJsonLength = int.MaxValue;
+                        // deserialize without an error. It is shared only once it is set.
+                        serializer.MaxJsonLength = int.MaxValue;
+                        _serializer = serializer;
                     }
         }
         #endregion

@@ -212,16 +212,14 @@ namespace App.Settings2
             {
                 result = false;
             }
-            else if (base.Equals(obj))
+            else if (ReferenceEquals(this, obj))
             {
-                // When the base comparison already matches, the flags are not compared.
                 result = true;
             }
             else
             {
                 settings = obj as ProxyConnectionSettings2;
-                // The base comparison is repeated, so this branch gives true only if the base also
-                // matches.
+                // The base comparison and then the flags.
                 if (((base.Equals(settings) && (settings.UseDefaultWebProxy == UseDefaultWebProxy)) && (settings.BypassProxyOnLocal == BypassProxyOnLocal)))
                 {
                     result = true;

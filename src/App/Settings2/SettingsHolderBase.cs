@@ -67,9 +67,7 @@ namespace App.Settings2
             // проверка наличия присвоенного параметра, а также самого его
             if (!EnsureSettingsAssigned()) { return; }
 
-            // Load calls Save on the settings section, and Save below calls Initialize; the method
-            // names do not match what the bodies do.
-            this.Settings.Save();
+            this.Settings.Initialize();
         }
 
         /// <summary>
@@ -80,7 +78,7 @@ namespace App.Settings2
             // проверка наличия присвоенного параметра, а также самого его
             if (!EnsureSettingsAssigned()) { return; }
 
-            this.Settings.Initialize();
+            this.Settings.Save();
         }
 
         /// <summary>

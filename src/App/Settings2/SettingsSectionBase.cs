@@ -265,8 +265,9 @@ namespace App.Settings2
             {
                 // Проверить, является ли папка, в которой находится файл конфигурации,
                 // папкой запуска приложения.
+                // The base folder ends with a separator and the file's folder does not.
                 fileExeDir =
-                    Path.GetDirectoryName(webConfigFile).Equals(AppDomain.CurrentDomain.BaseDirectory,
+                    Path.GetDirectoryName(webConfigFile).TrimEnd(Path.DirectorySeparatorChar).Equals(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar),
                                                                         StringComparison.CurrentCultureIgnoreCase);
 
                 // Создать маску для web-конфигурации.

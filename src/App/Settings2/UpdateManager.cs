@@ -596,8 +596,8 @@ namespace App.Settings2
     }
 
     /// <summary>
-    /// Pushes settings into the client and pings it; any ping failure becomes ProxyException naming
-    /// the endpoint.
+    /// Pushes settings into the client and pings it; any ping failure disposes the manager with its
+    /// client and becomes ProxyException naming the endpoint.
     /// </summary>
     private void Refresh(ProxyConnectionParams connParams)
     {
@@ -610,7 +610,9 @@ namespace App.Settings2
       }
       catch (Exception ex)
       {
-        throw new ProxyException(String.Format("Не удалось установить соединение с сервисом обновлений: {0}", _UpdateService.EndpointUrl()), ex);
+        string endpointUrl = _UpdateService.EndpointUrl();
+        this.Dispose();
+        throw new ProxyException(String.Format("Не удалось установить соединение с сервисом обновлений: {0}", endpointUrl), ex);
       }
     }
 
