@@ -81,10 +81,14 @@ namespace Program.Tests
 				app.MakeRepository ();
 				app.Ok ("rep-add", "http://127.0.0.1:1/a/");
 				app.Ok ("rep-add", "http://127.0.0.1:1/b/");
+				app.Ok ("rep-add", "http://127.0.0.1:1/c/");
 				app.Ok ("rep-remove", "/a/");
-				Assert.Equal (2, Records (app).Length);
+				Assert.Equal (3, Records (app).Length);
+				// Positions are those of the list before the command.
+				app.Ok ("rep-remove", "0", "1");
+				Assert.Equal ("http://127.0.0.1:1/c/main.mrep", Records (app).Single ().ConnectionSettings.Address);
 				app.RunWithInput ("n\n", "rep-remove");
-				Assert.Equal (2, Records (app).Length);
+				Assert.Single (Records (app));
 				app.RunWithInput ("y\n", "rep-remove");
 				Assert.Empty (Records (app));
 				Assert.False (Directory.Exists (Path.Combine (app.RegistryDir, "repository-cache")) && Directory.EnumerateFileSystemEntries (Path.Combine (app.RegistryDir, "repository-cache")).Any ());

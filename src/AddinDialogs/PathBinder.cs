@@ -170,7 +170,11 @@ namespace AddinDialogs
 					break;
 				case MemberTypes.Property:
 					PropertyInfo prop = (PropertyInfo) mem;
-					gen.Emit (OpCodes.Call, prop.GetGetMethod ());
+					// The getter may be non-public, as the method skips visibility checks, and an
+					// overridden one is reached through a virtual call; a value type's is called
+					// directly on its address.
+					MethodInfo getter = prop.GetGetMethod (true);
+					gen.Emit (getter.IsVirtual && !t.IsValueType ? OpCodes.Callvirt : OpCodes.Call, getter);
 					res = prop.PropertyType;
 					break;
 				case MemberTypes.Field:
@@ -222,7 +226,7 @@ namespace AddinDialogs
 		static bool IsReadableMember (MemberInfo mi)
 		{
 			return (mi.MemberType == MemberTypes.Field ||
-				mi.MemberType == MemberTypes.Property ||
+				(mi.MemberType == MemberTypes.Property && ((PropertyInfo)mi).CanRead) ||
 				(mi.MemberType == MemberTypes.Method && ((MethodInfo)mi).GetParameters().Length == 0));
 		}
 

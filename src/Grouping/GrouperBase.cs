@@ -201,10 +201,10 @@ namespace Grouping
 			count = 1;
 		}
 		
-		public void CopyBinding (RowTypes.Position newParent, RowTypes.Position oldParent)
+		public void CopyBinding (RowTypes.Position oldParent, RowTypes.Position newParent)
 		{
-			// Note the order: the new position is passed first and the old one second.
-			view.Grouper.Reposition (newParent.ParentRow, newParent.ChildRow, oldParent.ParentRow, oldParent.ChildRow);
+			// The interface passes the source position first and the target second.
+			view.Grouper.Reposition (oldParent.ParentRow, oldParent.ChildRow, newParent.ParentRow, newParent.ChildRow);
 		}
 	}
 	

@@ -67,10 +67,9 @@ namespace Mono.Addins.Gui.WinForms
 				}
 				browser.SelectedPath = initialPath;
 				System.Windows.Forms.DialogResult result = dialog.ShowDialog (this);
-				// lastFolder must be read before the current directory is restored below, or it
-				// would always get the saved value.
-				if (isEmpty) {
-					lastFolder = System.Environment.CurrentDirectory;
+				// With an empty entry, the chosen folder is where the next browse starts.
+				if (isEmpty && result == System.Windows.Forms.DialogResult.OK) {
+					lastFolder = dialog.SelectedPath;
 				}
 				System.Environment.CurrentDirectory = previousDirectory;
 				if (result == System.Windows.Forms.DialogResult.OK) {

@@ -116,15 +116,15 @@ namespace Mono.Addins.Setup.Cli
 		}
 		
 		/// <summary>
-		/// Empty input counts as yes. Any answer other than the localized yes or no asks again.
-		/// Case is folded with the current culture.
+		/// Empty input, or the end of input, counts as yes. Any answer other than the localized yes
+		/// or no asks again. Case is folded with the current culture.
 		/// </summary>
 		bool Confirm (string message)
 		{
 			string op;
 			do {
 				Console.Write (message + Mono.Addins.Setup.Properties.Resources.ConsoleDefaultYes);
-				op = Console.ReadLine ();
+				op = Console.ReadLine () ?? string.Empty;
 				if (op.Length > 0 && op.ToLower () == Mono.Addins.Setup.Properties.Resources.ConsoleLowerNo)
 					return false;
 			} while (op.Length > 0 && op.ToLower () != Mono.Addins.Setup.Properties.Resources.ConsoleLowerYes);

@@ -529,8 +529,11 @@ namespace Mono.Addins.Setup.Cli
 				else
 					return;
 			}
+			// A position counts in the list as it was before the first removal.
+			AddinRepository[] listed = service.Repositories.GetRepositories ();
+			int position;
 			foreach (string rep in args) {
-				service.Repositories.RemoveRepository (GetRepositoryUrl (rep));
+				service.Repositories.RemoveRepository (int.TryParse (rep, out position) && position >= 0 && position < listed.Length ? AsRepoUrl (listed [position]) : GetRepositoryUrl (rep));
 			}
 		}
 

@@ -47,8 +47,14 @@ namespace Mono.Addins.Setup.Gui
 				return GetImage (name, stockAssembly, prefix);
 			}
 			
-			var image = Image.FromStream (assembly.GetManifestResourceStream (resourceName));
-			return notIndexed ? CreateNonIndexedImage (image) : image; 
+			var stream = assembly.GetManifestResourceStream (resourceName);
+			var image = Image.FromStream (stream);
+			if (!notIndexed)
+				return image;
+			// The copy does not need the decoded image or its stream.
+			using (stream)
+			using (image)
+				return CreateNonIndexedImage (image);
 		}
 	}
 }
