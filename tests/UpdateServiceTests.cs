@@ -64,6 +64,16 @@ namespace Program.Tests
 		}
 		
 		[Fact]
+		public void QueryValuesAreTakenWholeAndPassedOnEscaped ()
+		{
+			// A folder whose name holds '&', a parameter without a value and a repeated one.
+			Directory.Move (VersionRepo ("1.0"), VersionRepo ("1.0") + "&d");
+			app.Ok ("rep-add", "ks.http://" + baseUrl + "updateservice.svc?app=demo&file=repo%26d/main.mrep&trace&app=demo", "--updateNow");
+			app.Ok ("install", "-y", "Demo.Ext");
+			Assert.NotNull (app.OpenRegistry ().GetAddin ("Demo.Ext"));
+		}
+		
+		[Fact]
 		public void GivenVersionIsTakenElseTheHighest ()
 		{
 			app.Ok ("rep-add", "ks.http://" + baseUrl + "?app=demo&ver=0.9&file=repo/main.mrep");

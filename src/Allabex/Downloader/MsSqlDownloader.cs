@@ -52,7 +52,7 @@ namespace Allabex.Downloader
 				sqlBuilder.Password = CryptoUtils.Decrypt(connectionSettings.Password);
 			}
 			if (connectionSettings.Timeout != null)
-				sqlBuilder.ConnectTimeout = connectionSettings.Timeout.Value / 1000;
+				sqlBuilder.ConnectTimeout = (int)Math.Ceiling(connectionSettings.Timeout.Value / 1000.0);
 
 			return new UpdateDbService(sqlBuilder);
 		}

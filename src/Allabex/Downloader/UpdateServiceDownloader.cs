@@ -38,7 +38,7 @@ namespace Allabex.Downloader
 			parameters.Address.UserName = connectionSettings.UserName;
 			parameters.Address.Password = CryptoUtils.Decrypt(connectionSettings.Password);
 			if (connectionSettings.Timeout != null)
-				parameters.Timeout = connectionSettings.Timeout.Value / 1000;
+				parameters.Timeout = (int)Math.Ceiling(connectionSettings.Timeout.Value / 1000.0);
 			parameters.ClientCertificates.AddRange(connectionSettings.ClientCertificates);
 			if (connectionSettings.Proxy != null)
 			{

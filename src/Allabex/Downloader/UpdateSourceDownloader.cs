@@ -63,10 +63,10 @@ namespace Allabex.Downloader
 			else
 				queryParameters.Add("file", file);
 
-			// Parameter values are joined back without escaping, in dictionary enumeration order.
+			// Parameters are joined back escaped, in dictionary enumeration order.
 			UriBuilder result = new UriBuilder(uri)
 			{
-				Query = string.Join("&", queryParameters.Select(qp => string.Format("{0}={1}", qp.Key, qp.Value)).ToArray())
+				Query = string.Join("&", queryParameters.Select(qp => string.Format("{0}={1}", Uri.EscapeDataString(qp.Key), Uri.EscapeDataString(qp.Value))).ToArray())
 			};
 
 			return result.Uri.AbsoluteUri;
@@ -133,11 +133,16 @@ namespace Allabex.Downloader
 									Directory.Delete(workingDir, true);
 								return null;
 							}
-							updateDataService.GetUpdateItem(appName, version, item, workingDir);
-							if (!isValidDownloadDir)
+							try
 							{
-								File.Copy(Path.Combine(workingDir, relativeFilePath), cachedFile, true);
-								Directory.Delete(workingDir, true);
+								updateDataService.GetUpdateItem(appName, version, item, workingDir);
+								if (!isValidDownloadDir)
+									File.Copy(Path.Combine(workingDir, relativeFilePath), cachedFile, true);
+							}
+							finally
+							{
+								if (!isValidDownloadDir)
+									Directory.Delete(workingDir, true);
 							}
 							return cachedFile;
 						}

@@ -41,9 +41,9 @@ namespace Allabex.UpdateService.Client
                 // Without a connection string the description is empty rather than a null
                 // dereference, so error messages can still be built.
                 if (ConnectionString == null) { return string.Empty; }
-                // The keys are looked up in the builder's own dictionary; a key that is absent
-                // throws here, so this property is only safe for strings that contain both keys.
-                return string.Format("{0}, {1}", ConnectionString["data source"], ConnectionString["initial catalog"]);
+                // SqlClient's builder knows the synonyms of the keys, such as Server and Database.
+                SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ConnectionString.ConnectionString);
+                return string.Format("{0}, {1}", builder.DataSource, builder.InitialCatalog);
             }
         }
         
@@ -257,8 +257,10 @@ namespace Allabex.UpdateService.Client
                     {
                         // записываем атрибуты каталога
                         CreationTime = DateTime.Now,
-                        LastWriteTime = updateItem.LastWriteTime,
                     };
+                    // DateTime.MinValue marks an unknown time (see GetUpdateItems), so the folder
+                    // keeps its own write time.
+                    if (updateItem.LastWriteTime != DateTime.MinValue) { updatedDirInfo.LastWriteTime = updateItem.LastWriteTime; }
                     if (updateItem.Attributes.HasAllFlags(FileAttributes.ReadOnly)) { updatedDirInfo.Attributes = updatedDirInfo.Attributes.AddFlag(FileAttributes.ReadOnly); }
                     if (updateItem.Attributes.HasAllFlags(FileAttributes.Hidden)) { updatedDirInfo.Attributes = updatedDirInfo.Attributes.AddFlag(FileAttributes.Hidden); }
                 }
