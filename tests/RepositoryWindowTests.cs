@@ -118,6 +118,9 @@ namespace Program.Tests
 			ConnectionSettings serviceSettings = service.ConnectionSettings;
 			Assert.Equal ("ks.http://host:8080/app/updateservice.ashx?app=demo&file=main.mrep", serviceSettings.Address);
 			Assert.Equal (serviceSettings.Address, new UpdateServiceRepoConnectionView { ConnectionSettings = serviceSettings }.ConnectionSettings.Address);
+			// A value is escaped where its characters would split the query.
+			Set (service, "path", "r&d/main.mrep");
+			Assert.EndsWith ("&file=r%26d/main.mrep", service.ConnectionSettings.Address);
 		}
 		
 		[Fact]

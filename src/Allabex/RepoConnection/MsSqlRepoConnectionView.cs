@@ -60,7 +60,7 @@ namespace Allabex.RepoConnection {
 				throw new ArgumentException(Mono.Addins.Setup.Properties.GuiResources.InvalidUrl);
 			string address = string.Format("ks.mssql://{0}{1}/{2}/{3}?app={4}{5}&file={6}",
 				m.Groups[1].Value, m.Groups[3].Success ? ":" + m.Groups[3].Value : string.Empty, m.Groups[2].Value,
-				Value(database), Value(application), Value(version) == null ? string.Empty : "&ver=" + Value(version), Value(path));
+				Value(database), QueryValue(application), Value(version) == null ? string.Empty : "&ver=" + QueryValue(version), QueryValue(path));
 			return new ConnectionSettings.Builder()
 				.Address(new Uri(address).AbsoluteUri)
 				.UseDefaultCredentials(windowsAuthentication.Checked ? true : (bool?)null)

@@ -35,8 +35,8 @@ namespace Allabex.RepoConnection {
 			Uri uri;
 			if (!Uri.TryCreate(address.Text.Trim(), UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) || Value(application) == null || Value(path) == null)
 				throw new ArgumentException(Mono.Addins.Setup.Properties.GuiResources.InvalidUrl);
-			string url = string.Format("ks.{0}?app={1}{2}&file={3}", uri.GetLeftPart(UriPartial.Path), Value(application),
-				Value(version) == null ? string.Empty : "&ver=" + Value(version), Value(path));
+			string url = string.Format("ks.{0}?app={1}{2}&file={3}", uri.GetLeftPart(UriPartial.Path), QueryValue(application),
+				Value(version) == null ? string.Empty : "&ver=" + QueryValue(version), QueryValue(path));
 			return new ConnectionSettings.Builder()
 				.Address(url)
 				.UserName(Value(userName))

@@ -70,6 +70,14 @@ namespace Mono.Addins.Gui.WinForms
 			return field.Text.Trim ().Length == 0 ? null : field.Text.Trim ();
 		}
 		
+		/// <summary>
+		/// The value as a parameter of a URL's query: escaped, with its '/' kept as it is.
+		/// </summary>
+		protected static string QueryValue (Control field)
+		{
+			return Value (field) == null ? null : Uri.EscapeDataString (Value (field)).Replace ("%2F", "/");
+		}
+		
 		protected static int? Number (Control field)
 		{
 			int value;
