@@ -486,7 +486,11 @@ namespace Mono.Addins.Setup.Cli
 		
 		string GetRepositoryUrl (string repo)
 		{
-			AddinRepository[] repos = service.Repositories.GetRepositories ();
+			return GetRepositoryUrl (repo, service.Repositories.GetRepositories ());
+		}
+		
+		string GetRepositoryUrl (string repo, AddinRepository[] repos)
+		{
 			int i;
 			// A number is read as the position printed by list-repositories, counting from 0. Text
 			// made only of digits is therefore never matched against names or addresses.
@@ -533,7 +537,7 @@ namespace Mono.Addins.Setup.Cli
 			AddinRepository[] listed = service.Repositories.GetRepositories ();
 			int position;
 			foreach (string rep in args) {
-				service.Repositories.RemoveRepository (int.TryParse (rep, out position) && position >= 0 && position < listed.Length ? AsRepoUrl (listed [position]) : GetRepositoryUrl (rep));
+				service.Repositories.RemoveRepository (int.TryParse (rep, out position) ? GetRepositoryUrl (rep, listed) : GetRepositoryUrl (rep));
 			}
 		}
 
