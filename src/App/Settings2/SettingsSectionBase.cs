@@ -12,7 +12,7 @@ namespace App.Settings2
     /// <summary>
     /// Определяет раздел конфигурационного файла.
     /// </summary>
-    internal abstract class SettingsSectionBase : ConfigurationSection, App.Core.B, ICloneable
+    internal abstract class SettingsSectionBase : ConfigurationSection, App.Core.ISettingsSection, ICloneable
     {
         #region Константы и Поля
 

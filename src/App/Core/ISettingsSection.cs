@@ -3,7 +3,7 @@ namespace App.Core
     /// <summary>
     /// Раздел настроек (см. SettingsSectionBase).
     /// </summary>
-    internal interface B
+    internal interface ISettingsSection
     {
     }
 }
