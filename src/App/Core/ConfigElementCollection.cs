@@ -1,5 +1,4 @@
 using System;
-using System.Xml.Xsl;
 using System.Collections;
 using System.ComponentModel;
 using App.Core;

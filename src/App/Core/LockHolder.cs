@@ -1,5 +1,4 @@
 using System;
-using System.Xml.Xsl;
 using App.Core;
 using App.Settings2;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Xml.Xsl;
 using System.IO;
 using System.Linq;
 using App.Core;
@@ -26,7 +25,7 @@ namespace App.Core
 		/// <summary>Поле для хранения информации о каталоге, доступен только на чтение.</summary>
 		private DirectoryInfo directoryInfo = null;
 		/// <summary>
-		/// Size in bytes as of the last Refresh2: the file length for a file, the total of all
+		/// Size in bytes as of the last Refresh: the file length for a file, the total of all
 		/// nested files for a directory, and 0 when the path does not exist.
 		/// </summary>
 		private long size = 0;
@@ -48,7 +47,7 @@ namespace App.Core
 			this.SetPath (Path.Combine("", sPath));
 
 			// Обновляем информацию о пути.
-			this.Refresh2 ();
+			this.Refresh ();
 		}
 		/// <summary>
 		/// Конструктор с параметрами.
@@ -167,7 +166,7 @@ namespace App.Core
 		/// </summary>
 		public System.IO.FileAttributes GetAttributes()
 		{
-			// This reads the FileInfo and DirectoryInfo cached by Refresh2 and does not query the
+			// This reads the FileInfo and DirectoryInfo cached by Refresh and does not query the
 			// disk again. The file is checked before the directory because both are built from the
 			// same path and only one of them can exist.
 			if (this.GetFileInfo().Exists == true)
@@ -191,7 +190,7 @@ namespace App.Core
 		public void SetAttributes(System.IO.FileAttributes value)
 		{
 			#region Проверка параметров
-			// The guard uses the existence flag cached by Refresh2. Changes on disk since then are
+			// The guard uses the existence flag cached by Refresh. Changes on disk since then are
 			// not seen here.
 			if (this.GetExists() == false)
 			{
@@ -261,7 +260,7 @@ namespace App.Core
 		/// </summary>
 		public long GetSize()
 		{
-			// This value is not recomputed here. Call Refresh2 to update it.
+			// This value is not recomputed here. Call Refresh to update it.
 			return this.size;
 		}
 		/// <summary>
@@ -275,7 +274,7 @@ namespace App.Core
 		/// <summary>
 		/// Обновляет информацию о пути.
 		/// </summary>
-		public void Refresh2()
+		public void Refresh()
 		{
 			#region Обновление информации
 			// Информация о файле.
@@ -318,7 +317,7 @@ namespace App.Core
 		/// <summary>
 		/// Удаляет файл или каталог, на который ссылается текущий объект.
 		/// </summary>
-		public void Delete2()
+		public void Delete()
 		{
 			#region Проверка параметров
 			// The cached flag gates the call. After that, both info objects are refreshed so the
