@@ -11,7 +11,7 @@ namespace App.Settings2
 		readonly ElementBox owner;
 		string text;
 		BoundsRect bounds;
-		PlaybackController controller;
+		SelectionHandler controller;
 
 		public Segment (ElementBox owner, string text)
 		{
@@ -42,13 +42,13 @@ namespace App.Settings2
 		public bool b () { return text != null && text.Trim ().Length == 0; }
 
 		/// <summary>Marked by a selection controller (null unmarks it).</summary>
-		public void A (PlaybackController value) { controller = value; }
+		public void A (SelectionHandler value) { controller = value; }
 		public bool J () { return controller != null; }
 
 		/// <summary>Where the selection starts and ends in the word: index and offset, or -1.</summary>
-		public int j () { return controller != null ? controller.GetIndex (this) : -1; }
-		public double k () { return controller != null ? controller.GetProgress (this) : -1; }
-		public double L () { return controller != null ? controller.GetOppositeProgress (this) : -1; }
+		public int j () { return controller != null ? controller.GetSelectionStartIndex (this) : -1; }
+		public double k () { return controller != null ? controller.GetSelectionStartOffset (this) : -1; }
+		public double L () { return controller != null ? controller.GetSelectionEndOffset (this) : -1; }
 	}
 
 	/// <summary>The words of one line.</summary>

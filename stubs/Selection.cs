@@ -21,7 +21,7 @@ namespace App.Settings2
 
 		public Dimensions ScrollOffset { get; set; }
 
-		/// <summary>The last selection kept by SaveState: its text and key.</summary>
+		/// <summary>The last selection kept by CopySelection: its text and key.</summary>
 		public string SavedText { get; private set; }
 
 		public string SavedKey { get; private set; }
@@ -67,7 +67,7 @@ namespace App.Settings2
 	}
 
 	/// <summary>The control that shows boxes, as the selection controller uses it.</summary>
-	internal interface IPlaybackSink
+	internal interface ISelectionHost
 	{
 		/// <summary>Repaints.</summary>
 		void D ();
@@ -96,12 +96,12 @@ namespace App.Settings2
 	{
 		readonly HtmlContainer container;
 
-		public aom (PlaybackController controller, HtmlContainer container)
+		public aom (SelectionHandler controller, HtmlContainer container)
 		{
 			this.container = container;
 		}
 
-		public void A (IPlaybackSink sink, Segment segment, ElementBox box)
+		public void A (ISelectionHost sink, Segment segment, ElementBox box)
 		{
 			if (box != null && box.GetAttribute ("href") != null)
 				container.OnLinkClicked (box.GetAttribute ("href"));

@@ -10,7 +10,7 @@ namespace App.Core
 	/// offset at each end. A value of -1 means no position is set. Segments take part by having
 	/// this controller attached to them.
 	/// </summary>
-	internal sealed class PlaybackController: IDisposable
+	internal sealed class SelectionHandler: IDisposable
 	{
 		readonly ElementBox root;
 		readonly aom handler;
@@ -30,25 +30,25 @@ namespace App.Core
 		DateTime lastMouseDown;
 		object dragData;
 		
-		public PlaybackController(ElementBox root)
+		public SelectionHandler(ElementBox root)
 		{
 			Guard.A (root, "root");
 			this.root = root;
 			handler = new aom (this, root.c());
 		}
 		
-		public void Stop(IPlaybackSink sink)
+		public void SelectAll(ISelectionHost sink)
 		{
 			// Clears the current range first, then attaches the controller to every segment under
 			// root.
 			if (root.c().E()) {
-				ClearState();
+				ClearSelection();
 				AttachRecursive(root);
 				sink.D();
 			}
 		}
 
-		public void Start(IPlaybackSink sink, Dimensions location)
+		public void SelectWord(ISelectionHost sink, Dimensions location)
 		{
 			if (root.c().E()) {
 				Segment segment = BoxUtil.b (root, location);
@@ -63,7 +63,7 @@ namespace App.Core
 			}
 		}
 		
-		public void Seek(IPlaybackSink sink, Dimensions location, bool isDown)
+		public void HandleMouseDown(ISelectionHost sink, Dimensions location, bool isDown)
 		{
 			bool clear = !isDown;
 			if (isDown) {
@@ -94,12 +94,12 @@ namespace App.Core
 				}
 			}
 			if (clear) {
-				ClearState();
+				ClearSelection();
 				sink.D();
 			}
 		}
 		
-		public bool CompleteSeek(IPlaybackSink sink, bool isUp)
+		public bool HandleMouseUp(ISelectionHost sink, bool isUp)
 		{
 			bool result = false;
 			mouseDown = false;
@@ -109,7 +109,7 @@ namespace App.Core
 				{
 					if (downOnSelection)
 					{
-						ClearState();
+						ClearSelection();
 						sink.D();
 					}
 				}
@@ -122,7 +122,7 @@ namespace App.Core
 			return result;
 		}
 
-		public void Refresh(IPlaybackSink sink, Dimensions location)
+		public void HandleMouseMove(ISelectionHost sink, Dimensions location)
 		{
 			if (root.c().E () && mouseDown && sink.A()) {
 				if (downOnSelection) {
@@ -161,7 +161,7 @@ namespace App.Core
 			}
 		}
 		
-		public void EndBuffering(IPlaybackSink sink)
+		public void HandleMouseLeave(ISelectionHost sink)
 		{
 			if (cursorChanged) {
 				cursorChanged = false;
@@ -169,7 +169,7 @@ namespace App.Core
 			}
 		}
 		
-		public void SaveState()
+		public void CopySelection()
 		{
 			if (root.c().E ()) {
 				String path = BoxUtil.A (root, aoc.dD, true);
@@ -180,7 +180,7 @@ namespace App.Core
 			}
 		}
 		
-		public String GetCacheKey()
+		public String GetSelectedText()
 		{
 			if (!root.c().E ()) {
 				return null;
@@ -188,7 +188,7 @@ namespace App.Core
 			return BoxUtil.c (root);
 		}
 		
-		public String GetCachePath()
+		public String GetSelectedContent()
 		{
 			if (!root.c().E ()) {
 				return null;
@@ -196,7 +196,7 @@ namespace App.Core
 			return BoxUtil.A (root, aoc.dD, true);
 		}
 
-		public int GetIndex(Segment segment)
+		public int GetSelectionStartIndex(Segment segment)
 		{
 			// These getters report the earlier end in document order. When backward is set, the
 			// stored ends are swapped. Any other segment gets -1.
@@ -206,7 +206,7 @@ namespace App.Core
 			return backward ? endIndex : startIndex;
 		}
 
-		public int GetOppositeIndex(Segment segment)
+		public int GetSelectionEndIndex(Segment segment)
 		{
 			if (segment != (backward ? startSegment : endSegment)) {
 				return -1;
@@ -214,7 +214,7 @@ namespace App.Core
 			return backward ? startIndex : endIndex;
 		}
 
-		public double GetProgress(Segment segment)
+		public double GetSelectionStartOffset(Segment segment)
 		{
 			if (segment != (backward ? endSegment : startSegment)) {
 				return -1;
@@ -222,7 +222,7 @@ namespace App.Core
 			return backward ? endOffset : startOffset;
 		}
 
-		public double GetOppositeProgress(Segment segment)
+		public double GetSelectionEndOffset(Segment segment)
 		{
 			if (segment != (backward ? startSegment : endSegment)) {
 				return -1;
@@ -230,7 +230,7 @@ namespace App.Core
 			return backward ? startOffset : endOffset;
 		}
 
-		public void ClearState()
+		public void ClearSelection()
 		{
 			dragData = null;
 			DetachRecursive (root);
@@ -247,7 +247,7 @@ namespace App.Core
 			handler.Dispose ();
 		}
 		
-		void ExtendTo(IPlaybackSink sink, Dimensions location, bool fullWord)
+		void ExtendTo(ISelectionHost sink, Dimensions location, bool fullWord)
 		{
 			SegmentList list = BoxUtil.B (root, location);
 			if (list != null) {
@@ -297,14 +297,14 @@ namespace App.Core
 		static void DetachRecursive(ElementBox box)
 		{
 			foreach (Segment segment in box.j()) {
-				segment.A ((PlaybackController)null);
+				segment.A ((SelectionHandler)null);
 			}
 			foreach (ElementBox child in box.d()) {
 				DetachRecursive (child);
 			}
 		}
 		
-		void StartDrag(IPlaybackSink sink)
+		void StartDrag(ISelectionHost sink)
 		{
 			if (dragData == null) {
 				String path = BoxUtil.A (root, aoc.dD, true);
@@ -367,7 +367,7 @@ namespace App.Core
 			return false;
 		}
 		
-		void UpdateIndex(IPlaybackSink sink, Segment segment, Dimensions location, bool isStart)
+		void UpdateIndex(ISelectionHost sink, Segment segment, Dimensions location, bool isStart)
 		{
 			int index;
 			double offset;
@@ -381,7 +381,7 @@ namespace App.Core
 			}
 		}
 
-		static void ComputeCharIndex(IPlaybackSink sink, Segment segment, Dimensions location, bool isStart, out int index, out double offset)
+		static void ComputeCharIndex(ISelectionHost sink, Segment segment, Dimensions location, bool isStart, out int index, out double offset)
 		{
 			index = 0;
 			offset = 0;
