@@ -9,7 +9,7 @@ namespace App.Core
 	{
 		private UpdateEntity entity = null;
 
-		private bool isEnabled = false;
+		private bool isZipped = false;
 
 		private byte[] data = null;
 
@@ -19,8 +19,7 @@ namespace App.Core
 
 		public UpdateEntity GetEntity()
 		{
-			UpdateEntity result = entity;
-			return result;
+			return entity;
 		}
 
 		public void SetEntity(UpdateEntity value)
@@ -28,21 +27,19 @@ namespace App.Core
 			entity = value;
 		}
 
-		public bool GetIsEnabled()
+		public bool GetIsZipped()
 		{
-			bool result = isEnabled;
-			return result;
+			return isZipped;
 		}
 
-		public void SetIsEnabled(bool value)
+		public void SetIsZipped(bool value)
 		{
-			isEnabled = value;
+			isZipped = value;
 		}
 
 		public byte[] GetData()
 		{
-			byte[] result = data;
-			return result;
+			return data;
 		}
 
 		public void SetData(byte[] value)
@@ -52,8 +49,7 @@ namespace App.Core
 
 		public override string ToString()
 		{
-			string text = this.GetEntity() != null ? this.GetEntity().ToString() : base.ToString();
-			return text;
+			return this.GetEntity() != null ? this.GetEntity().ToString() : base.ToString();
 		}
 	}
 }

@@ -146,16 +146,16 @@ namespace App.Settings2
             return (e);
         }
 
-        public static UpdatePackage2 ToPackageFile(this FileDataPayload d)
+        public static UpdateHistory ToPackageFile(this FileDataPayload d)
         {
-            UpdatePackage2 e;
+            UpdateHistory e;
 
             if (d == null)
             {
                 return (null);
             }
 
-            e = new UpdatePackage2();
+            e = new UpdateHistory();
 
             e.SetContentBytes(d.FileContent);
             e.SetPath(d.FileName);
@@ -177,7 +177,7 @@ namespace App.Settings2
 
             e.SetData(d.Content);
             e.SetEntity(d.Info.ToPackageInfo());
-            e.SetIsEnabled(d.Zipped);
+            e.SetIsZipped(d.Zipped);
 
             return (e);
         }

@@ -159,7 +159,7 @@ namespace App.Settings2 {
                         AppName});
             return (results != null && results.Length != 0 ? (string[])(results[0]) : null);
         }
-        public UpdatePackage2 GetVersionHistoryDto(string AppName, System.Version Version) {
+        public UpdateHistory GetVersionHistoryDto(string AppName, System.Version Version) {
             FileDataPayload dto = GetVersionHistory(AppName, PackageMappings.ToVersionInfo(Version), false);
             return (dto != null ? PackageMappings.ToPackageFile(dto) : null);
         }
@@ -265,7 +265,7 @@ namespace App.Settings2 {
             return GetAvailableUpdateVersions(AppName);
         }
 
-        UpdatePackage2 UpdateClientBase.Application(string AppName, System.Version Version) {
+        UpdateHistory UpdateClientBase.Application(string AppName, System.Version Version) {
             return GetVersionHistoryDto(AppName, Version);
         }
 

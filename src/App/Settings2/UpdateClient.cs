@@ -152,11 +152,11 @@ namespace App.Settings2
         /// Returns null when the server lists no file whose base name matches the history file
         /// name, ignoring extension and case; if several match, the first in server order is taken.
         /// </summary>
-        public UpdatePackage2 DownloadPackage(string packageRole, System.Version packageSystemVersion)
+        public UpdateHistory DownloadPackage(string packageRole, System.Version packageSystemVersion)
         {
             List<string> v;
             List<string> w;
-            UpdatePackage2 x;
+            UpdateHistory x;
             string ak = UpdateConstants.HistoryFileName;
 
             v = apiClient.GetFileNames(packageRole, packageSystemVersion.ToString());
@@ -172,7 +172,7 @@ namespace App.Settings2
             // download request.
             ak = w[0];
 
-            x = new UpdatePackage2();
+            x = new UpdateHistory();
 
             x.SetPath(ak);
 
@@ -247,7 +247,7 @@ namespace App.Settings2
 
             // The uncompress flag is recorded on the package so readers know whether the data was
             // unpacked.
-            z.SetIsEnabled(packageContemUncompress);
+            z.SetIsZipped(packageContemUncompress);
             z.SetEntity(PackageMappings.ToPackageInfo(y));
 
             using (Stream ag = apiClient.DownloadFile(packageRole, packageSystemVersion.ToString(), packageContemName, packageContemUncompress))
@@ -334,7 +334,7 @@ namespace App.Settings2
             return ListPackageNames(appName);
         }
 
-        UpdatePackage2 UpdateClientBase.Application(string appName, System.Version version)
+        UpdateHistory UpdateClientBase.Application(string appName, System.Version version)
         {
             return DownloadPackage(appName, version);
         }

@@ -15,7 +15,7 @@ namespace App.Settings2
         string[] Applications(string appName);
 
         /// <summary>История версии.</summary>
-        UpdatePackage2 Application(string appName, Version version);
+        UpdateHistory Application(string appName, Version version);
 
         UpdateEntity[] Files(string appName, Version version);
 

@@ -241,7 +241,7 @@ namespace App.Settings2
     /// <summary>
     /// A null package from the service is returned as null, not treated as an error.
     /// </summary>
-    public UpdatePackage2 GetUpdatePackage(String appName, Version version)
+    public UpdateHistory GetUpdatePackage(String appName, Version version)
     {
       if (String.IsNullOrEmpty(appName))
         throw new ArgumentException("Недопустимое значение.", "appName");
@@ -249,7 +249,7 @@ namespace App.Settings2
       if (version == null)
         throw new ArgumentNullException("version");
 
-      UpdatePackage2 result = default(UpdatePackage2);
+      UpdateHistory result = default(UpdateHistory);
 
       try
       {
@@ -573,7 +573,7 @@ namespace App.Settings2
         resultStream = new MemoryStream(responseData.GetData());
 
         // The GZip wrapper owns the memory stream, so disposing the returned stream releases both.
-        if (responseData.GetIsEnabled()) // If a compress stream was returned, make the decompressor.
+        if (responseData.GetIsZipped()) // If a compress stream was returned, make the decompressor.
         {
           resultStream = new System.IO.Compression.GZipStream(resultStream, System.IO.Compression.CompressionMode.Decompress);
         }

@@ -1,10 +1,9 @@
 namespace App.Core
 {
   using System;
-  using System.Runtime.CompilerServices;
 
   [global::System.Serializable]
-  internal class UpdatePackage2
+  internal class UpdateHistory
   {
     private String _DisplayName;
 
@@ -16,20 +15,17 @@ namespace App.Core
     /// Starts with empty display name and path so ToString and HasContent never see null unless a
     /// setter assigns it.
     /// </summary>
-    public UpdatePackage2()
+    public UpdateHistory()
     {
       SetDisplayName(String.Empty);
       SetPath(String.Empty);
     }
 
-    [SpecialName]
     public String GetDisplayName()
     {
-      String result = _DisplayName;
-      return result;
+      return _DisplayName;
     }
 
-    [SpecialName]
     public void SetDisplayName(String value)
     {
       _DisplayName = value;
@@ -39,34 +35,26 @@ namespace App.Core
     /// True only when a path is set and at least one content byte is present; an empty array counts
     /// as no content.
     /// </summary>
-    [SpecialName]
     public Boolean HasContent()
     {
-      Boolean result = !String.IsNullOrEmpty(GetPath()) && GetContentBytes() != null && GetContentBytes().Length > 0;
-      return result;
+      return !String.IsNullOrEmpty(GetPath()) && GetContentBytes() != null && GetContentBytes().Length > 0;
     }
 
-    [SpecialName]
     public Byte[] GetContentBytes()
     {
-      Byte[] result = _ContentBytes;
-      return result;
+      return _ContentBytes;
     }
 
-    [SpecialName]
     public void SetContentBytes(Byte[] value)
     {
       _ContentBytes = value;
     }
 
-    [SpecialName]
     public String GetPath()
     {
-      String result = _Path;
-      return result;
+      return _Path;
     }
 
-    [SpecialName]
     public void SetPath(String value)
     {
       _Path = value;
