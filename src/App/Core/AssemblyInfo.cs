@@ -15,13 +15,13 @@ namespace App.Core
 			object[] customAttributes;
 			// GetEntryAssembly returns null when unmanaged code started the process, so every
 			// member checks it before use.
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(global::System.Reflection.AssemblyProductAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(global::System.Reflection.AssemblyProductAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
 			}
 			string result;
 			// Without the attribute the array is empty; only the first element is read, since
@@ -32,7 +32,7 @@ namespace App.Core
 			}
 			else
 			{
-				result = ((global::System.Reflection.AssemblyProductAttribute)customAttributes[0]).Product;
+				result = ((AssemblyProductAttribute)customAttributes[0]).Product;
 			}
 			return result;
 		}
@@ -40,13 +40,13 @@ namespace App.Core
 		public static string Title()
 		{
 			object[] customAttributes;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
 			}
 			string result;
 			if (customAttributes.Length == 0)
@@ -63,13 +63,13 @@ namespace App.Core
 		public static string Copyright()
 		{
 			object[] customAttributes;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
 			}
 			string result;
 			if (customAttributes.Length == 0)
@@ -86,13 +86,13 @@ namespace App.Core
 		public static string Company()
 		{
 			object[] customAttributes;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
 			}
 			string result;
 			if (customAttributes.Length == 0)
@@ -109,13 +109,13 @@ namespace App.Core
 		public static string Description()
 		{
 			object[] customAttributes;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
 			}
 			string result;
 			if (customAttributes.Length == 0)
@@ -135,13 +135,13 @@ namespace App.Core
 		public static string FilePath()
 		{
 			string fullName;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				fullName = new FileInfo(global::System.Reflection.Assembly.GetExecutingAssembly().Location).FullName;
+				fullName = new FileInfo(Assembly.GetExecutingAssembly().Location).FullName;
 			}
 			else
 			{
-				fullName = new FileInfo(global::System.Reflection.Assembly.GetEntryAssembly().Location).FullName;
+				fullName = new FileInfo(Assembly.GetEntryAssembly().Location).FullName;
 			}
 			return fullName;
 		}
@@ -149,13 +149,13 @@ namespace App.Core
 		public static string Version()
 		{
 			string text;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				text = global::System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+				text = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 			}
 			else
 			{
-				text = global::System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
+				text = Assembly.GetEntryAssembly().GetName().Version.ToString();
 			}
 			return text;
 		}
@@ -166,13 +166,13 @@ namespace App.Core
 		public static string FileVersion()
 		{
 			object[] customAttributes;
-			if (global::System.Reflection.Assembly.GetEntryAssembly() == null)
+			if (Assembly.GetEntryAssembly() == null)
 			{
-				customAttributes = global::System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(global::System.Reflection.AssemblyFileVersionAttribute), false);
+				customAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 			}
 			else
 			{
-				customAttributes = global::System.Reflection.Assembly.GetEntryAssembly().GetCustomAttributes(typeof(global::System.Reflection.AssemblyFileVersionAttribute), false);
+				customAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 			}
 			string result;
 			if (customAttributes.Length == 0)
@@ -181,7 +181,7 @@ namespace App.Core
 			}
 			else
 			{
-				result = ((global::System.Reflection.AssemblyFileVersionAttribute)customAttributes[0]).Version;
+				result = ((AssemblyFileVersionAttribute)customAttributes[0]).Version;
 			}
 			return result;
 		}

@@ -14,7 +14,7 @@ namespace App.Core
     /// Only assemblies loaded for inspection in this domain are returned, not ones loaded for
     /// execution.
     /// </summary>
-    public Assembly[] GetReflectionOnlyAssemblies() => ((IEnumerable<Assembly>) AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies()).ToArray<Assembly>();
+    public Assembly[] GetReflectionOnlyAssemblies() => AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().ToArray();
 
     public void LoadReflectionOnlyAssemblies(IEnumerable<string> paths)
     {
@@ -39,7 +39,7 @@ namespace App.Core
       Assembly[] loaded = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies();
       // Skips files whose name matches an assembly already inspected here (case-insensitive) and
       // files that are not managed assemblies, so no library is loaded twice.
-      foreach (FileInfo file in ((IEnumerable<FileInfo>) directory.GetFiles("*.dll")).Where<FileInfo>((Func<FileInfo, bool>) (candidate => ((IEnumerable<Assembly>) loaded).FirstOrDefault<Assembly>((Func<Assembly, bool>) (assembly => string.Compare(Path.GetFileName(assembly.Location), candidate.Name, StringComparison.OrdinalIgnoreCase) == 0)) == (Assembly) null)).Where<FileInfo>((Func<FileInfo, bool>) (candidate => Util.IsManagedAssembly(candidate.FullName))))
+      foreach (FileInfo file in directory.GetFiles("*.dll").Where(candidate => loaded.FirstOrDefault(assembly => string.Compare(Path.GetFileName(assembly.Location), candidate.Name, StringComparison.OrdinalIgnoreCase) == 0) == null).Where(candidate => Util.IsManagedAssembly(candidate.FullName)))
         Assembly.ReflectionOnlyLoadFrom(file.FullName);
       AssemblyLoaderProxy.TryLibZReflectionOnlyLoad();
     }
@@ -48,19 +48,19 @@ namespace App.Core
     {
       // Does nothing unless this assembly references LibZ.Bootstrap; more than one such reference
       // makes SingleOrDefault throw.
-      AssemblyName assemblyName = ((IEnumerable<AssemblyName>) Assembly.GetExecutingAssembly().GetReferencedAssemblies()).SingleOrDefault<AssemblyName>((Func<AssemblyName, bool>) (name => name.Name.Equals("LibZ.Bootstrap")));
-      if (assemblyName == (AssemblyName) null)
+      AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetReferencedAssemblies().SingleOrDefault(name => name.Name.Equals("LibZ.Bootstrap"));
+      if (assemblyName == null)
         return;
       Assembly assembly = Assembly.Load(assemblyName);
-      if (assembly == (Assembly) null)
+      if (assembly == null)
         return;
       Type type = assembly.GetType("LibZ.Bootstrap.LibZResolver");
-      if (!(type != (Type) null))
+      if (type == null)
         return;
       MethodInfo method = type.GetMethod("TryReflectionOnlyLoad", BindingFlags.Static | BindingFlags.Public);
-      if (!(method != (MethodInfo) null))
+      if (method == null)
         return;
-      method.Invoke((object) null, (object[]) null);
+      method.Invoke(null, null);
     }
 
     /// <summary>
@@ -77,9 +77,9 @@ namespace App.Core
       while (stack.Count > 0)
       {
         AssemblyName assemblyRef = stack.Pop();
-        if (!hashtable.ContainsKey((object) assemblyRef.Name))
+        if (!hashtable.ContainsKey(assemblyRef.Name))
         {
-          hashtable.Add((object) assemblyRef.Name, (object) assemblyRef);
+          hashtable.Add(assemblyRef.Name, assemblyRef);
           // A reference that cannot be found is skipped, and its own references are not followed.
           try
           {
@@ -99,8 +99,8 @@ namespace App.Core
     {
       // An assembly already inspected under the exact full name is reused; otherwise Name.dll in
       // the directory is preferred over loading by display name.
-      Assembly assembly = ((IEnumerable<Assembly>) AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies()).FirstOrDefault<Assembly>((Func<Assembly, bool>) (loaded => string.Equals(loaded.FullName, args.Name, StringComparison.OrdinalIgnoreCase)));
-      if (assembly != (Assembly) null)
+      Assembly assembly = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().FirstOrDefault(loaded => string.Equals(loaded.FullName, args.Name, StringComparison.OrdinalIgnoreCase));
+      if (assembly != null)
         return assembly;
       AssemblyName assemblyName = new AssemblyName(args.Name);
       string path = Path.Combine(directory.FullName, assemblyName.Name + ".dll");

@@ -39,32 +39,22 @@ namespace App.Core
 		}
 		public void SetDescription (string description)
 		{
-			System.Windows.Forms.MethodInvoker invoker = null;
 			ProgressReporter.DescriptionUpdater updater = new ProgressReporter.DescriptionUpdater ();
 			updater.Description = description;
 			updater.Owner = this;
 			if (statusLabel != null) {
-				global::App.Settings2.StatusLabel target = statusLabel;
-				if (invoker == null) {
-					invoker = new System.Windows.Forms.MethodInvoker (updater.ApplyDescription);
-				}
 				// Invoke blocks the calling thread until the UI thread has applied the text, and
 				// it needs the label's window handle to exist.
-				target.Invoke ((System.Delegate)invoker);
+				statusLabel.Invoke (new System.Windows.Forms.MethodInvoker (updater.ApplyDescription));
 			}
 		}
 		public void SetProgress (double progress)
 		{
-			System.Windows.Forms.MethodInvoker invoker = null;
 			ProgressReporter.ProgressUpdater updater = new ProgressReporter.ProgressUpdater ();
 			updater.Value = progress;
 			updater.Owner = this;
 			if (progressBar != null) {
-				System.Windows.Forms.ProgressBar target = progressBar;
-				if (invoker == null) {
-					invoker = new System.Windows.Forms.MethodInvoker (updater.ApplyProgress);
-				}
-				target.Invoke ((System.Delegate)invoker);
+				progressBar.Invoke (new System.Windows.Forms.MethodInvoker (updater.ApplyProgress));
 			}
 		}
 		public void ReportInfo (string message)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 
 namespace App.Core
 {
@@ -59,16 +58,10 @@ namespace App.Core
 		{
 			get
 			{
-				object lockObject;
 				int result;
-				Monitor.Enter(lockObject = this.SyncRoot);
-				try
+				lock (this.SyncRoot)
 				{
 					result = this.items.Count;
-				}
-				finally
-				{
-					Monitor.Exit(lockObject);
 				}
 				return result;
 			}
@@ -86,30 +79,18 @@ namespace App.Core
 		{
 			get
 			{
-				object lockObject;
 				T result;
-				Monitor.Enter(lockObject = this.SyncRoot);
-				try
+				lock (this.SyncRoot)
 				{
 					result = this.items[index];
-				}
-				finally
-				{
-					Monitor.Exit(lockObject);
 				}
 				return result;
 			}
 			set
 			{
-				object lockObject;
-				Monitor.Enter(lockObject = this.SyncRoot);
-				try
+				lock (this.SyncRoot)
 				{
 					this.items[index] = value;
-				}
-				finally
-				{
-					Monitor.Exit(lockObject);
 				}
 			}
 		}
@@ -126,135 +107,81 @@ namespace App.Core
 		/// </summary>
 		public IEnumerator<T> GetEnumerator()
 		{
-			object lockObject;
 			IEnumerator<T> result;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				result = new LockedEnumerable<T>(this.items, this.SyncRoot).GetEnumerator();
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 			return result;
 		}
 
 		public void Add(T item)
 		{
-			object lockObject;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				this.items.Add(item);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 		}
 
 		public void Clear()
 		{
-			object lockObject;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				this.items.Clear();
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 		}
 
 		public bool Contains(T item)
 		{
-			object lockObject;
 			bool result;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				result = this.items.Contains(item);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 			return result;
 		}
 
 		public void CopyTo(T[] array, int arrayIndex)
 		{
-			object lockObject;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				this.items.CopyTo(array, arrayIndex);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 		}
 
 		public int IndexOf(T item)
 		{
-			object lockObject;
 			int result;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				result = this.items.IndexOf(item);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 			return result;
 		}
 
 		public void Insert(int index, T item)
 		{
-			object lockObject;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				this.items.Insert(index, item);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 		}
 
 		public bool Remove(T item)
 		{
-			object lockObject;
 			bool result;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				result = this.items.Remove(item);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 			return result;
 		}
 
 		public void RemoveAt(int index)
 		{
-			object lockObject;
-			Monitor.Enter(lockObject = this.SyncRoot);
-			try
+			lock (this.SyncRoot)
 			{
 				this.items.RemoveAt(index);
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 		}
 

@@ -23,17 +23,17 @@ namespace App.Core
 			{
 				return (T)value;
 			}
-			Type typeFromHandle = typeof(T);
-			if (typeFromHandle == typeof(string))
+			Type targetType = typeof(T);
+			if (targetType == typeof(string))
 			{
 				return (T)((object)value.ToString());
 			}
-			Type type = Nullable.GetUnderlyingType(typeFromHandle);
-			if (type != null)
+			Type underlyingType = Nullable.GetUnderlyingType(targetType);
+			if (underlyingType != null)
 			{
-				return ValueConverterExtensions.ParseValue<T>(value, defaultValue, type);
+				return ValueConverterExtensions.ParseValue<T>(value, defaultValue, underlyingType);
 			}
-			return ValueConverterExtensions.ParseValue<T>(value, defaultValue, typeFromHandle);
+			return ValueConverterExtensions.ParseValue<T>(value, defaultValue, targetType);
 		}
 
 		/// <summary>
@@ -55,19 +55,19 @@ namespace App.Core
 			}
 			if (targetType == typeof(long))
 			{
-				long result2;
-				if (long.TryParse(value.ToString(), out result2))
+				long result;
+				if (long.TryParse(value.ToString(), out result))
 				{
-					return (T)((object)result2);
+					return (T)((object)result);
 				}
 				return defaultValue;
 			}
 			if (targetType == typeof(bool))
 			{
-				bool result3;
-				if (bool.TryParse(value.ToString(), out result3))
+				bool result;
+				if (bool.TryParse(value.ToString(), out result))
 				{
-					return (T)((object)result3);
+					return (T)((object)result);
 				}
 				return defaultValue;
 			}
