@@ -70,8 +70,7 @@ namespace App.Core
         public List<Exception> GetExceptions()
         {
             // Returns the list itself, so callers add inner exceptions by changing it directly.
-            List<Exception> result = exceptions;
-            return result;
+            return exceptions;
         }
 
         /// <summary>

@@ -31,8 +31,7 @@ namespace App.Core
         public override string ToString()
         {
             // Name is wrapped in quotes. A null Name or Version prints as an empty value.
-            string text = string.Format("\"{0}\", Версия: {1}", this.Name, this.Version);
-            return text;
+            return string.Format("\"{0}\", Версия: {1}", this.Name, this.Version);
         }
 
         #endregion Методы

@@ -403,9 +403,7 @@ namespace App.Core
 			string uri = this.GetComponents(UriComponents.HttpRequestUrl);
 
 			// Убираем все слеши с правой стороны.
-			string value = uri.TrimEnd('/');
-
-			return value;
+			return uri.TrimEnd('/');
 		}
 	}
 }

@@ -190,8 +190,7 @@ namespace App.Core
 				BinaryFormatter formatter = new BinaryFormatter();
 				loaded = (Exception)formatter.Deserialize(stream);
 			}
-			Exception result = loaded;
-			return result;
+			return loaded;
 		}
 
 		/// <summary>

@@ -58,8 +58,7 @@ namespace App.Core
                 }
             }
 
-            PropertyDescriptorCollection result = pdcReordered;
-            return result;
+            return pdcReordered;
         }
 
         /// <summary>
@@ -70,8 +69,7 @@ namespace App.Core
         {
             // This and the other lookups here pass true so they skip this descriptor and do not
             // call back into it.
-            TypeConverter result = TypeDescriptor.GetConverter(this, true);
-            return result;
+            return TypeDescriptor.GetConverter(this, true);
         }
 
         /// <summary>
@@ -81,8 +79,7 @@ namespace App.Core
         /// <param name="attributes">Массив типа Attribute, который используется в качестве фильтра. Из базовой реализации ICustomTypeDescriptor возвращаются только события, совместимые с атрибутами во входном массиве, поэтому, если возвращается пустой массив, будут возвращены все события.</param>
         public EventDescriptorCollection GetEvents(Attribute[] attributes)
         {
-            EventDescriptorCollection result = TypeDescriptor.GetEvents(this, attributes, true);
-            return result;
+            return TypeDescriptor.GetEvents(this, attributes, true);
         }
 
         /// <summary>
@@ -91,8 +88,7 @@ namespace App.Core
         /// <returns>Коллекция EventDescriptorCollection, предоставляющая события для этого компонента.</returns>
         EventDescriptorCollection ICustomTypeDescriptor.GetEvents()
         {
-            EventDescriptorCollection result = TypeDescriptor.GetEvents(this, true);
-            return result;
+            return TypeDescriptor.GetEvents(this, true);
         }
 
         /// <summary>
@@ -101,8 +97,7 @@ namespace App.Core
         /// <returns>Имя компонента.</returns>
         public string GetComponentName()
         {
-            string result = TypeDescriptor.GetComponentName(this, true);
-            return result;
+            return TypeDescriptor.GetComponentName(this, true);
         }
 
         /// <summary>
@@ -113,8 +108,7 @@ namespace App.Core
         public object GetPropertyOwner(PropertyDescriptor pd)
         {
             // Every property belongs to this object itself, including the filtered ones.
-            object result = this;
-            return result;
+            return this;
         }
 
         /// <summary>
@@ -123,8 +117,7 @@ namespace App.Core
         /// <returns>Коллекция типа AttributeCollection с атрибутами.</returns>
         public AttributeCollection GetAttributes()
         {
-            AttributeCollection result = TypeDescriptor.GetAttributes(this, true);
-            return result;
+            return TypeDescriptor.GetAttributes(this, true);
         }
 
         /// <summary>
@@ -136,8 +129,7 @@ namespace App.Core
         {
             // Both GetProperties overloads go through the same filter, so the grid never sees
             // hidden properties.
-            PropertyDescriptorCollection result = GetFilteredProperties(attributes);
-            return result;
+            return GetFilteredProperties(attributes);
         }
 
         /// <summary>
@@ -148,8 +140,7 @@ namespace App.Core
         {
             // An empty attribute array applies no attribute filter, so only the LabelAttribute
             // rule hides properties.
-            PropertyDescriptorCollection result = GetFilteredProperties(new Attribute[]{});
-            return result;
+            return GetFilteredProperties(new Attribute[]{});
         }
 
         /// <summary>
@@ -159,8 +150,7 @@ namespace App.Core
         /// <returns>Текущий редактор для данного типа объекта, относящийся к заданному базовому редактору.</returns>
         public object GetEditor(Type editorBaseType)
         {
-            object result = TypeDescriptor.GetEditor(this, editorBaseType, true);
-            return result;
+            return TypeDescriptor.GetEditor(this, editorBaseType, true);
         }
 
         /// <summary>
@@ -169,8 +159,7 @@ namespace App.Core
         /// <returns>Элемент PropertyDescriptor, который представляет свойство по умолчанию для этого экземпляра компонента.</returns>
         public PropertyDescriptor GetDefaultProperty()
         {
-            PropertyDescriptor result = TypeDescriptor.GetDefaultProperty(this, true);
-            return result;
+            return TypeDescriptor.GetDefaultProperty(this, true);
         }
 
         /// <summary>
@@ -179,8 +168,7 @@ namespace App.Core
         /// <returns>Объект EventDescriptor, который представляет событие по умолчанию для этого экземпляра объекта.</returns>
         public EventDescriptor GetDefaultEvent()
         {
-            EventDescriptor result = TypeDescriptor.GetDefaultEvent(this, true);
-            return result;
+            return TypeDescriptor.GetDefaultEvent(this, true);
         }
 
         /// <summary>
@@ -189,8 +177,7 @@ namespace App.Core
         /// <returns>Имя класса или ссылка:null Nothing в Visual Basic, если текущее имя класса не предоставляется.</returns>
         public string GetClassName()
         {
-            string result = TypeDescriptor.GetClassName(this, true);
-            return result;
+            return TypeDescriptor.GetClassName(this, true);
         }
 
         #endregion

@@ -21,8 +21,7 @@ namespace App.Core
 
 		public DateTime GetTimestamp()
 		{
-			DateTime result = timestamp;
-			return result;
+			return timestamp;
 		}
 
 		public void SetTimestamp(DateTime value)
@@ -32,8 +31,7 @@ namespace App.Core
 
 		public object GetPayload()
 		{
-			object result = payload;
-			return result;
+			return payload;
 		}
 
 		private void SetPayload(object value)
@@ -43,14 +41,12 @@ namespace App.Core
 
 		public override string ToString()
 		{
-			string text = string.Format("[{0}]  {1}", GetTimestamp().ToString("dd.MM HH:mm:ss"), GetPayload());
-			return text;
+			return string.Format("[{0}]  {1}", GetTimestamp().ToString("dd.MM HH:mm:ss"), GetPayload());
 		}
 
 		public string Format(string format)
 		{
-			string text = string.Format("[{0}]  {1}", GetTimestamp().ToString(format), GetPayload());
-			return text;
+			return string.Format("[{0}]  {1}", GetTimestamp().ToString(format), GetPayload());
 		}
 	}
 }

@@ -77,9 +77,7 @@ namespace App.Core
         {
             // Throws InvalidCastException if value is not a ConfigElementCollection, and ignores
             // destinationType and culture.
-            object reval = string.Format("( Всего: {0} )", ((ConfigElementCollection)value).Count);
-            
-            return reval;
+            return string.Format("( Всего: {0} )", ((ConfigElementCollection)value).Count);
         }
     }
 

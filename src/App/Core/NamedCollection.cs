@@ -57,8 +57,7 @@ namespace App.Core
         public override string ToString()
         {
             // Shows only the item count, for example "Count: 3".
-            string result = string.Format("Count: {0}", Count);
-            return result;
+            return string.Format("Count: {0}", Count);
         }
     }
 }

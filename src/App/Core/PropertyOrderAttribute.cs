@@ -34,8 +34,7 @@ namespace App.Core
         /// <returns>Позиция в грид компоненты PropertyGrid.</returns>
         public int GetPosition()
         {
-            int result = position;
-            return result;
+            return position;
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace App.Core
         {
             // Always true, so the property grid shows the object expandable with its properties
             // listed.
-            bool result = true;
-            return result;
+            return true;
         }
 
 		/// <summary>
@@ -114,8 +113,7 @@ namespace App.Core
             /// <returns>Имя свойства.</returns>
 			public string GetName()
             {
-                string result = propertyName;
-                return result;
+                return propertyName;
             }
 
             /// <summary>
@@ -134,8 +132,7 @@ namespace App.Core
             /// <returns>Позиция свойства.</returns>
             public int GetOrder()
             {
-                int result = order;
-                return result;
+                return order;
             }
 
             /// <summary>

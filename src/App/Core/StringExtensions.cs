@@ -119,9 +119,7 @@ namespace App.Core
             }
 
             // Вернуть строку.
-            string result = sBuilder.ToString();
-
-            return result;
+            return sBuilder.ToString();
         }
 
         #endregion
@@ -157,8 +155,7 @@ namespace App.Core
         public static bool IsEmptyString(this string value)
         {
             // Spaces do not count as empty here; IsBlank treats them as empty.
-            bool result = string.IsNullOrEmpty(value);
-            return result;
+            return string.IsNullOrEmpty(value);
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace App.Core
     {
       get
       {
-        SerializedVersion result = _FrameworkVersion;
-        return result;
+        return _FrameworkVersion;
       }
       set
       {
@@ -40,8 +39,7 @@ namespace App.Core
     {
       get
       {
-        String result = _MachineName;
-        return result;
+        return _MachineName;
       }
       set
       {
@@ -56,8 +54,7 @@ namespace App.Core
     {
       get
       {
-        String result = _OSVersion;
-        return result;
+        return _OSVersion;
       }
       set
       {
@@ -75,8 +72,7 @@ namespace App.Core
     {
       get
       {
-        Int32 result = _ProcessId;
-        return result;
+        return _ProcessId;
       }
       set
       {
@@ -91,8 +87,7 @@ namespace App.Core
     {
       get
       {
-        String result = _ProcessName;
-        return result;
+        return _ProcessName;
       }
       set
       {
@@ -107,8 +102,7 @@ namespace App.Core
     {
       get
       {
-        String result = _UserDomainName;
-        return result;
+        return _UserDomainName;
       }
       set
       {
@@ -123,8 +117,7 @@ namespace App.Core
     {
       get
       {
-        String result = _UserName;
-        return result;
+        return _UserName;
       }
       set
       {

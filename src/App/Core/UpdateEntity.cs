@@ -105,8 +105,7 @@ namespace App.Core
 		/// </summary>
 		public bool GetIsExternal()
 		{
-			bool result = isExternal;
-			return result;
+			return isExternal;
 		}
 
 		/// <summary>
@@ -119,8 +118,7 @@ namespace App.Core
 
 		public string GetDisplayName()
 		{
-			string result = displayName;
-			return result;
+			return displayName;
 		}
 
 		public void SetDisplayName(string value)
@@ -130,8 +128,7 @@ namespace App.Core
 
 		public bool GetIsFile()
 		{
-			bool result = isFile;
-			return result;
+			return isFile;
 		}
 
 		public void SetIsFile(bool value)
@@ -141,8 +138,7 @@ namespace App.Core
 
 		public bool GetIsDirectory()
 		{
-			bool result = isDirectory;
-			return result;
+			return isDirectory;
 		}
 
 		public void SetIsDirectory(bool value)
@@ -155,8 +151,7 @@ namespace App.Core
 		{
 			get 
 			{
-				string result = baseDir ?? "";
-				return result; 
+				return baseDir ?? "";
 			}
 			set 
 			{
@@ -197,8 +192,7 @@ namespace App.Core
 
 		public Version GetVersion()
 		{
-			Version result = version;
-			return result;
+			return version;
 		}
 
 		public void SetVersion(Version value)
@@ -208,8 +202,7 @@ namespace App.Core
 
 		public string GetChecksum()
 		{
-			string result = checksum;
-			return result;
+			return checksum;
 		}
 
 		public void SetChecksum(string value)
@@ -222,8 +215,7 @@ namespace App.Core
 		{
 			get 
 			{
-				string result = fullPath ?? "";
-				return result; 
+				return fullPath ?? "";
 			}
 			set 
 			{
@@ -233,8 +225,7 @@ namespace App.Core
 
 		public FileAttributes GetAttributes()
 		{
-			FileAttributes result = attributes;
-			return result;
+			return attributes;
 		}
 
 		public void SetAttributes(FileAttributes value)
@@ -244,8 +235,7 @@ namespace App.Core
 
 		public long GetSize()
 		{
-			long result = size;
-			return result;
+			return size;
 		}
 
 		public void SetSize(long value)
@@ -255,8 +245,7 @@ namespace App.Core
 
 		public bool GetIsLoaded()
 		{
-			bool result = isLoaded;
-			return result;
+			return isLoaded;
 		}
 
 		public void SetIsLoaded(bool value)
@@ -266,8 +255,7 @@ namespace App.Core
 
 		public DateTime GetLastModified()
 		{
-			DateTime result = lastModified;
-			return result;
+			return lastModified;
 		}
 
 		public void SetLastModified(DateTime value)
@@ -451,14 +439,12 @@ namespace App.Core
 		/// </summary>
 		public override string ToString()
 		{
-			string text = this.GetDisplayName();
-			return text;
+			return this.GetDisplayName();
 		}
 
 		private static long GetFileLength(FileInfo file)
 		{
-			long length = file.Length;
-			return length;
+			return file.Length;
 		}
 	}
 }

@@ -338,8 +338,7 @@ namespace App.Core
         /// <returns></returns>
         public static List<UpdateEntity> ListUpdateFiles(this string dir)
         {
-            List<UpdateEntity> entries = ListUpdateFilesRecursive(dir, true);
-            return entries;
+            return ListUpdateFilesRecursive(dir, true);
         }
 
         /// <summary>
@@ -350,8 +349,7 @@ namespace App.Core
         /// <returns></returns>
         public static List<UpdateEntity> ListUpdateFilesRecursive(this string dir, bool recursive)
         {
-            List<UpdateEntity> entries = ListUpdateFilesExcluding(dir, recursive, null);
-            return entries;
+            return ListUpdateFilesExcluding(dir, recursive, null);
         }
 
         /// <summary>
@@ -623,7 +621,7 @@ namespace App.Core
         /// <param name="appName"></param>
         /// <param name="version"></param>
         /// <returns></returns>
-        public static UpdatePackage2 ReadUpdateHistoryFile(string baseDir, string appName, Version version)
+        public static UpdateHistory ReadUpdateHistoryFile(string baseDir, string appName, Version version)
         {
             if (string.IsNullOrEmpty(baseDir))
             {
@@ -643,7 +641,7 @@ namespace App.Core
                 string versionDir;
                 if (TryFindVersionDirectory(baseDir, appName, version, out versionDir))
                 {
-                    UpdatePackage2 history;
+                    UpdateHistory history;
                     history = null;
 
                     string historyPath = Path.Combine(versionDir, UpdateConstants.HistoryFileName);
@@ -651,7 +649,7 @@ namespace App.Core
                     // same base name and any extension is used, for example "~history.log".
                     if (File.Exists(historyPath))
                     {
-                        history = new UpdatePackage2();
+                        history = new UpdateHistory();
                         history.SetPath(Path.GetFileName(historyPath));
                         history.SetContentBytes(File.ReadAllBytes(historyPath));
                     }
@@ -663,7 +661,7 @@ namespace App.Core
                             // GetFiles gives no order guarantee, so with several candidates the
                             // file chosen is not fixed.
                             historyPath = candidates[0];
-                            history = new UpdatePackage2();
+                            history = new UpdateHistory();
                             history.SetPath(Path.GetFileName(historyPath));
                             history.SetContentBytes(File.ReadAllBytes(historyPath));
                         }
@@ -690,8 +688,7 @@ namespace App.Core
         /// <returns></returns>
         public static List<UpdateEntity> GetUpdateEntries(string baseDir, string appName, Version version)
         {
-            List<UpdateEntity> entries = LoadUpdateEntries(baseDir, appName, version, true);
-            return entries;
+            return LoadUpdateEntries(baseDir, appName, version, true);
         }
 
         /// <summary>

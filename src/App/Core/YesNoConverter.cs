@@ -28,8 +28,7 @@ namespace App.Core
         {
             // The value is always cast to bool and always returned as a string, whatever the
             // destination type or culture.
-            object result = (bool)value ? "Да" : "Нет";
-            return result;
+            return (bool)value ? "Да" : "Нет";
         }
 
         /// <summary>
@@ -43,8 +42,7 @@ namespace App.Core
         {
             // Only "Да", in any case, gives true; any other text, including "Yes", gives false,
             // and a value that is not a string makes the cast throw.
-            object result = ((string)value).Equals("Да", StringComparison.CurrentCultureIgnoreCase);
-            return result;
+            return ((string)value).Equals("Да", StringComparison.CurrentCultureIgnoreCase);
         }
 
         #endregion
