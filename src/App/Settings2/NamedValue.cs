@@ -8,7 +8,7 @@ using App.Core;
 namespace App.Settings2
 {
     /// <summary>
-    /// Pairs the base owner with a descriptor of type H; ToString shows both.
+    /// Pairs the base owner with a descriptor of type ValueDescriptor; ToString shows both.
     /// </summary>
     [Serializable]
     internal class NamedValue : RecordEventArgs
@@ -18,7 +18,7 @@ namespace App.Settings2
         /// <summary>
         /// Null until SetDescriptor is called.
         /// </summary>
-        private H descriptor;
+        private ValueDescriptor descriptor;
 
         #endregion
 
@@ -38,19 +38,18 @@ namespace App.Settings2
         /// Возвращает дескриптор.
         /// </summary>
         /// <returns>Дескриптор.</returns>
-        public new H GetOwner()
+        public new ValueDescriptor GetOwner()
         {
             // Hides the base GetOwner with a method of the same name returning the descriptor
             // instead of the base owner.
-            H result = descriptor;
-            return result;
+            return descriptor;
         }
 
         /// <summary>
         /// Задает дескриптор.
         /// </summary>
         /// <param name="value">Дескриптор.</param>
-        public void SetDescriptor(H value)
+        public void SetDescriptor(ValueDescriptor value)
         {
             descriptor = value;
         }
@@ -69,8 +68,7 @@ namespace App.Settings2
         {
             // base.GetOwner gives the owner from the base class, and GetOwner gives the
             // descriptor.
-            string result = string.Format("{0}  {1}", base.GetOwner(), GetOwner());
-            return result;
+            return string.Format("{0}  {1}", base.GetOwner(), GetOwner());
         }
 
         #endregion

@@ -6,7 +6,7 @@ namespace App.Settings2
     /// Дескриптор значения NamedValue.
     /// </summary>
     [Serializable]
-    internal class H
+    internal class ValueDescriptor
     {
     }
 }
