@@ -1,5 +1,4 @@
 using System;
-using System.Xml.Xsl;
 using System.ComponentModel;
 using System.Configuration;
 using App.Core;

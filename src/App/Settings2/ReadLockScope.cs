@@ -1,33 +1,42 @@
-using System.Xml.Xsl;
+#region
+
+using System.Threading;
 using App.Core;
-using App.Settings2;
+
+#endregion
 
 namespace App.Settings2
 {
-	/// <summary>
-	/// Позволяет блокировать объект для чтения.
-	/// </summary>
-	internal class ReadLockScope : LockHolder
-	{
-		#region Конструкторы и деструкторы
-		/// <summary>
-		/// Блокирует объект адаптера для чтения.
-		/// </summary>
-		public ReadLockScope(System.Threading.ReaderWriterLockSlim value) : base(value)
-		{
-			// Блокируем для чтения.
-			LockHelper.AcquireUpgradeableRead(this.lockSlim);
-		}
+    /// <summary>
+    /// Обеспечивает блокировку на чтение.
+    /// </summary>
+    internal class ReadLockScope : LockHolder
+    {
+        #region Конструктор
 
-		/// <summary>
-		/// Releases the upgradeable read lock taken in the constructor. Call this exactly once per
-		/// instance, for example through a using block.
-		/// </summary>
-		public override void Dispose()
-		{
-			// Разблокируем для чтения.
-			LockHelper.ReleaseUpgradeableRead(this.lockSlim);
-		}
-		#endregion
-	}
+        /// <summary>
+        /// Инициализирует экземпляр.
+        /// </summary>
+        /// <param name="rws">Объект блокировки.</param>
+        public ReadLockScope(ReaderWriterLockSlim rws) : base(rws)
+        {
+            // Получить блокировку на чтение.
+            LockHelper.AcquireRead(lockSlim);
+        }
+
+        #endregion
+
+        #region Методы
+
+        /// <summary>
+        /// Освобождает ресурсы.
+        /// </summary>
+        public override void Dispose()
+        {
+            // Освободить блокировку на чтение.
+            LockHelper.ReleaseRead(lockSlim);
+        }
+
+        #endregion
+    }
 }
