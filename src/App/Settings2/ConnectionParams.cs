@@ -14,7 +14,7 @@ namespace App.Settings2
 		/// <summary>
 		/// Используемый по умолчанию порт для НТТР.
 		/// </summary>
-		public const int DefaultPort2 = 8080;
+		public const int DefaultProxyPort = 8080;
 
 		/// <summary>
 		/// Пользовательский домен.
@@ -110,8 +110,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				string result = login ?? string.Empty;
-				return result;
+				return login ?? string.Empty;
 			}
 			set
 			{
@@ -143,8 +142,7 @@ namespace App.Settings2
 		{
 			get 
 			{
-				string result = base.Builder.Uri.AbsoluteUri;
-				return result; 
+				return base.Builder.Uri.AbsoluteUri;
 			}
 			set 
 			{
@@ -160,8 +158,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				string result = domain ?? string.Empty;
-				return result;
+				return domain ?? string.Empty;
 			}
 			set
 			{
@@ -174,8 +171,7 @@ namespace App.Settings2
 		{
 			get 
 			{
-				string result = base.Builder.Password;
-				return result; 
+				return base.Builder.Password;
 			}
 			set 
 			{
@@ -188,8 +184,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				bool result = useDefaultWebProxy;
-				return result;
+				return useDefaultWebProxy;
 			}
 			set
 			{
@@ -202,8 +197,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				bool result = bypassProxyOnLocal;
-				return result;
+				return bypassProxyOnLocal;
 			}
 			set
 			{
@@ -255,8 +249,7 @@ namespace App.Settings2
 		{
 			ConnectionParams copy = new ConnectionParams();
 			this.CopyTo(copy);
-			object result = copy;
-			return result;
+			return copy;
 		}
 
 		public override bool Equals(object obj)
@@ -279,7 +272,7 @@ namespace App.Settings2
 			return result;
 		}
 
-		public static ConnectionParams CreateFrom(ProxyConnectionSettings2 settings)
+		public static ConnectionParams CreateFrom(ProxyConnectionSettings settings)
 		{
 			ConnectionParams connParams, defaults, created;
 
@@ -296,7 +289,7 @@ namespace App.Settings2
 					defaults = new ConnectionParams();
 					defaults.Builder.Scheme = App.Core.ConnectionParams.DefaultScheme;
 					defaults.Builder.Host = App.Core.ConnectionParams.DefaultHost;
-					defaults.Builder.Port = DefaultPort2;
+					defaults.Builder.Port = DefaultProxyPort;
 					connParams = defaults;
 				}
 

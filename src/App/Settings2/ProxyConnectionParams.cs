@@ -305,7 +305,7 @@ namespace App.Settings2
 		/// <summary>
 		/// Создает параметры подключения. В случае ошибки выдает <see cref="Exception"/>.
 		/// </summary>
-		public static ProxyConnectionParams FromSettings(ConnectionSettings2 group)
+		public static ProxyConnectionParams FromSettings(ConnectionSettings group)
 		{
 			try
 			{

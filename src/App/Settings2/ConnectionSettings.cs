@@ -13,7 +13,7 @@ namespace App.Settings2
     /// Раздел, описывающий параметры соединения с сервером.
     /// </summary>
     [TypeConverter(typeof (PropertyOrderConverter))]
-    internal sealed class ConnectionSettings2 : ConnectionSettingsElement
+    internal sealed class ConnectionSettings : ConnectionSettingsElement
     {
         #region Константы и Поля
 
@@ -29,7 +29,7 @@ namespace App.Settings2
         /// <summary>
         /// Инициализирует экземпляр класса.
         /// </summary>
-        public ConnectionSettings2()
+        public ConnectionSettings()
         {}
 
         #endregion
@@ -115,14 +115,12 @@ namespace App.Settings2
         [DisplayName("Настройки прокси-сервера")]
         [ConfigurationProperty("Proxy", DefaultValue = null, Options = ConfigurationPropertyOptions.None)]
         [Description("Параметры подключения к прокси-серверу.")]
-        public ProxyConnectionSettings2 Proxy
+        public ProxyConnectionSettings Proxy
         {
             get
             {
-                // The cast fails if the stored value is not ProxyConnectionSettings2.
-                ProxyConnectionSettings2 result = (ProxyConnectionSettings2) this["Proxy"];
-
-                return result;
+                // The cast fails if the stored value is not ProxyConnectionSettings.
+                return (ProxyConnectionSettings) this["Proxy"];
             }
 
             internal set
@@ -149,20 +147,20 @@ namespace App.Settings2
             // target type, is rethrown wrapped in a general Exception.
             try
             {
-                ConnectionSettings2 settings;
+                ConnectionSettings settings;
 
                 // Создать объект если не передан.
                 if (target == null)
                 {
                     // The replacement object is local to this method, so a null target is filled
                     // and then discarded and the caller receives nothing.
-                    target = new ConnectionSettings2();
+                    target = new ConnectionSettings();
                 }
 
                 // Проверить тип объекта, что бы не нарываться на эксепшен.
-                if (target is ConnectionSettings2)
+                if (target is ConnectionSettings)
                 {
-                    settings = target as ConnectionSettings2;
+                    settings = target as ConnectionSettings;
                     base.CopyFrom(settings);
                     settings.Timeout = Timeout;
                     settings.UseProxy = UseProxy;
@@ -190,13 +188,11 @@ namespace App.Settings2
         {
             // CopyFrom fills the argument from this instance, so the new object receives this
             // instance's values.
-            ConnectionSettings2 copy = new ConnectionSettings2();
+            ConnectionSettings copy = new ConnectionSettings();
 
             CopyFrom(copy);
 
-            ConfigElementBase result = copy;
-
-            return result;
+            return copy;
         }
 
         /// <summary>
@@ -206,8 +202,7 @@ namespace App.Settings2
         public override object Clone()
         {
             // Clone goes through CreateCopy, so it returns a deep copy.
-            object result = CreateCopy();
-            return result;
+            return CreateCopy();
         }
 
         /// <summary>
@@ -219,7 +214,7 @@ namespace App.Settings2
         /// </returns>
         public override bool Equals(object obj)
         {
-            ConnectionSettings2 settings;
+            ConnectionSettings settings;
             bool result;
 
             // Null and objects of another type are never equal.
@@ -227,7 +222,7 @@ namespace App.Settings2
             {
                 result = false;
             }
-            else if (!(obj is ConnectionSettings2))
+            else if (!(obj is ConnectionSettings))
             {
                 result = false;
             }
@@ -237,7 +232,7 @@ namespace App.Settings2
             }
             else
             {
-                settings = obj as ConnectionSettings2;
+                settings = obj as ConnectionSettings;
                 // The base comparison and then the specific fields; Proxy must not be null, or
                 // Equals throws.
                 if (((base.Equals(settings) && (settings.Timeout == Timeout)) && (settings.UseProxy == UseProxy) && (Proxy.Equals(settings.Proxy))))
@@ -262,8 +257,7 @@ namespace App.Settings2
         public override string ToString()
         {
             // Shows only what the base class gives.
-            string result = base.ToString();
-            return result;
+            return base.ToString();
         }
 
         #endregion

@@ -13,14 +13,14 @@ namespace App.Settings2
     /// Раздел, описывающий параметры соединения с прокси-сервером.
     /// </summary>
     [TypeConverter(typeof (PropertyOrderConverter))]
-    internal sealed class ProxyConnectionSettings2 : ConnectionSettingsElement
+    internal sealed class ProxyConnectionSettings : ConnectionSettingsElement
     {
         #region Конструктор
 
         /// <summary>
         /// Инициализирует экземпляр класса.
         /// </summary>
-        public ProxyConnectionSettings2()
+        public ProxyConnectionSettings()
         {}
 
         #endregion
@@ -134,20 +134,20 @@ namespace App.Settings2
             // Exception.
             try
             {
-                ProxyConnectionSettings2 settings;
+                ProxyConnectionSettings settings;
 
                 // Создать объект если не передан.
                 if (target == null)
                 {
                     // The replacement object is local to this method, so a null target is filled
                     // and then discarded.
-                    target = new ProxyConnectionSettings2();
+                    target = new ProxyConnectionSettings();
                 }
 
                 // Проверить тип объекта.
-                if (target is ProxyConnectionSettings2)
+                if (target is ProxyConnectionSettings)
                 {
-                    settings = target as ProxyConnectionSettings2;
+                    settings = target as ProxyConnectionSettings;
                     // The base part is copied first, then the two proxy flags.
                     base.CopyFrom(settings);
                     settings.UseDefaultWebProxy = UseDefaultWebProxy;
@@ -172,13 +172,11 @@ namespace App.Settings2
         public override ConfigElementBase CreateCopy()
         {
             // CopyFrom fills the argument from this instance.
-            var copy = new ProxyConnectionSettings2();
+            var copy = new ProxyConnectionSettings();
 
             CopyFrom(copy);
 
-            ConfigElementBase result = copy;
-
-            return result;
+            return copy;
         }
 
         /// <summary>
@@ -187,8 +185,7 @@ namespace App.Settings2
         /// <returns>Копия экземпляра.</returns>
         public override object Clone()
         {
-            object result = CreateCopy();
-            return result;
+            return CreateCopy();
         }
 
         /// <summary>
@@ -200,7 +197,7 @@ namespace App.Settings2
         /// </returns>
         public override bool Equals(object obj)
         {
-            ProxyConnectionSettings2 settings;
+            ProxyConnectionSettings settings;
             bool result;
 
             // Null and objects of another type are never equal.
@@ -208,7 +205,7 @@ namespace App.Settings2
             {
                 result = false;
             }
-            else if (!(obj is ProxyConnectionSettings2))
+            else if (!(obj is ProxyConnectionSettings))
             {
                 result = false;
             }
@@ -218,7 +215,7 @@ namespace App.Settings2
             }
             else
             {
-                settings = obj as ProxyConnectionSettings2;
+                settings = obj as ProxyConnectionSettings;
                 // The base comparison and then the flags.
                 if (((base.Equals(settings) && (settings.UseDefaultWebProxy == UseDefaultWebProxy)) && (settings.BypassProxyOnLocal == BypassProxyOnLocal)))
                 {
@@ -242,8 +239,7 @@ namespace App.Settings2
         public override string ToString()
         {
             // Shows only the address from the base class.
-            string result = base.Address;
-            return result;
+            return base.Address;
         }
 
         #endregion
