@@ -58,44 +58,29 @@ namespace App.Hierarchy
 		}
 		public void SetDescription (string description)
 		{
-			System.Windows.Forms.MethodInvoker invoker = null;
 			ProgressDialog.LabelTextUpdater updater = new ProgressDialog.LabelTextUpdater ();
 			updater.Text = description;
 			updater.Owner = this;
 			if (descriptionLabel != null) {
-				System.Windows.Forms.Label target = descriptionLabel;
-				if (invoker == null) {
-					invoker = new System.Windows.Forms.MethodInvoker (updater.ApplyText);
-				}
-				target.Invoke ((System.Delegate)invoker);
+				descriptionLabel.Invoke (new System.Windows.Forms.MethodInvoker (updater.ApplyText));
 			}
 		}
 		public void SetProgress (double progress)
 		{
-			System.Windows.Forms.MethodInvoker invoker = null;
 			ProgressDialog.ProgressBarUpdater updater = new ProgressDialog.ProgressBarUpdater ();
 			updater.Value = progress;
 			updater.Owner = this;
 			if (progressBar != null) {
-				System.Windows.Forms.ProgressBar target = progressBar;
-				if (invoker == null) {
-					invoker = new System.Windows.Forms.MethodInvoker (updater.ApplyProgress);
-				}
-				target.Invoke ((System.Delegate)invoker);
+				progressBar.Invoke (new System.Windows.Forms.MethodInvoker (updater.ApplyProgress));
 			}
 		}
 		public void ReportInfo (string message)
 		{
-			System.Windows.Forms.MethodInvoker invoker = null;
 			ProgressDialog.LogAppender appender = new ProgressDialog.LogAppender ();
 			appender.Message = message;
 			appender.Owner = this;
 			if (logTextBox != null) {
-				System.Windows.Forms.TextBox target = logTextBox;
-				if (invoker == null) {
-					invoker = new System.Windows.Forms.MethodInvoker (appender.AppendMessage);
-				}
-				target.Invoke ((System.Delegate)invoker);
+				logTextBox.Invoke (new System.Windows.Forms.MethodInvoker (appender.AppendMessage));
 			}
 		}
 		public void ReportWarning (string message)
@@ -117,7 +102,7 @@ namespace App.Hierarchy
 			}
 			// Invoke waits until ShowError returns on the UI thread, so hasError is set only after
 			// that.
-			this.Invoke ((System.Delegate)new System.Windows.Forms.MethodInvoker (displayer.ShowError));
+			this.Invoke (new System.Windows.Forms.MethodInvoker (displayer.ShowError));
 			hasError = true;
 		}
 		/// <summary>
@@ -126,7 +111,7 @@ namespace App.Hierarchy
 		/// </summary>
 		public void Cancel ()
 		{
-			this.Invoke ((System.Delegate)new System.Windows.Forms.MethodInvoker (this.MarkCanceled));
+			this.Invoke (new System.Windows.Forms.MethodInvoker (this.MarkCanceled));
 		}
 		/// <summary>
 		/// Only the flag is set; the Cancel button stays enabled, but IsCanceled stays false from

@@ -62,26 +62,26 @@ namespace App.Hierarchy
 		Label progressSeparator;
 
 		/// <summary>
-		/// With no owner f, the dialog is centred on the screen and keeps its own icon.
+		/// With no owner, the dialog is centred on the screen and keeps its own icon.
 		/// </summary>
-		public InstallDialog (Form f, string g, SetupService h)
+		public InstallDialog (Form parent, string title, SetupService service)
 		{
 			InitializeComponent ();
 
 			buttonCancel.Text = GuiResources.Cancel;
 			buttonOk.Text = GuiResources.Install;
 
-			if (f == null)
+			if (parent == null)
 				StartPosition = FormStartPosition.CenterScreen;
 
 			MessageText = string.Empty;
-			this.Text = g;
-			Owner = f;
+			this.Text = title;
+			Owner = parent;
 
-			if (f != null)
-				Services.SetIcon (this, f.Icon);
+			if (parent != null)
+				Services.SetIcon (this, parent.Icon);
 
-			service = h;
+			this.service = service;
 			FormBorderStyle = FormBorderStyle.FixedSingle;
 			MaximizeBox = false;
 			MinimizeBox = false;
@@ -430,7 +430,7 @@ namespace App.Hierarchy
 			ClientSize = new Size (w, h);
 		}
 
-		void OnOkClicked (object s, EventArgs a)
+		void OnOkClicked (object sender, EventArgs e)
 		{
 			// closeResult stays None until an operation has finished with messages or packages are
 			// still missing. Before that, OK runs the operation.
