@@ -9,30 +9,29 @@ namespace App.Settings2
     /// </summary>
     internal static class PackageMappings
     {
-        public static AppVersionEntry ToUpdateInfo(this ServiceInfo d)
+        public static AppVersionEntry ToAppVersionEntry(this ServiceInfo source)
         {
-            AppVersionEntry e;
+            AppVersionEntry result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            e = new AppVersionEntry();
+            result = new AppVersionEntry();
 
-            e.Name = d.ServiceName;
-            e.Version = d.ServiceVersion;
+            result.Name = source.ServiceName;
+            result.Version = source.ServiceVersion;
 
-            return (e);
+            return (result);
         }
 
         /// <summary>
         /// Plain numeric cast, so the flag values must match System.IO.FileAttributes bit for bit.
         /// </summary>
-        public static System.IO.FileAttributes ToFileAttributes(this FileAttributeFlags d)
+        public static System.IO.FileAttributes ToFileAttributes(this FileAttributeFlags source)
         {
-            System.IO.FileAttributes e = ((System.IO.FileAttributes)d);
-            return (e);
+            return ((System.IO.FileAttributes)source);
         }
 
         /// <summary>
@@ -40,169 +39,169 @@ namespace App.Settings2
         /// Revision stays. Example: Major 3, Minor 1, Build 2, Revision 4 gives 1.2.3.4. A negative
         /// Major gives a two-part version and drops the revision.
         /// </summary>
-        public static System.Version ToVersion(this SerializedVersion d)
+        public static System.Version ToVersion(this SerializedVersion source)
         {
-            System.Version e;
+            System.Version result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            if (d.Revision < 0)
+            if (source.Revision < 0)
             {
-                if (d.Major < 0)
+                if (source.Major < 0)
                 {
-                    e = new System.Version(d.Minor, d.Build);
+                    result = new System.Version(source.Minor, source.Build);
                 }
                 else
                 {
-                    e = new System.Version(d.Minor, d.Build, d.Major);
+                    result = new System.Version(source.Minor, source.Build, source.Major);
                 }
             }
             else
             {
-                if (d.Major < 0)
+                if (source.Major < 0)
                 {
-                    e = new System.Version(d.Minor, d.Build);
+                    result = new System.Version(source.Minor, source.Build);
                 }
                 else
                 {
-                    e = new System.Version(d.Minor, d.Build, d.Major, d.Revision);
+                    result = new System.Version(source.Minor, source.Build, source.Major, source.Revision);
                 }
             }
 
-            return (e);
+            return (result);
         }
 
-        public static SerializedVersion ToVersionInfo(this System.Version d)
+        public static SerializedVersion ToSerializedVersion(this System.Version source)
         {
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
             return (new SerializedVersion()
             {
-                Major = d.Build,
-                Minor = d.Major,
-                Build = d.Minor,
-                Revision = d.Revision
+                Major = source.Build,
+                Minor = source.Major,
+                Build = source.Minor,
+                Revision = source.Revision
             });
         }
 
-        public static UpdateEntity ToPackageInfo(this App.Core.FileDescriptor d)
+        public static UpdateEntity ToUpdateEntity(this App.Core.FileDescriptor source)
         {
-            UpdateEntity e;
+            UpdateEntity result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            e = new UpdateEntity();
+            result = new UpdateEntity();
 
-            e.SetAttributes(d.Attributes.ToFileAttributes());
-            e.SetChecksum(d.Checksum);
-            e.SetIsLoaded(d.Exists);
-            e.SetIsDirectory(d.IsDirectory);
-            e.SetIsExternal(d.IsExternal);
-            e.SetIsFile(d.IsFile);
-            e.SetLastModified(d.LastWriteTime);
-            e.SetDisplayName(d.RelativeName);
-            e.SetSize(d.Size);
-            e.SetVersion(d.Version.ToVersion());
+            result.SetAttributes(source.Attributes.ToFileAttributes());
+            result.SetChecksum(source.Checksum);
+            result.SetIsLoaded(source.Exists);
+            result.SetIsDirectory(source.IsDirectory);
+            result.SetIsExternal(source.IsExternal);
+            result.SetIsFile(source.IsFile);
+            result.SetLastModified(source.LastWriteTime);
+            result.SetDisplayName(source.RelativeName);
+            result.SetSize(source.Size);
+            result.SetVersion(source.Version.ToVersion());
 
-            return (e);
+            return (result);
         }
 
-        public static UpdateEntity ToPackageInfo(this CacheEntry d)
+        public static UpdateEntity ToUpdateEntity(this CacheEntry source)
         {
-            UpdateEntity e;
+            UpdateEntity result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            e = new UpdateEntity();
+            result = new UpdateEntity();
 
             // Enum.Parse throws on null or unknown names; comma-separated names such as "ReadOnly,
             // Hidden" combine flags.
-            e.SetAttributes(((System.IO.FileAttributes)(System.Enum.Parse(typeof(System.IO.FileAttributes), d.Attributes))));
-            e.SetChecksum(d.Checksum);
+            result.SetAttributes(((System.IO.FileAttributes)(System.Enum.Parse(typeof(System.IO.FileAttributes), source.Attributes))));
+            result.SetChecksum(source.Checksum);
             // Cache entries are always treated as present, external, plain files.
-            e.SetIsLoaded(true);
-            e.SetIsDirectory(false);
-            e.SetIsExternal(true);
-            e.SetIsFile(true);
-            e.SetLastModified(d.CachedAt);
-            e.SetDisplayName(d.FileName);
-            e.SetSize(d.Size);
+            result.SetIsLoaded(true);
+            result.SetIsDirectory(false);
+            result.SetIsExternal(true);
+            result.SetIsFile(true);
+            result.SetLastModified(source.CachedAt);
+            result.SetDisplayName(source.FileName);
+            result.SetSize(source.Size);
             // Empty or null gives no version; a malformed string throws from the Version
             // constructor.
-            e.SetVersion(string.IsNullOrEmpty(d.Version) ? null : new Version(d.Version));
+            result.SetVersion(string.IsNullOrEmpty(source.Version) ? null : new Version(source.Version));
 
-            return (e);
+            return (result);
         }
 
-        public static UpdateHistory ToPackageFile(this FileDataPayload d)
+        public static UpdateHistory ToUpdateHistory(this FileDataPayload source)
         {
-            UpdateHistory e;
+            UpdateHistory result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            e = new UpdateHistory();
+            result = new UpdateHistory();
 
-            e.SetContentBytes(d.FileContent);
-            e.SetPath(d.FileName);
-            e.SetDisplayName(d.Text);
+            result.SetContentBytes(source.FileContent);
+            result.SetPath(source.FileName);
+            result.SetDisplayName(source.Text);
 
-            return (e);
+            return (result);
         }
 
-        public static UpdatePackage ToFileData(this PackedFileContent d)
+        public static UpdatePackage ToUpdatePackage(this PackedFileContent source)
         {
-            UpdatePackage e;
+            UpdatePackage result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            e = new UpdatePackage();
+            result = new UpdatePackage();
 
-            e.SetData(d.Content);
-            e.SetEntity(d.Info.ToPackageInfo());
-            e.SetIsZipped(d.Zipped);
+            result.SetData(source.Content);
+            result.SetEntity(source.Info.ToUpdateEntity());
+            result.SetIsZipped(source.Zipped);
 
-            return (e);
+            return (result);
         }
 
-        public static SystemInfo ToPackageSummary(this ClientInfo d)
+        public static SystemInfo ToSystemInfo(this ClientInfo source)
         {
-            SystemInfo f;
+            SystemInfo result;
 
-            if (d == null)
+            if (source == null)
             {
                 return (null);
             }
 
-            f = new SystemInfo()
+            result = new SystemInfo()
             {
-                FrameworkVersion = d.GetVersion().ToVersionInfo(),
-                MachineName = d.GetMachineName(),
-                OsVersion = d.GetOsVersion(),
-                ProcessId = d.GetProcessId(),
-                ProcessName = d.GetModuleName(),
-                UserDomainName = d.GetUserDomain(),
-                UserName = d.GetUserName()
+                FrameworkVersion = source.GetVersion().ToSerializedVersion(),
+                MachineName = source.GetMachineName(),
+                OsVersion = source.GetOsVersion(),
+                ProcessId = source.GetProcessId(),
+                ProcessName = source.GetModuleName(),
+                UserDomainName = source.GetUserDomain(),
+                UserName = source.GetUserName()
             };
 
-            return f;
+            return result;
         }
     }
 }

@@ -20,18 +20,13 @@ namespace App.Settings2 {
 
         private int _maxResponseLength;
 
-        /// <summary>
-        /// Despite the property name, this holds the Expect: 100-continue choice. It hides
-        /// SoapHttpClientProtocol.PreAuthenticate, so the base value is never set through this
-        /// property.
-        /// </summary>
         private bool _expect100Continue;
 
         public SoapUpdateClient() {
             this.CookieContainer = new System.Net.CookieContainer();
-            this.MaxResponseLength = 0x400000;
+            this.MaxResponseLength = UpdateConstants.DefaultBufferSize;
             // Starts from the process-wide ServicePointManager default.
-            PreAuthenticate = ServicePointManager.Expect100Continue;
+            Expect100Continue = ServicePointManager.Expect100Continue;
         }
 
         public SoapUpdateClient(string url) : this() {
@@ -46,8 +41,7 @@ namespace App.Settings2 {
         {
             get
             {
-                int value = this.Timeout / 1000;
-                return value;
+                return this.Timeout / 1000;
             }
             set
             {
@@ -60,8 +54,7 @@ namespace App.Settings2 {
         {
             get
             {
-                int value = _maxResponseLength;
-                return value;
+                return _maxResponseLength;
             }
             set
             {
@@ -69,12 +62,11 @@ namespace App.Settings2 {
             }
         }
 
-        public new bool PreAuthenticate
+        public bool Expect100Continue
         {
             get
             {
-                bool ret = _expect100Continue;
-                return ret;
+                return _expect100Continue;
             }
             set
             {
@@ -90,7 +82,7 @@ namespace App.Settings2 {
             {
                 // This changes the shared ServicePoint, so it affects every request to that host
                 // in the process. It only ever turns the flag off.
-                if (httpRequest.ServicePoint.Expect100Continue && !PreAuthenticate)
+                if (httpRequest.ServicePoint.Expect100Continue && !Expect100Continue)
                 {
                     httpRequest.ServicePoint.Expect100Continue = false;
                 }
@@ -103,7 +95,7 @@ namespace App.Settings2 {
         /// </summary>
         public void ConnectDefault(ProxyConnectionParams connectionParams) {
             ClientInfo client = new ClientInfo();
-            Connect(PackageMappings.ToPackageSummary(client));
+            Connect(PackageMappings.ToSystemInfo(client));
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IServiceConnection/Connect", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
@@ -125,7 +117,7 @@ namespace App.Settings2 {
                         // once.
                         if (response.StatusCode == HttpStatusCode.ExpectationFailed)
                         {
-                            PreAuthenticate = false;
+                            Expect100Continue = false;
                             this.Invoke("Connect", new object[] {
                         Client});
                             return;
@@ -140,7 +132,7 @@ namespace App.Settings2 {
         public AppVersionEntry GetServiceInfoData()
         {
             ServiceInfo info = ServiceInfo();
-            return (info != null ? PackageMappings.ToUpdateInfo(info) : null);
+            return (info != null ? PackageMappings.ToAppVersionEntry(info) : null);
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IUpdateService/ServiceInfo", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
@@ -160,8 +152,8 @@ namespace App.Settings2 {
             return (results != null && results.Length != 0 ? (string[])(results[0]) : null);
         }
         public UpdateHistory GetVersionHistoryDto(string AppName, System.Version Version) {
-            FileDataPayload dto = GetVersionHistory(AppName, PackageMappings.ToVersionInfo(Version), false);
-            return (dto != null ? PackageMappings.ToPackageFile(dto) : null);
+            FileDataPayload dto = GetVersionHistory(AppName, PackageMappings.ToSerializedVersion(Version), false);
+            return (dto != null ? PackageMappings.ToUpdateHistory(dto) : null);
         }
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IUpdateService/GetVersionHistory", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         [return: System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
@@ -179,10 +171,10 @@ namespace App.Settings2 {
         }
         public UpdateEntity[] GetUpdateVersionsDetailed(string AppName, System.Version Version, bool includeDetails)
         {
-            App.Core.FileDescriptor[] items = GetUpdateItems(AppName, PackageMappings.ToVersionInfo(Version));
+            App.Core.FileDescriptor[] items = GetUpdateItems(AppName, PackageMappings.ToSerializedVersion(Version));
             UpdateEntity[] result = (items != null ? items.Select(s =>
                 {
-                    UpdateEntity obj = PackageMappings.ToPackageInfo(s);
+                    UpdateEntity obj = PackageMappings.ToUpdateEntity(s);
                     // Dropping the checksum when details are not requested. Note that
                     // GetUpdateVersions always passes true.
                     if (!includeDetails)
@@ -208,7 +200,7 @@ namespace App.Settings2 {
         public void BeginDownloadingUpdate(string AppName, System.Version Version)
         {
             // An empty file list reports the whole version.
-            UpdateDownloadingBegin(AppName, PackageMappings.ToVersionInfo(Version), new System.String[0]);
+            UpdateDownloadingBegin(AppName, PackageMappings.ToSerializedVersion(Version), new System.String[0]);
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IUpdateService/UpdateDownloadingBegin", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
@@ -220,7 +212,7 @@ namespace App.Settings2 {
         }
 
         public void EndDownloadingUpdate(string AppName, System.Version Version) {
-            UpdateDownloadingEnd(AppName, PackageMappings.ToVersionInfo(Version), new System.String[0]);
+            UpdateDownloadingEnd(AppName, PackageMappings.ToSerializedVersion(Version), new System.String[0]);
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IUpdateService/UpdateDownloadingEnd", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
@@ -231,9 +223,8 @@ namespace App.Settings2 {
 
         public UpdatePackage GetUpdateFileDto(string AppName, System.Version Version, string File, bool Zip)
         {
-            PackedFileContent res = GetUpdateFile(AppName, PackageMappings.ToVersionInfo(Version), File, Zip);
-            UpdatePackage r = res != null ? PackageMappings.ToFileData(res) : null;
-            return r;
+            PackedFileContent res = GetUpdateFile(AppName, PackageMappings.ToSerializedVersion(Version), File, Zip);
+            return res != null ? PackageMappings.ToUpdatePackage(res) : null;
         }
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://allabex.ru/IUpdateService/GetUpdateFile", RequestNamespace="http://allabex.ru", ResponseNamespace="http://allabex.ru", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         [return: System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
@@ -313,7 +304,7 @@ namespace App.Settings2 {
         }
 
         void UpdateClientBase.Expect100Continue(bool value) {
-            PreAuthenticate = value;
+            Expect100Continue = value;
         }
 
         System.Security.Cryptography.X509Certificates.X509CertificateCollection UpdateClientBase.ClientCertificates() {

@@ -40,15 +40,13 @@ namespace App.Settings2
         public UpdateApiClient()
         {
             _cookieContainer = new CookieContainer();
-            // 0x400000 is 4 MiB. It is stored here, but CreateRequest never passes it to the web
-            // client.
-            MaxResponseLength = 0x400000;
+            // Stored here, but CreateRequest never passes it to the web client.
+            MaxResponseLength = App.Core.UpdateConstants.DefaultBufferSize;
             using (ConfigurableWebClient client = new ConfigurableWebClient())
             {
                 Timeout = client.Timeout;
-                // PreAuthenticate holds the Expect: 100-continue flag, not HTTP
-                // pre-authentication. Login sets it to false after a 417 response.
-                PreAuthenticate = client.Expect100Continue;
+                // Login sets it to false after a 417 response.
+                Expect100Continue = client.Expect100Continue;
             }
         }
         public UpdateApiClient(string url): this()
@@ -98,7 +96,7 @@ namespace App.Settings2
         /// This maps to Expect100Continue on every client CreateRequest builds. Once Login turns it
         /// off, it stays off for the life of this instance.
         /// </summary>
-        public bool PreAuthenticate
+        public bool Expect100Continue
         {
             get { return _expect100Continue; }
             set { _expect100Continue = value; }
@@ -136,7 +134,7 @@ namespace App.Settings2
                         {
                             // This runs before the second CreateRequest on purpose, because the
                             // client copies the flag only when it is created.
-                            PreAuthenticate = false;
+                            Expect100Continue = false;
                             using (var client = CreateRequest("Login", out serviceUrl))
                             {
                                 client.UploadValues(serviceUrl, parameters);
@@ -368,8 +366,7 @@ namespace App.Settings2
         /// </summary>
         public virtual ConfigurableWebClient CreateRequest(string methodName, out Uri serviceUrl)
         {
-            ConfigurableWebClient client = CreateRequest(methodName, null, out serviceUrl);
-            return client;
+            return CreateRequest(methodName, null, out serviceUrl);
         }
         public virtual ConfigurableWebClient CreateRequest(string methodName, NameValueCollection parameters, out Uri serviceUrl)
         {
@@ -407,7 +404,7 @@ namespace App.Settings2
             client.Encoding = Encoding.UTF8;
             client.CookieContainer = _cookieContainer;
             client.AllowAutoRedirect = true;
-            client.Expect100Continue = PreAuthenticate;
+            client.Expect100Continue = Expect100Continue;
             client.Proxy = Proxy;
             return client;
         }
@@ -416,7 +413,7 @@ namespace App.Settings2
         #region Overrided members
         public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
@@ -424,7 +421,7 @@ namespace App.Settings2
         /// Only drops the cookie container, which ends the shared session. Calling it again does
         /// nothing.
         /// </summary>
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (_disposed)
             {
@@ -438,7 +435,7 @@ namespace App.Settings2
         }
         ~UpdateApiClient()
         {
-            Dispose2(false);
+            Dispose(false);
         }
         #endregion
 

@@ -40,8 +40,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = apiClient.ServerUrl;
-                return (d);
+                return apiClient.ServerUrl;
             }
             set
             {
@@ -53,8 +52,7 @@ namespace App.Settings2
         {
             get
             {
-                int d = apiClient.Timeout;
-                return (d);
+                return apiClient.Timeout;
             }
             set
             {
@@ -66,8 +64,7 @@ namespace App.Settings2
         {
             get
             {
-                IWebProxy d = apiClient.Proxy;
-                return (d);
+                return apiClient.Proxy;
             }
             set
             {
@@ -79,8 +76,7 @@ namespace App.Settings2
         {
             get
             {
-                System.Security.Cryptography.X509Certificates.X509CertificateCollection d = apiClient.ClientCertificates;
-                return (d);
+                return apiClient.ClientCertificates;
             }
             private set
             {
@@ -96,8 +92,7 @@ namespace App.Settings2
         {
             get
             {
-                int d = apiClient.MaxResponseLength;
-                return (d);
+                return apiClient.MaxResponseLength;
             }
             set
             {
@@ -106,18 +101,17 @@ namespace App.Settings2
         }
 
         /// <summary>
-        /// Maps to the api client's PreAuthenticate flag; nothing else in this class reads it.
+        /// Maps to the api client's flag of the same name; nothing else in this class reads it.
         /// </summary>
-        public bool UseCache
+        public bool Expect100Continue
         {
             get
             {
-                bool d = apiClient.PreAuthenticate;
-                return (d);
+                return apiClient.Expect100Continue;
             }
             set
             {
-                apiClient.PreAuthenticate = value;
+                apiClient.Expect100Continue = value;
             }
         }
         #endregion
@@ -127,162 +121,157 @@ namespace App.Settings2
         /// Only the builder's user name and password are passed on; a null argument or builder
         /// throws before login.
         /// </summary>
-        public void ApplyCredentials(ProxyConnectionParams d)
+        public void ApplyCredentials(ProxyConnectionParams connParams)
         {
-            apiClient.Login(d.Builder.UserName, d.Builder.Password);
+            apiClient.Login(connParams.Builder.UserName, connParams.Builder.Password);
         }
 
-        public AppVersionEntry CreateUpdateService()
+        public AppVersionEntry GetServiceInfo()
         {
-            AppVersionEntry e = new AppVersionEntry();
+            AppVersionEntry info = new AppVersionEntry();
 
-            e.Name = "UpdateService";
-            e.Version = apiClient.GetServiceVersion();
+            info.Name = "UpdateService";
+            info.Version = apiClient.GetServiceVersion();
 
-            return (e);
+            return (info);
         }
 
-        public string[] ListPackageNames(string d)
+        public string[] ListVersionNames(string appName)
         {
-            string[] e = apiClient.GetVersionNames(d).ToArray();
-            return (e);
+            return apiClient.GetVersionNames(appName).ToArray();
         }
 
         /// <summary>
         /// Returns null when the server lists no file whose base name matches the history file
         /// name, ignoring extension and case; if several match, the first in server order is taken.
         /// </summary>
-        public UpdateHistory DownloadPackage(string packageRole, System.Version packageSystemVersion)
+        public UpdateHistory DownloadHistory(string appName, System.Version version)
         {
-            List<string> v;
-            List<string> w;
-            UpdateHistory x;
-            string ak = UpdateConstants.HistoryFileName;
+            List<string> fileNames;
+            List<string> matches;
+            UpdateHistory history;
+            string historyName = UpdateConstants.HistoryFileName;
 
-            v = apiClient.GetFileNames(packageRole, packageSystemVersion.ToString());
+            fileNames = apiClient.GetFileNames(appName, version.ToString());
 
-            w = v.Where(c => Path.GetFileNameWithoutExtension(c).Equals(Path.GetFileNameWithoutExtension(ak), StringComparison.InvariantCultureIgnoreCase)).ToList();
+            matches = fileNames.Where(name => Path.GetFileNameWithoutExtension(name).Equals(Path.GetFileNameWithoutExtension(historyName), StringComparison.InvariantCultureIgnoreCase)).ToList();
 
-            if (w.Count == 0)
+            if (matches.Count == 0)
             {
                 return (null);
             }
 
             // Uses the server's own spelling and extension for both the stored path and the
             // download request.
-            ak = w[0];
+            historyName = matches[0];
 
-            x = new UpdateHistory();
+            history = new UpdateHistory();
 
-            x.SetPath(ak);
+            history.SetPath(historyName);
 
             // Downloaded without decompression, so the stored bytes are the file exactly as the
             // server holds it.
-            using (Stream k = apiClient.DownloadFile(packageRole, packageSystemVersion.ToString(), ak, false))
-            using (MemoryStream l = new MemoryStream())
+            using (Stream source = apiClient.DownloadFile(appName, version.ToString(), historyName, false))
+            using (MemoryStream content = new MemoryStream())
             {
                 byte[] buffer = new byte[BufferSize];
                 int read;
 
                 // Copies until Read returns zero, so the whole stream is buffered in memory; large
                 // files cost their full size in RAM.
-                while ((read = k.Read(buffer, 0, buffer.Length)) > 0)
+                while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    l.Write(buffer, 0, read);
+                    content.Write(buffer, 0, read);
                 }
 
-                x.SetContentBytes(l.ToArray());
+                history.SetContentBytes(content.ToArray());
             }
 
-            return (x);
+            return (history);
         }
 
         /// <summary>
         /// Passes true as the third flag to the api client's GetFiles.
         /// </summary>
-        public UpdateEntity[] ListPackages(string packageRole, System.Version packageSystemVersion)
+        public UpdateEntity[] ListFiles(string appName, System.Version version)
         {
-            UpdateEntity[] e = ListPackages(packageRole, packageSystemVersion, true);
-            return (e);
+            return ListFiles(appName, version, true);
         }
 
-        public UpdateEntity[] ListPackages(string d, System.Version e, bool f)
+        public UpdateEntity[] ListFiles(string appName, System.Version version, bool calcChecksum)
         {
-            IEnumerable<CacheEntry> g;
-            UpdateEntity[] h;
+            IEnumerable<CacheEntry> entries;
+            UpdateEntity[] files;
 
-            g = apiClient.GetFiles(d, e.ToString(), f);
-            h = g.Select(i => ToEntity(i)).ToArray();
+            entries = apiClient.GetFiles(appName, version.ToString(), calcChecksum);
+            files = entries.Select(entry => ToEntity(entry)).ToArray();
 
-            return (h);
+            return (files);
         }
 
-        public void DeleteCachedPackage(string d, System.Version e)
+        public void BeginDownload(string appName, System.Version version)
         {
-            apiClient.UpdateBegin(d, e.ToString());
+            apiClient.UpdateBegin(appName, version.ToString());
         }
 
-        public void InvalidateCache(string d, System.Version e)
+        public void EndDownload(string appName, System.Version version)
         {
-            apiClient.UpdateEnd(d, e.ToString());
+            apiClient.UpdateEnd(appName, version.ToString());
         }
 
-        public UpdatePackage GetFile(string packageRole, System.Version packageSystemVersion, string packageContemName, bool packageContemUncompress)
+        public UpdatePackage GetFile(string appName, System.Version version, string fileName, bool unzip)
         {
-            CacheEntry y;
-            UpdatePackage z;
+            CacheEntry info;
+            UpdatePackage file;
 
             // Info is always fetched with true here, whatever the caller's flag; a missing file
             // yields null before any download starts.
-            y = apiClient.GetFileInfo(
-                    packageRole, packageSystemVersion.ToString(), packageContemName, true
+            info = apiClient.GetFileInfo(
+                    appName, version.ToString(), fileName, true
                    );
 
-            if (y == null)
+            if (info == null)
             {
                 return (null);
             }
 
-            z = new UpdatePackage();
+            file = new UpdatePackage();
 
             // The uncompress flag is recorded on the package so readers know whether the data was
             // unpacked.
-            z.SetIsZipped(packageContemUncompress);
-            z.SetEntity(PackageMappings.ToPackageInfo(y));
+            file.SetIsZipped(unzip);
+            file.SetEntity(PackageMappings.ToUpdateEntity(info));
 
-            using (Stream ag = apiClient.DownloadFile(packageRole, packageSystemVersion.ToString(), packageContemName, packageContemUncompress))
-            using (MemoryStream k = new MemoryStream())
+            using (Stream source = apiClient.DownloadFile(appName, version.ToString(), fileName, unzip))
+            using (MemoryStream content = new MemoryStream())
             {
                 byte[] buffer = new byte[BufferSize];
                 int read;
 
-                while ((read = ag.Read(buffer, 0, buffer.Length)) > 0)
+                while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    k.Write(buffer, 0, read);
+                    content.Write(buffer, 0, read);
                 }
 
-                z.SetData(k.ToArray());
+                file.SetData(content.ToArray());
             }
 
-            return (z);
+            return (file);
         }
 
-        public UpdateEntity GetPackageInfo(string packageRole, System.Version packageSystemVersion, string packageContemName, bool packageContemUncompress)
+        public UpdateEntity GetFileInfo(string appName, System.Version version, string fileName, bool calcChecksum)
         {
-            CacheEntry d = apiClient.GetFileInfo(packageRole, packageSystemVersion.ToString(), packageContemName, packageContemUncompress);
+            CacheEntry info = apiClient.GetFileInfo(appName, version.ToString(), fileName, calcChecksum);
 
-            UpdateEntity e = PackageMappings.ToPackageInfo(d);
-
-            return (e);
+            return PackageMappings.ToUpdateEntity(info);
         }
 
         /// <summary>
         /// The caller owns the returned stream and must dispose it.
         /// </summary>
-        public Stream OpenPackageStream(string packageRole, System.Version packageSystemVersion, string packageContemName, bool packageContemUncompress = false)
+        public Stream OpenFileStream(string appName, System.Version version, string fileName, bool unzip = false)
         {
-            System.IO.Stream d = apiClient.DownloadFile(packageRole, packageSystemVersion.ToString(), packageContemName, packageContemUncompress);
-            return (d);
+            return apiClient.DownloadFile(appName, version.ToString(), fileName, unzip);
         }
 
         public void Dispose()
@@ -321,42 +310,41 @@ namespace App.Settings2
             Dispose(false);
         }
 
-        private static UpdateEntity ToEntity(CacheEntry d)
+        private static UpdateEntity ToEntity(CacheEntry entry)
         {
-            UpdateEntity e = PackageMappings.ToPackageInfo(d);
-            return (e);
+            return PackageMappings.ToUpdateEntity(entry);
         }
         #endregion
 
         #region UpdateClientBase
         string[] UpdateClientBase.Applications(string appName)
         {
-            return ListPackageNames(appName);
+            return ListVersionNames(appName);
         }
 
         UpdateHistory UpdateClientBase.Application(string appName, System.Version version)
         {
-            return DownloadPackage(appName, version);
+            return DownloadHistory(appName, version);
         }
 
         UpdateEntity[] UpdateClientBase.Files(string appName, System.Version version)
         {
-            return ListPackages(appName, version);
+            return ListFiles(appName, version);
         }
 
         UpdateEntity[] UpdateClientBase.Files(string appName, System.Version version, bool cleanStage)
         {
-            return ListPackages(appName, version, cleanStage);
+            return ListFiles(appName, version, cleanStage);
         }
 
         void UpdateClientBase.BeginDownload(string appName, System.Version version)
         {
-            DeleteCachedPackage(appName, version);
+            BeginDownload(appName, version);
         }
 
         void UpdateClientBase.EndDownload(string appName, System.Version version)
         {
-            InvalidateCache(appName, version);
+            EndDownload(appName, version);
         }
 
         /// <summary>
@@ -392,7 +380,7 @@ namespace App.Settings2
 
         void UpdateClientBase.Expect100Continue(bool value)
         {
-            UseCache = value;
+            Expect100Continue = value;
         }
 
         X509CertificateCollection UpdateClientBase.ClientCertificates()

@@ -5,7 +5,6 @@ namespace App.Settings2
   using System.Collections.Generic;
   using System.IO;
   using System.Linq;
-  using System.Runtime.CompilerServices;
   using System.Threading;
 
   /// <summary>
@@ -30,7 +29,6 @@ namespace App.Settings2
     /// <summary>
     /// Registriert einen Handler, der auftritt wenn eine Datei gelesen wird.
     /// </summary>
-    [SpecialName]
     public void AddProgressHandler(EventHandler<DownloadProgressEventArgs> value)
     {
       // Same lock-free subscribe loop as ProgressStream, so handlers can be added from any thread.
@@ -47,7 +45,6 @@ namespace App.Settings2
     /// <summary>
     /// Entfernt einen Handler, der auftritt wenn eine Datei gelesen wird.
     /// </summary>
-    [SpecialName]
     public void RemoveProgressHandler(EventHandler<DownloadProgressEventArgs> value)
     {
       EventHandler<DownloadProgressEventArgs> handler = m_DownloadProgressChanged;
@@ -172,17 +169,14 @@ namespace App.Settings2
     /// <summary>
     /// Description: Returns the connection parameters to the service.
     /// </summary>
-    [SpecialName]
     public ProxyConnectionParams GetConnectionParams()
     {
-      ProxyConnectionParams result = _ConnParams;
-      return result;
+      return _ConnParams;
     }
 
     /// <summary>
     /// Description: Sets the connection parameters to the service.
     /// </summary>
-    [SpecialName]
     private void SetConnectionParams(ProxyConnectionParams value)
     {
       _ConnParams = value;
@@ -193,17 +187,14 @@ namespace App.Settings2
     /// <summary>
     /// Description: Returns the default buffer size for any downloand operation.
     /// </summary>
-    [SpecialName]
     public Int32 GetBufferSize()
     {
-      Int32 result = _DefaultBufferSize;
-      return result;
+      return _DefaultBufferSize;
     }
 
     /// <summary>
     /// Description: Sets the default buffer size for any downloand operation.
     /// </summary>
-    [SpecialName]
     public void SetBufferSize(Int32 value)
     {
       _DefaultBufferSize = value;
@@ -233,9 +224,7 @@ namespace App.Settings2
         throw new InvalidOperationException("Ошибка получения списка обновлений.", ex);
       }
 
-      List<String> result = responseData.ToList();
-
-      return result;
+      return responseData.ToList();
     }
 
     /// <summary>
@@ -530,7 +519,7 @@ namespace App.Settings2
       {
         UpdateClient updateServiceNet = (UpdateClient)(_UpdateService);
         // The info lookup always uses false; only the stream request passes cleanStage.
-        responseInfo = updateServiceNet.GetPackageInfo(appName, version, filename, false); // No matter what the cleanStage parameter is.
+        responseInfo = updateServiceNet.GetFileInfo(appName, version, filename, false); // No matter what the cleanStage parameter is.
         if (responseInfo == null)
         {
           resultStream = null;
@@ -540,7 +529,7 @@ namespace App.Settings2
         responseDataLength = responseInfo.GetSize();
         try
         {
-          resultStream = updateServiceNet.OpenPackageStream(appName, version, filename, cleanStage);
+          resultStream = updateServiceNet.OpenFileStream(appName, version, filename, cleanStage);
         }
         catch (Exception ex)
         {
@@ -579,20 +568,20 @@ namespace App.Settings2
         }
       }
 
-      ProgressStream _BufferStream = new ProgressStream(responseInfo, resultStream);
+      ProgressStream progressStream = new ProgressStream(responseInfo, resultStream);
 
       // Capture the progress of file transfer.
       // The source size is used for the progress instead of the dest (if compressed) because the speed of
       // any stream consuming application would compute based on its in speed.
-      EventHandler<DownloadProgressEventArgs> capturingDownloadProgressChanged = (sender2, e2) =>
+      EventHandler<DownloadProgressEventArgs> capturingDownloadProgressChanged = (sender, e) =>
       {
-        e2.BytesReceived = responseDataLength;
-        this.OnDownloadProgressChanged(e2);
+        e.BytesReceived = responseDataLength;
+        this.OnDownloadProgressChanged(e);
       };
 
-      _BufferStream.AddProgressHandler(capturingDownloadProgressChanged);
+      progressStream.AddProgressHandler(capturingDownloadProgressChanged);
 
-      return _BufferStream;
+      return progressStream;
     }
 
     /// <summary>
