@@ -20,8 +20,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = fileName;
-                return (d);
+                return fileName;
             }
             set
             {
@@ -33,8 +32,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = version;
-                return (d);
+                return version;
             }
             set
             {
@@ -46,8 +44,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = checksum;
-                return (d);
+                return checksum;
             }
             set
             {
@@ -59,8 +56,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = attributes;
-                return (d);
+                return attributes;
             }
             set
             {
@@ -72,8 +68,7 @@ namespace App.Settings2
         {
             get
             {
-                long d = size;
-                return (d);
+                return size;
             }
             set
             {
@@ -85,8 +80,7 @@ namespace App.Settings2
         {
             get
             {
-                DateTime d = cachedAt;
-                return (d);
+                return cachedAt;
             }
             set
             {

@@ -33,8 +33,7 @@ namespace App.Settings2
         {
             get
             {
-                bool reval = LockItem;
-                return reval;
+                return LockItem;
             }
             set
             {
@@ -51,8 +50,7 @@ namespace App.Settings2
         {
             get
             {
-                ConfigurationLockCollection reval = LockElements;
-                return reval;
+                return LockElements;
             }
         }
 
@@ -64,8 +62,7 @@ namespace App.Settings2
         {
             get
             {
-                ConfigurationLockCollection reval = LockAttributes;
-                return reval;
+                return LockAttributes;
             }
         }
 
@@ -77,8 +74,7 @@ namespace App.Settings2
         {
             get
             {
-                ConfigurationLockCollection reval = LockAllElementsExcept;
-                return reval;
+                return LockAllElementsExcept;
             }
         }
 
@@ -90,8 +86,7 @@ namespace App.Settings2
         {
             get
             {
-                ConfigurationLockCollection reval = LockAllAttributesExcept;
-                return reval;
+                return LockAllAttributesExcept;
             }
         }
 
@@ -103,8 +98,7 @@ namespace App.Settings2
         {
             get
             {
-                ElementInformation reval = ElementInformation;
-                return reval;
+                return ElementInformation;
             }
         }
 
@@ -114,16 +108,14 @@ namespace App.Settings2
         /// </summary>
         public virtual object Clone()
         {
-            object reval = this.CreateCopy();
-            return reval;
+            return this.CreateCopy();
         }
 
         public override bool IsReadOnly()
         {
             // Always false, so the configuration system lets these elements be changed even where
             // it would otherwise lock them as read-only.
-            bool reval = false;
-            return reval;
+            return false;
         }
     }
 }

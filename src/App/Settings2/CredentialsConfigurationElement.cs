@@ -22,8 +22,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				string result = (string)this["UserName"];
-				return result;
+				return (string)this["UserName"];
 			}
 			set
 			{
@@ -40,8 +39,7 @@ namespace App.Settings2
 		{
 			get
 			{
-				string result = (string)this["Password"];
-				return result;
+				return (string)this["Password"];
 			}
 			set
 			{
@@ -80,8 +78,7 @@ namespace App.Settings2
 		{
 			CredentialsConfigurationElement copy = new CredentialsConfigurationElement();
 			this.CopyFrom(copy);
-			ConfigElementBase result = copy;
-			return result;
+			return copy;
 		}
 
 		public override bool Equals(object obj)
@@ -121,8 +118,7 @@ namespace App.Settings2
 		public override string ToString()
 		{
 			// The password is masked so it does not appear in logs or messages.
-			string result = string.Format("UserName:{0} Password:******", UserName);
-			return result;
+			return string.Format("UserName:{0} Password:******", UserName);
 		}
 	}
 }

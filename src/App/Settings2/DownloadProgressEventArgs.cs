@@ -48,8 +48,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = packageName;
-                return (d);
+                return packageName;
             }
             set
             {
@@ -61,8 +60,7 @@ namespace App.Settings2
         {
             get
             {
-                int d = percent;
-                return (d);
+                return percent;
             }
             set
             {
@@ -74,8 +72,7 @@ namespace App.Settings2
         {
             get
             {
-                long d = bytesReceived;
-                return (d);
+                return bytesReceived;
             }
             set
             {
@@ -87,8 +84,7 @@ namespace App.Settings2
         {
             get
             {
-                long d = totalBytes;
-                return (d);
+                return totalBytes;
             }
             set
             {
@@ -100,8 +96,7 @@ namespace App.Settings2
         {
             get
             {
-                long d = bytesRemaining;
-                return (d);
+                return bytesRemaining;
             }
             set
             {
@@ -113,8 +108,7 @@ namespace App.Settings2
         {
             get
             {
-                bool d = isCompleted;
-                return (d);
+                return isCompleted;
             }
             set
             {
@@ -129,8 +123,7 @@ namespace App.Settings2
         /// </summary>
         public override string ToString()
         {
-            string d = base.ToString();
-            return (d);
+            return base.ToString();
         }
         #endregion
     }

@@ -24,8 +24,7 @@ namespace App.Settings2
             // Returns whatever BaseGet gives for the key, cast to T.
             get
             {
-                T obj = (T) BaseGet(key);
-                return obj;
+                return (T) BaseGet(key);
             }
 
             // The key in brackets is ignored; the value is added under its own key.

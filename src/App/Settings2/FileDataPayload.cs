@@ -23,8 +23,7 @@ namespace App.Settings2
     {
       get
       {
-        Byte[] result = _FileContent;
-        return result;
+        return _FileContent;
       }
       set
       {
@@ -42,8 +41,7 @@ namespace App.Settings2
     {
       get
       {
-        String result = _FileName;
-        return result;
+        return _FileName;
       }
       set
       {
@@ -64,8 +62,7 @@ namespace App.Settings2
     {
       get
       {
-        String result = _Text;
-        return result;
+        return _Text;
       }
       set
       {

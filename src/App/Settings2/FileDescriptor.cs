@@ -14,8 +14,7 @@ namespace App.Settings2
         {
             get
             {
-                string d = name;
-                return (d);
+                return name;
             }
             set
             {
@@ -27,8 +26,7 @@ namespace App.Settings2
         {
             get
             {
-                int d = id;
-                return (d);
+                return id;
             }
             set
             {
@@ -40,8 +38,7 @@ namespace App.Settings2
         {
             get
             {
-                long d = size;
-                return (d);
+                return size;
             }
             set
             {

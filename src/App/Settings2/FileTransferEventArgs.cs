@@ -1,7 +1,6 @@
 namespace App.Settings2
 {
   using System;
-  using System.Runtime.CompilerServices;
 
   [global::System.Serializable]
   internal class FileTransferEventArgs : EventArgs
@@ -30,14 +29,11 @@ namespace App.Settings2
 
     private String _PathName;
 
-    [SpecialName]
     public String GetFileName()
     {
-      String result = _PathName;
-      return result;
+      return _PathName;
     }
 
-    [SpecialName]
     private void SetFileName(String value)
     {
       _PathName = value;
@@ -45,14 +41,11 @@ namespace App.Settings2
 
     private Int32 _BytesRead;
 
-    [SpecialName]
     public Int32 GetBytesRead()
     {
-      Int32 result = _BytesRead;
-      return result;
+      return _BytesRead;
     }
 
-    [SpecialName]
     private void SetBytesRead(Int32 value)
     {
       _BytesRead = value;
@@ -60,14 +53,11 @@ namespace App.Settings2
 
     private Int64 _Size;
 
-    [SpecialName]
     public Int64 GetFileSize()
     {
-      Int64 result = _Size;
-      return result;
+      return _Size;
     }
 
-    [SpecialName]
     private void SetFileSize(Int64 value)
     {
       _Size = value;
@@ -75,14 +65,11 @@ namespace App.Settings2
 
     private Int64 _SourceSize;
 
-    [SpecialName]
     public Int64 GetTotalSize()
     {
-      Int64 result = _SourceSize;
-      return result;
+      return _SourceSize;
     }
 
-    [SpecialName]
     private void SetTotalSize(Int64 value)
     {
       _SourceSize = value;
@@ -90,14 +77,11 @@ namespace App.Settings2
 
     private Int64 _Position;
 
-    [SpecialName]
     public Int64 GetPosition()
     {
-      Int64 result = _Position;
-      return result;
+      return _Position;
     }
 
-    [SpecialName]
     private void SetPosition(Int64 value)
     {
       _Position = value;
@@ -105,18 +89,15 @@ namespace App.Settings2
 
     private Boolean _Cancel;
 
-    [SpecialName]
     public Boolean IsCancelRequested()
     {
-      Boolean result = _Cancel;
-      return result;
+      return _Cancel;
     }
 
     /// <summary>
     /// Only stores the flag; nothing here reads it, so cancelling depends on the code that raised
     /// the event.
     /// </summary>
-    [SpecialName]
     public void SetCancelRequested(Boolean value)
     {
       _Cancel = value;
@@ -124,8 +105,7 @@ namespace App.Settings2
 
     public override String ToString()
     {
-      String result = base.ToString();
-      return result;
+      return base.ToString();
     }
   }
 }

@@ -13,14 +13,12 @@ namespace App.Settings2
         public static string Serialize(object obj)
         {
             CreateSerializer();
-            string ret = _serializer.Serialize(obj);
-            return ret;
+            return _serializer.Serialize(obj);
         }
         public static T Deserialize<T>(string json)
         {
             CreateSerializer();
-            T ret = _serializer.Deserialize<T>(json);
-            return ret;
+            return _serializer.Deserialize<T>(json);
         }
 
         static void CreateSerializer()

@@ -17,8 +17,7 @@ namespace App.Settings2
     {
       get
       {
-        Byte[] result = _Content;
-        return result;
+        return _Content;
       }
       set
       {
@@ -33,8 +32,7 @@ namespace App.Settings2
     {
       get
       {
-        App.Core.FileDescriptor result = _Info;
-        return result;
+        return _Info;
       }
       set
       {
@@ -49,8 +47,7 @@ namespace App.Settings2
     {
       get
       {
-        Boolean result = _Zipped;
-        return result;
+        return _Zipped;
       }
       set
       {

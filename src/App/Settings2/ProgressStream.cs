@@ -2,7 +2,6 @@ namespace App.Settings2
 {
   using System;
   using System.IO;
-  using System.Runtime.CompilerServices;
   using System.Threading;
 
   /// <summary>
@@ -39,7 +38,6 @@ namespace App.Settings2
     /// <summary>
     /// Registriert einen Handler, der auftritt wenn eine Datei gelesen wird.
     /// </summary>
-    [SpecialName]
     public void AddProgressHandler(EventHandler<DownloadProgressEventArgs> value)
     {
       // Lock-free add: retries the compare-exchange until no other thread replaced the delegate in
@@ -57,7 +55,6 @@ namespace App.Settings2
     /// <summary>
     /// Entfernt einen Handler, der auftritt wenn eine Datei gelesen wird.
     /// </summary>
-    [SpecialName]
     public void RemoveProgressHandler(EventHandler<DownloadProgressEventArgs> value)
     {
       EventHandler<DownloadProgressEventArgs> handler = m_DownloadProgressChanged;
@@ -91,8 +88,7 @@ namespace App.Settings2
     {
       get
       {
-        Boolean result = true;
-        return result;
+        return true;
       }
     }
 
@@ -100,8 +96,7 @@ namespace App.Settings2
     {
       get
       {
-        Boolean result = false;
-        return result;
+        return false;
       }
     }
 
@@ -109,8 +104,7 @@ namespace App.Settings2
     {
       get
       {
-        Boolean result = false;
-        return result;
+        return false;
       }
     }
 
@@ -120,8 +114,7 @@ namespace App.Settings2
       {
         // Reports the size from the update entity, not from the inner stream, which may be
         // compressed or shorter.
-        Int64 result = _FileInfo.GetSize();
-        return result;
+        return _FileInfo.GetSize();
       }
     }
 
@@ -131,8 +124,7 @@ namespace App.Settings2
     {
       get
       {
-        Int64 result = _Position;
-        return result;
+        return _Position;
       }
       set
       {
@@ -144,8 +136,7 @@ namespace App.Settings2
     {
       get
       {
-        Boolean result = false;
-        return result;
+        return false;
       }
     }
 

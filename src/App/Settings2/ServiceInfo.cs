@@ -16,8 +16,7 @@ namespace App.Settings2
     {
       get
       {
-        String result = _ServiceName;
-        return result;
+        return _ServiceName;
       }
       set
       {
@@ -32,8 +31,7 @@ namespace App.Settings2
     {
       get
       {
-        String result = _ServiceVersion;
-        return result;
+        return _ServiceVersion;
       }
       set
       {

@@ -25,9 +25,7 @@ namespace App.Settings2
             get
             {
                 // Empty while no settings or configuration are attached.
-                string reval = this.Settings == null || this.Settings.Configuration == null ? string.Empty : this.Settings.Configuration.FilePath;
-
-                return reval;
+                return this.Settings == null || this.Settings.Configuration == null ? string.Empty : this.Settings.Configuration.FilePath;
             }
         }
 
@@ -43,8 +41,7 @@ namespace App.Settings2
         {
             get
             {
-                SettingsSectionBase reval = this.settings;
-                return reval;
+                return this.settings;
             }
             set
             {
@@ -118,8 +115,7 @@ namespace App.Settings2
         public override object InitializeLifetimeService()
         {
             // A null lease makes the remoting object live until its app domain unloads.
-            object reval = null;
-            return reval;
+            return null;
         }
         /// <summary>
         /// Расширение файла конфигурации.

@@ -104,9 +104,7 @@ namespace App.Settings2
         public virtual object Clone()
         {
             // Clone goes through CreateCopy, so each subclass decides how deep the copy is.
-            object result = CreateCopy();
-
-            return result;
+            return CreateCopy();
         }
 
         /// <summary>
@@ -184,8 +182,7 @@ namespace App.Settings2
         {
             // Always false, so the section stays editable even when the configuration system would
             // otherwise report it as read-only.
-            bool result = false;
-            return result;
+            return false;
         }
 
         #endregion

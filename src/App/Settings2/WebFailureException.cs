@@ -49,197 +49,197 @@ namespace App.Settings2
         /// Produces up to four parts: status line, request URI, HTTP status with reason, the
         /// response body if non-empty, and always the exception's own text last.
         /// </summary>
-        private static string BuildMessage(WebException d)
+        private static string BuildMessage(WebException error)
         {
-            string e;
-            HttpWebResponse f;
-            string g;
+            string message;
+            HttpWebResponse response;
+            string body;
 
-            if (d == null)
+            if (error == null)
             {
                 throw new ArgumentNullException("error");
             }
 
-            e = string.Format("{0} - {1}.", d.Status, GetStatusDescription(d.Status)) + Environment.NewLine;
+            message = string.Format("{0} - {1}.", error.Status, GetStatusDescription(error.Status)) + Environment.NewLine;
 
             // Response is null for transport failures such as name resolution or timeouts, so the
             // HTTP details are only added when the server actually answered.
-            f = ((HttpWebResponse)d.Response);
+            response = ((HttpWebResponse)error.Response);
 
-            if (f != null)
+            if (response != null)
             {
                 // The response stream can be read once; reading it here consumes it for any later
                 // handler of the same exception.
-                using (StreamReader reader = new StreamReader(f.GetResponseStream()))
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    g = reader.ReadToEnd();
+                    body = reader.ReadToEnd();
                 }
 
-                e += string.Format("Request: \"{0}\".", f.ResponseUri) + Environment.NewLine;
+                message += string.Format("Request: \"{0}\".", response.ResponseUri) + Environment.NewLine;
                 // Numeric code first, e.g. "(404) Not Found.", so the line reads the same whatever
                 // the reason phrase.
-                e += string.Format("({0}) {1}.", (int)f.StatusCode, f.StatusDescription) + Environment.NewLine;
+                message += string.Format("({0}) {1}.", (int)response.StatusCode, response.StatusDescription) + Environment.NewLine;
 
                 // An empty body adds no line, keeping the message free of blank gaps.
-                if (!string.IsNullOrEmpty(g))
+                if (!string.IsNullOrEmpty(body))
                 {
-                    e += g + Environment.NewLine;
+                    message += body + Environment.NewLine;
                 }
 
-                e += d.ToString();
+                message += error.ToString();
             }
             else
             {
-                e += d.ToString();
+                message += error.ToString();
             }
 
-            return (e);
+            return (message);
         }
 
         /// <summary>
         /// Maps each status to a fixed English sentence; unlisted values fall to the same text as
         /// UnknownError, so this never returns null.
         /// </summary>
-        private static string GetStatusDescription(WebExceptionStatus d)
+        private static string GetStatusDescription(WebExceptionStatus status)
         {
-            string e;
+            string description;
 
-            switch (d)
+            switch (status)
             {
                 case WebExceptionStatus.CacheEntryNotFound:
                     {
-                        e = ("The specified cache entry was not found");
+                        description = ("The specified cache entry was not found");
                         break;
                     }
 
                 case WebExceptionStatus.ConnectFailure:
                     {
-                        e = ("The remote service point could not be contacted at the transport level");
+                        description = ("The remote service point could not be contacted at the transport level");
                         break;
                     }
 
                 case WebExceptionStatus.ConnectionClosed:
                     {
-                        e = ("The connection was prematurely closed");
+                        description = ("The connection was prematurely closed");
                         break;
                     }
 
                 case WebExceptionStatus.KeepAliveFailure:
                     {
-                        e = ("The connection for a request that specifies the Keep-alive header was closed unexpectedly");
+                        description = ("The connection for a request that specifies the Keep-alive header was closed unexpectedly");
                         break;
                     }
 
                 case WebExceptionStatus.MessageLengthLimitExceeded:
                     {
-                        e = ("A message was received that exceeded the specified limit when sending a request or receiving a response from the server");
+                        description = ("A message was received that exceeded the specified limit when sending a request or receiving a response from the server");
                         break;
                     }
 
                 case WebExceptionStatus.NameResolutionFailure:
                     {
-                        e = ("The name resolver service could not resolve the host name");
+                        description = ("The name resolver service could not resolve the host name");
                         break;
                     }
 
                 case WebExceptionStatus.Pending:
                     {
-                        e = ("An internal asynchronous request is pending");
+                        description = ("An internal asynchronous request is pending");
                         break;
                     }
 
                 case WebExceptionStatus.PipelineFailure:
                     {
-                        e = ("The request was a piplined request and the connection was closed before the response was received");
+                        description = ("The request was a piplined request and the connection was closed before the response was received");
                         break;
                     }
 
                 case WebExceptionStatus.ProtocolError:
                     {
-                        e = ("The response received from the server was complete but indicated a protocol-level error");
+                        description = ("The response received from the server was complete but indicated a protocol-level error");
                         break;
                     }
 
                 case WebExceptionStatus.ProxyNameResolutionFailure:
                     {
-                        e = ("The name resolver service could not resolve the proxy host name");
+                        description = ("The name resolver service could not resolve the proxy host name");
                         break;
                     }
 
                 case WebExceptionStatus.ReceiveFailure:
                     {
-                        e = ("A complete response was not received from the remote server");
+                        description = ("A complete response was not received from the remote server");
                         break;
                     }
 
                 case WebExceptionStatus.RequestCanceled:
                     {
-                        e = ("The request was canceled, Abort method was called, or an unclassifiable error occurred");
+                        description = ("The request was canceled, Abort method was called, or an unclassifiable error occurred");
                         break;
                     }
 
                 case WebExceptionStatus.RequestProhibitedByCachePolicy:
                     {
-                        e = ("The request was not permitted by the cache policy");
+                        description = ("The request was not permitted by the cache policy");
                         break;
                     }
 
                 case WebExceptionStatus.RequestProhibitedByProxy:
                     {
-                        e = ("This request was not permitted by the proxy");
+                        description = ("This request was not permitted by the proxy");
                         break;
                     }
 
                 case WebExceptionStatus.SecureChannelFailure:
                     {
-                        e = ("An error occurred while establishing a connection using SSL");
+                        description = ("An error occurred while establishing a connection using SSL");
                         break;
                     }
 
                 case WebExceptionStatus.SendFailure:
                     {
-                        e = ("A complete request could not be sent to the remote server");
+                        description = ("A complete request could not be sent to the remote server");
                         break;
                     }
 
                 case WebExceptionStatus.ServerProtocolViolation:
                     {
-                        e = ("The server response was not a valid HTTP response");
+                        description = ("The server response was not a valid HTTP response");
                         break;
                     }
 
                 case WebExceptionStatus.Success:
                     {
-                        e = ("No error was encountered");
+                        description = ("No error was encountered");
                         break;
                     }
 
                 case WebExceptionStatus.Timeout:
                     {
-                        e = ("No response was received during the time-out period for a request");
+                        description = ("No response was received during the time-out period for a request");
                         break;
                     }
 
                 case WebExceptionStatus.TrustFailure:
                     {
-                        e = ("A server certificate could not be validated");
+                        description = ("A server certificate could not be validated");
                         break;
                     }
 
                 case WebExceptionStatus.UnknownError:
                     {
-                        e = ("An exception of unknown type has occurred");
+                        description = ("An exception of unknown type has occurred");
                         break;
                     }
 
                 default:
                     {
-                        e = ("An exception of unknown type has occurred");
+                        description = ("An exception of unknown type has occurred");
                         break;
                     }
             }
 
-            return (e);
+            return (description);
         }
     }
 }
