@@ -1,23 +1,23 @@
 using System.Collections.Generic;
-using bM = App.Data.BindingNode;
-using BJ = App.Data.GroupOptions;
+using App.Data;
 
 namespace AddinDialogs
 {
 	/// <summary>
-	/// Index-based lookups take a start position; Reposition takes a rectangle as origin plus size.
+	/// Index-based lookups take a start position; Reposition takes the old and the new parent and
+	/// child rows of a row.
 	/// </summary>
 	public interface IItemResolver
 	{
-		IList<bM> Resolve(BJ source);
+		IList<BindingNode> Resolve(GroupOptions source);
 
-		int IndexOf2(bM item, int start);
+		int GetAbsoluteIndex(BindingNode item, int start);
 
 		int Lookup(int index);
 
-		int FindIndex(bM item, int start);
+		int FindIndex(BindingNode item, int start);
 
-		void Reposition(int x, int y, int width, int height);
+		void Reposition(int oldParentRow, int oldChildRow, int newParentRow, int newChildRow);
 	}
 
 }

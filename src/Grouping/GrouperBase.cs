@@ -19,7 +19,7 @@ namespace Grouping
 			return new List<BindingNode> ();
 		}
 
-		public virtual int IndexOf2 (BindingNode parentNode, int childIndex)
+		public virtual int GetAbsoluteIndex (BindingNode parentNode, int childIndex)
 		{
 			return -1;
 		}
@@ -145,7 +145,7 @@ namespace Grouping
 			return list;
 		}
 		
-		public override int IndexOf2 (BindingNode parentNode, int childIndex)
+		public override int GetAbsoluteIndex (BindingNode parentNode, int childIndex)
 		{
 			// Maps a row within a group to the absolute index of the item in the source.
 			return (int) parentNode.GetChildren () [childIndex];
@@ -187,7 +187,7 @@ namespace Grouping
 
 		public void QueryRange (int parentNodeRow, int childRow, out int classRow)
 		{
-			classRow = view.Grouper.IndexOf2 (view.Nodes [parentNodeRow], childRow);
+			classRow = view.Grouper.GetAbsoluteIndex (view.Nodes [parentNodeRow], childRow);
 		}
 
 		public void FindRange (int classRow, int parentNodeRow, out int childNodeRow)

@@ -3,7 +3,7 @@ using System;
 namespace AddinDialogs
 {
 	[Flags]
-	public enum Permissions2
+	public enum Permissions
 	{
 		None = 0,
 		Read = 1,
