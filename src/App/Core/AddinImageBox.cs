@@ -83,7 +83,7 @@ namespace App.Core
 				if (img.Width > MaxWidth)
 					img = Services.ScaleImage (img, MaxWidth, MaxWidth * img.Height / img.Width);
 				else
-					img = Services.Clone2 (img);
+					img = Services.CopyImage (img);
 				decoded.Dispose ();
 				Image = img;
 			}

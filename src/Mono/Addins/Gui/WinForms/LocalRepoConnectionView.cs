@@ -56,7 +56,6 @@ namespace Mono.Addins.Gui.WinForms
 			using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog ()) {
 				dialog.Description = Mono.Addins.Setup.Properties.GuiResources.SelectRepositoryFolder;
 				bool isEmpty = string.IsNullOrEmpty (pathEntry.Text);
-				System.Windows.Forms.FolderBrowserDialog browser = dialog;
 				string initialPath;
 				if (!isEmpty) {
 					// Browsing starts in the folder of the current entry, e.g. "C:\repo\main.mrep"
@@ -65,7 +64,7 @@ namespace Mono.Addins.Gui.WinForms
 				} else {
 					initialPath = ((lastFolder == null) ? System.Environment.GetFolderPath (System.Environment.SpecialFolder.Personal) : lastFolder);
 				}
-				browser.SelectedPath = initialPath;
+				dialog.SelectedPath = initialPath;
 				System.Windows.Forms.DialogResult result = dialog.ShowDialog (this);
 				// With an empty entry, the chosen folder is where the next browse starts.
 				if (isEmpty && result == System.Windows.Forms.DialogResult.OK) {

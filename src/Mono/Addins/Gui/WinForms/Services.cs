@@ -92,7 +92,7 @@ namespace Mono.Addins.Gui.WinForms
 		/// <summary>
 		/// A copy that does not depend on the stream the image was read from.
 		/// </summary>
-		public static Image Clone2 (Image image)
+		public static Image CopyImage (Image image)
 		{
 			return new Bitmap (image);
 		}

@@ -557,8 +557,7 @@ namespace Mono.Addins.Setup.Cli
 
 		AddinRepository[] ReloadRepositories ()
 		{
-			AddinRepository[] repos = service.Repositories.GetRepositories ();
-			return repos;
+			return service.Repositories.GetRepositories ();
 		}
 		
 		void ListRepositories (string[] args)

@@ -28,13 +28,13 @@ namespace Mono.Addins.Setup.Gui
 
 		public static Image GetImage (string name, Assembly assembly, string prefix = null, bool notIndexed = true)
 		{
-			var lowName = string.IsNullOrEmpty (prefix) ? name : prefix + "." + name;
+			var fullName = string.IsNullOrEmpty (prefix) ? name : prefix + "." + name;
 
 			var names = assembly.GetManifestResourceNames ();
 			
 			// Lookup order: prefixed name, then bare name, then the first resource ending with
 			// name.
-			var resourceName = names.FirstOrDefault (n => n.Equals(lowName)) ??
+			var resourceName = names.FirstOrDefault (n => n.Equals(fullName)) ??
 							   names.FirstOrDefault (n => n.Equals(name)) ??
 			                   names.FirstOrDefault (n => n.EndsWith(name));
 

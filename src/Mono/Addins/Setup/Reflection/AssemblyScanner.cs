@@ -46,13 +46,13 @@ namespace Mono.Addins.Setup.Reflection
 			{
 				// A partly loadable assembly yields only the types that loaded; the null slots
 				// stand for the ones that failed.
-				return e.Types.Where(asm => asm != null);
+				return e.Types.Where(type => type != null);
 			}
 		}
     public static void ScanAllTypes(string path, AssemblyScanOptions scanOptions, Action<Assembly, Type[]> typeAnalyzer)
     {
       // The temporary domain is unloaded even when loading or analysis throws.
-      AppDomain domain = createDomain(AppDomain.CurrentDomain);
+      AppDomain domain = CreateDomain(AppDomain.CurrentDomain);
       try
       {
         Type type = typeof (AssemblyLoaderProxy);
@@ -71,7 +71,7 @@ namespace Mono.Addins.Setup.Reflection
       }
     }
 
-		static AppDomain createDomain(AppDomain hostDomain)
+		static AppDomain CreateDomain(AppDomain hostDomain)
 		{
 			// The new domain copies the host's evidence and setup, so it probes the same base
 			// paths.
