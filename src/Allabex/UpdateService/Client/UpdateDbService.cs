@@ -339,14 +339,14 @@ namespace Allabex.UpdateService.Client
                                 fileContents = new byte[fileSize];
                                 // GetBytes reads the whole blob into memory at once, so the file
                                 // size is bounded by the int SIZE column and available memory.
-                                int readedCount = (int)reader.GetBytes(1, 0, fileContents, 0, fileSize);
+                                int readCount = (int)reader.GetBytes(1, 0, fileContents, 0, fileSize);
                                 // A short read means the stored SIZE and the blob length disagree,
                                 // and the file is then not written at all.
-                                if (readedCount != fileSize)
+                                if (readCount != fileSize)
                                 {
                                     throw new Exception(string.Format(
                                         "Размер загруженных из БД данных ({0} байт) не совпадает с указанным размером файла ({1} байт).",
-                                        readedCount, fileSize
+                                        readCount, fileSize
                                         ));
                                 }
                             }
@@ -510,7 +510,7 @@ namespace Allabex.UpdateService.Client
                                 // is exactly one of the two and GetUpdateItem never throws for it.
                                 updateItemInfo.SetIsFile(!updateItemInfo.GetIsDirectory());
 
-                                updateItemInfos.Add(new UpdateDataIInfo(updateItemInfo));
+                                updateItemInfos.Add(new UpdateDataInfo(updateItemInfo));
                             }
                         }
                     }

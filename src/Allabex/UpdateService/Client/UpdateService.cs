@@ -67,9 +67,9 @@ namespace Allabex.UpdateService.Client
         {
             // The flag is local and never read, so this path offers no way to cancel.
             bool cancel = false;
-            // The cast requires updateItem to be an UpdateDataIInfo, as GetUpdateItems returns;
+            // The cast requires updateItem to be an UpdateDataInfo, as GetUpdateItems returns;
             // any other implementation throws InvalidCastException.
-            serviceProxy.DownloadUpdateFile(appName, version, ((UpdateDataIInfo)updateItem).updateItem, downloadDir, ref cancel);
+            serviceProxy.DownloadUpdateFile(appName, version, ((UpdateDataInfo)updateItem).updateItem, downloadDir, ref cancel);
         }
         /// <summary>
         /// Формирует список элементов, входящих в обновление
@@ -80,14 +80,11 @@ namespace Allabex.UpdateService.Client
         /// <returns>Список элементов обновления</returns>
         public List<IUpdateItemInfo> GetUpdateItems(string appName, Version version, bool calcFileChecksum)
         {
-            List<IUpdateItemInfo> reval;
             List<UpdateEntity> updateItems = serviceProxy.GetAllUpdateFiles(appName, version, calcFileChecksum);
             // The converter is cached in a static field on first use; two threads racing here only
             // build it twice, which does no harm.
-            if (UpdateItemInfoConverter == null) UpdateItemInfoConverter = new Converter<UpdateEntity, IUpdateItemInfo>(UpdateItemInfo_IUpdateItemInfo);
-            reval = updateItems.ConvertAll<IUpdateItemInfo>(UpdateItemInfoConverter);
-
-            return reval;
+            if (UpdateItemInfoConverter == null) UpdateItemInfoConverter = new Converter<UpdateEntity, IUpdateItemInfo>(ToUpdateItemInfo);
+            return updateItems.ConvertAll<IUpdateItemInfo>(UpdateItemInfoConverter);
         }
         /// <summary>
         /// Обновляет состояние - обновление в БД в данный момент закачивается на 
@@ -129,9 +126,9 @@ namespace Allabex.UpdateService.Client
         /// Преобразователь элементов обновления в интерфейс элемента обновления
         /// </summary>
         private static Converter<UpdateEntity, IUpdateItemInfo> UpdateItemInfoConverter;
-        private static IUpdateItemInfo UpdateItemInfo_IUpdateItemInfo(UpdateEntity updInf)
+        private static IUpdateItemInfo ToUpdateItemInfo(UpdateEntity updateItem)
         {
-            return new UpdateDataIInfo(updInf);
+            return new UpdateDataInfo(updateItem);
         }
 
         #endregion // Private methods

@@ -7,11 +7,11 @@ namespace Allabex.UpdateService.Client
 	/// <summary>
 	/// Wraps an UpdateEntity and passes every member through to it, with no caching.
 	/// </summary>
-	public class UpdateDataIInfo : IUpdateItemInfo
+	public class UpdateDataInfo : IUpdateItemInfo
 	{
 		internal UpdateEntity updateItem;
 
-		public UpdateDataIInfo(UpdateEntity updateItemInfo)
+		public UpdateDataInfo(UpdateEntity updateItemInfo)
 		{
 			updateItem = updateItemInfo;
 		}
