@@ -22,7 +22,7 @@ namespace Allabex.Downloader
 			string path = uri.GetComponents(UriComponents.Path, UriFormat.Unescaped);
 			string[] breadcrumbs = path.Split('/');
 			string instance = breadcrumbs[0];
-			string dataSource = !string.IsNullOrEmpty(instance) ? string.Format(@"{0}\{1}", server, instance) : string.Format(@"{0}", server);
+			string dataSource = !string.IsNullOrEmpty(instance) ? string.Format(@"{0}\{1}", server, instance) : server;
 			// SqlClient takes the port after a comma: "host\instance,port".
 			if (!uri.IsDefaultPort)
 				dataSource = string.Format("{0},{1}", dataSource, uri.Port);

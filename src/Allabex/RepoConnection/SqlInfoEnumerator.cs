@@ -9,10 +9,9 @@ namespace Allabex.RepoConnection {
 		/// </summary>
 		public static System.Collections.Generic.IEnumerable<string> EnumerateServers() {
 			var result = new System.Collections.Generic.List<string>();
-			var enumerator = Instance;
-			var dt = enumerator.GetDataSources();
+			var sources = Instance.GetDataSources();
 			
-			foreach (System.Data.DataRow row in dt.Rows) {
+			foreach (System.Data.DataRow row in sources.Rows) {
 				string server = row[0].ToString();
 				
 				// An unreadable instance column is ignored and the bare server name is kept.

@@ -12,14 +12,14 @@ namespace Allabex.RepoConnection {
 				var parameters = query.Split('&');
 				// A parameter without '=' has an empty value, and a repeated name keeps its last
 				// value.
-				var paramsDictionary = from p in parameters
-					let a = p.Split(new[] { '=' }, 2)
+				var pairs = from parameter in parameters
+					let parts = parameter.Split(new[] { '=' }, 2)
 					select new {
-						ParName = System.Uri.UnescapeDataString(a[0]),
-						ParVal = a.Length > 1 ? System.Uri.UnescapeDataString(a[1]) : string.Empty
+						Name = System.Uri.UnescapeDataString(parts[0]),
+						Value = parts.Length > 1 ? System.Uri.UnescapeDataString(parts[1]) : string.Empty
 					};
 				
-				return System.Linq.Enumerable.ToDictionary(paramsDictionary.GroupBy(v => v.ParName), g => g.Key, g => g.Last().ParVal);
+				return pairs.GroupBy(pair => pair.Name).ToDictionary(group => group.Key, group => group.Last().Value);
 			}
 			
 			return new System.Collections.Generic.Dictionary<string, string>();

@@ -16,7 +16,7 @@ namespace Allabex.UpdateService.Client
 		{
 			Proxy = new ProxyConnectionParameters();
 			// In seconds, as the clients take it; the HTTP downloader converts its milliseconds.
-			Timeout = 60;
+			Timeout = ProxyConnectionParams.DefaultTimeout;
 		}
 
 		internal ProxyConnectionParams ToNativeParameters()
