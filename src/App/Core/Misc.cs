@@ -187,7 +187,7 @@ namespace App.Core
                 // Quotes keep paths with spaces as a single argument.
                 string fileArgs = string.Format("\"{0}\"", fileInfo.FullName);
                 ProcessStartInfo notepad = new ProcessStartInfo("notepad.exe", fileArgs);
-                var p = Process.Start(notepad);
+                Process.Start(notepad);
             }
             catch (Exception ex)
             {
