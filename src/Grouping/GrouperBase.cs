@@ -175,12 +175,12 @@ namespace Grouping
 		/// <summary>
 		/// Getting and setting bindings is not supported through this adapter and always throws.
 		/// </summary>
-		public void GetBinding (int nodeRow, out RowTypes.Binding p)
+		public void GetBinding (int nodeRow, out RowTypes.Binding binding)
 		{
 			throw new NotSupportedException ();
 		}
 
-		public void SetBinding (int nodeRow, RowTypes.Binding p)
+		public void SetBinding (int nodeRow, RowTypes.Binding binding)
 		{
 			throw new NotSupportedException ();
 		}
