@@ -71,9 +71,8 @@ namespace Grouping {
 
         protected override void Paint(IPaintContext g) {
             Dimensions offset = GetContainer() != null ? GetContainer().GetScrollOffset() : Dimensions.Empty;
-            BoundsRect rect;
             BoundsRect bounds = GetBounds();
-            rect = new BoundsRect(bounds.GetX() + offset.GetX(), GetBounds().GetY() + offset.GetY(), GetBounds().GetWidth(), GetBounds().GetHeight());
+            BoundsRect rect = new BoundsRect(bounds.GetX() + offset.GetX(), GetBounds().GetY() + offset.GetY(), GetBounds().GetWidth(), GetBounds().GetHeight());
 
             // Thin lines are drawn by their borders alone, so the background is filled only above
             // 2px.
