@@ -230,7 +230,7 @@ namespace App.Settings2
     /// <summary>
     /// A null package from the service is returned as null, not treated as an error.
     /// </summary>
-    public UpdateHistory GetUpdatePackage(String appName, Version version)
+    public UpdateHistory GetUpdateHistory(String appName, Version version)
     {
       if (String.IsNullOrEmpty(appName))
         throw new ArgumentException("Недопустимое значение.", "appName");
